@@ -1,0 +1,94 @@
+namespace VallaTor
+{
+    using System;
+    using System.Drawing;
+    using System.Runtime.InteropServices;
+    using System.Windows.Forms;
+
+    /// <summary>
+    /// This is the common code used to copy a picture of the current page layout into memory
+    /// </summary>
+    public class CreateImage
+    {
+        /// <summary>
+        /// Raster operation code passed to BitBlt to copy source pixels directly onto the
+        /// destination.
+        /// </summary>
+        const UInt32 SRCCOPY = 0x00CC0020;
+
+        [DllImport("gdi32.dll", ExactSpelling = true, SetLastError = true)]
+        public static extern IntPtr CreateCompatibleDC(IntPtr hDC);
+
+        [DllImport("gdi32.dll", ExactSpelling = true)]
+        public static extern IntPtr SelectObject(IntPtr hDC, IntPtr hObject);
+
+        [DllImport("gdi32.dll", ExactSpelling = true)]
+        public static extern IntPtr DeleteObject(IntPtr hObject);
+
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool BitBlt(IntPtr hdcDest, int nXDest, int nYDest,
+            int nWidth, int nHeight, IntPtr hdcSrc, int nXSrc, int nYSrc, uint dwRop);
+
+        /// <summary>
+        /// Creates a paint image of a control with a memory image created as a handle
+        /// </summary>
+        /// <param name="control">A control of any kind</param>
+        /// <param name="memImage"></param>
+        /// <returns></returns>
+        public Bitmap CaptureControl(Control control, ref Bitmap memImage)
+        {
+            return CreateNewImage(control, ref memImage, false);
+        }
+
+        /// <summary>
+        /// Creates a clipped image of a control with a memory image created as a handle
+        /// </summary>
+        /// <param name="control">A component to create an image for</param>
+        /// <param name="memImage">The image image control</param>
+        /// <param name="fit">Not used</param>
+        /// <returns></returns>
+        public Bitmap CaptureControl(Control control, ref Bitmap memImage, bool fit)
+        {
+            return CreateNewImage(control, ref memImage, fit);
+        }
+
+        /// <summary>
+        /// Copies the visible content of a control into a new bitmap
+        /// </summary>
+        /// <param name="control">The control being painted</param>
+        /// <param name="memImage">Receives the new image</param>
+        /// <param name="fit">Not used</param>
+        /// <returns></returns>
+        private Bitmap CreateNewImage(Control control, ref Bitmap memImage, bool fit)
+        {
+            // get device context (DC) of the control
+            Graphics dc1 = control.CreateGraphics();
+
+            Size m = control.Size;
+
+            // The bitmap takes the full control size, while the copy below uses the client
+            // rectangle, so on a bordered control the right and bottom edges past the client area
+            // stay blank.
+            memImage = new Bitmap(m.Width, m.Height, dc1);
+
+            // get DC for bitmap 
+            Graphics dc2 = Graphics.FromImage(memImage);
+
+            // GDI handles are taken from both Graphics objects so BitBlt can copy between them;
+            // each must be released before its Graphics is disposed.
+            IntPtr pSrcHdc = dc1.GetHdc();
+            IntPtr pDstHdc = dc2.GetHdc();
+            // Copies from the control's current on-screen pixels, so anything covering the control
+            // at that moment ends up in the picture.
+            BitBlt(pDstHdc, 0, 0, control.ClientRectangle.Width, control.ClientRectangle.Height, pSrcHdc, 0, 0, SRCCOPY);
+            dc1.ReleaseHdc(pSrcHdc);
+            pSrcHdc = IntPtr.Zero;
+            dc1.Dispose();
+            dc2.ReleaseHdc(pDstHdc);
+            pDstHdc = IntPtr.Zero;
+            dc2.Dispose();
+
+            return memImage;
+        }
+    }
+}

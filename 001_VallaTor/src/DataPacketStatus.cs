@@ -1,0 +1,12 @@
+namespace VallaTor
+{
+    /// <summary>
+    /// Packet progress. It starts at None.
+    /// </summary>
+    public enum DataPacketStatus
+    {
+        None,
+        InProcess,
+        Transmitted
+    }
+}

@@ -1,0 +1,179 @@
+using System;
+using System.Collections.Generic;
+
+namespace VallaTor
+{
+    public class MainModuleJ1939PortAPlugin:HardwarePlugin
+    {
+        public MainModuleJ1939PortAPlugin()
+        {
+            Name = "MainModuleJ1939PortAPlugin";
+            Description = "J1939 Plugin for Port A on Main Module";
+            Version = "2.0.0";
+            PluginDetails = this;
+            Type = PluginType.HardwarePlugin;
+            ModuleName = "MainModuleJ1939PortAPlugin";
+            Identifier = "1";
+            PartNumber = 16;
+            Filename = "MA0.bin";
+            MaxChannels = 0;
+            ChannelName = "";
+            ServerPipename = "VallaTor_#1";
+            Baud = "250k";
+            Initialize();
+        }
+
+        public override List<CommandStructure> CreateCommands(string[] cmd)
+        {
+            List<CommandStructure> cmds = new List<CommandStructure>();
+            CommandStructure c = new CommandStructure();
+            string workstring;
+
+            // cmd[1] is read before the command name is checked, so every command, even ClearList,
+            // needs at least two elements. The comma list also needs enough fields for the indexes
+            // each branch reads, or an IndexOutOfRangeException follows. Field 0 is never read.
+            workstring = cmd[1];
+            string[] temp = workstring.Split(',');
+
+            if (cmd[0] == "CANConfig")
+            {
+                // Only the low four bytes of this 64-bit value are sent, so a PGN above 0xFFFFFFFF
+                // loses its upper bytes without an error.
+                byte[] by = BitConverter.GetBytes(Convert.ToUInt64(temp[1])); //PGN
+                byte[] by2 = BitConverter.GetBytes(Convert.ToUInt64(temp[2])); //Destination Address
+
+                c = new CommandStructure();
+                c.ChannelConfig = new short[16];
+                c.ChannelConfig[0] = Convert.ToInt16(16);
+                c.ChannelConfig[1] = Convert.ToInt16(249);
+                c.ChannelConfig[2] = Convert.ToInt16(0);
+                // Written most significant byte first on a little-endian host. For example, PGN
+                // 65226 (0xFECA) becomes 0, 0, 254, 202.
+                c.ChannelConfig[3] = Convert.ToInt16(by[3]); //PGN
+                c.ChannelConfig[4] = Convert.ToInt16(by[2]); //PGN
+                c.ChannelConfig[5] = Convert.ToInt16(by[1]); //PGN
+                c.ChannelConfig[6] = Convert.ToInt16(by[0]); //PGN
+                // Only the low two bytes of the address are kept, and the higher bytes are
+                // dropped.
+                c.ChannelConfig[7] = Convert.ToInt16(by2[1]); //Destination Address
+                c.ChannelConfig[8] = Convert.ToInt16(by2[0]); //Destination Address
+                // Convert.ToInt16 throws on text that is not a number or falls outside the short
+                // range. It never checks that the value fits a 0-255 byte.
+                c.ChannelConfig[9] = Convert.ToInt16(temp[3]);
+                c.ChannelConfig[10] = Convert.ToInt16(temp[4]);
+                // Slots with no content are filled with 255, so the frame always has 16 values.
+                c.ChannelConfig[11] = Convert.ToInt16(255);
+                c.ChannelConfig[12] = Convert.ToInt16(255);
+                c.ChannelConfig[13] = Convert.ToInt16(255);
+                c.ChannelConfig[14] = Convert.ToInt16(255);
+                c.ChannelConfig[15] = Convert.ToInt16(255);
+                c.Type = CommandType.Setup;
+                cmds.Add(c);
+                return cmds;
+            }
+            else if (cmd[0] == "Data")
+            {
+                byte[] byPGN = BitConverter.GetBytes(Convert.ToUInt64(temp[1])); //PGN
+                c = new CommandStructure();
+                c.ChannelConfig = new short[16];
+                c.ChannelConfig[0] = Convert.ToInt16(16);
+                c.ChannelConfig[1] = Convert.ToInt16(249);
+                // Slot 2 selects the operation: 0 is receive setup, 2 is message data, 3 is a list
+                // action chosen by slot 3, and 4 is bus speed.
+                c.ChannelConfig[2] = Convert.ToInt16(2);
+                c.ChannelConfig[3] = Convert.ToInt16(byPGN[3]); //PGN
+                c.ChannelConfig[4] = Convert.ToInt16(byPGN[2]); //PGN
+                c.ChannelConfig[5] = Convert.ToInt16(byPGN[1]); //PGN
+                c.ChannelConfig[6] = Convert.ToInt16(byPGN[0]); //PGN
+                c.ChannelConfig[7] = Convert.ToInt16(temp[2]);
+                c.ChannelConfig[8] = Convert.ToInt16(temp[3]);
+                c.ChannelConfig[9] = Convert.ToInt16(temp[4]);
+                c.ChannelConfig[10] = Convert.ToInt16(temp[5]);
+                c.ChannelConfig[11] = Convert.ToInt16(temp[6]);
+                c.ChannelConfig[12] = Convert.ToInt16(temp[7]);
+                c.ChannelConfig[13] = Convert.ToInt16(temp[8]);
+                c.ChannelConfig[14] = Convert.ToInt16(temp[9]);
+                c.ChannelConfig[15] = Convert.ToInt16(255);
+                c.Type = CommandType.Setup;
+                cmds.Add(c);
+                return cmds;
+            }
+            else if (cmd[0] == "ClearList")
+            {
+                c = new CommandStructure();
+                // This branch fills Data instead of ChannelConfig and leaves Type unset, unlike
+                // the setup branches.
+                c.Data = new short[8];
+                c.Data[0] = Convert.ToInt16(16);
+                c.Data[1] = Convert.ToInt16(249);
+                c.Data[2] = Convert.ToInt16(3);
+                c.Data[3] = Convert.ToInt16(1);
+                c.Data[4] = Convert.ToInt16(255);
+                c.Data[5] = Convert.ToInt16(255);
+                c.Data[6] = Convert.ToInt16(255);
+                c.Data[7] = Convert.ToInt16(255);
+                cmds.Add(c);
+                return cmds;
+            }
+            else if(cmd[0] == "StartBroadcast")
+            {
+                c = new CommandStructure();
+                c.Data = new short[8];
+                c.Data[0] = Convert.ToInt16(16);
+                c.Data[1] = Convert.ToInt16(249);
+                c.Data[2] = Convert.ToInt16(3);
+                c.Data[3] = Convert.ToInt16(2);
+                c.Data[4] = Convert.ToInt16(255);
+                c.Data[5] = Convert.ToInt16(255);
+                c.Data[6] = Convert.ToInt16(255);
+                c.Data[7] = Convert.ToInt16(255);
+                cmds.Add(c);
+                return cmds;
+            }
+            else if(cmd[0] == "SetBusSpeed")
+            {
+            
+                c = new CommandStructure();
+                c.ChannelConfig = new short[16];
+
+                byte[] tempWork;
+                // This match is case-sensitive, and any value other than exactly "500k" falls back
+                // to 250000.
+                if (temp[1] == "500k")
+                    tempWork = BitConverter.GetBytes(Convert.ToUInt32(500000));
+
+                else
+                    tempWork = BitConverter.GetBytes(Convert.ToUInt32(250000));
+                
+
+                c.ChannelConfig[0] = Convert.ToInt16(16);
+                c.ChannelConfig[1] = Convert.ToInt16(249);                
+                c.ChannelConfig[2] = Convert.ToInt16(4);//SetBaudRate command
+
+                // BitConverter gives least significant byte first on little-endian hosts, so
+                // reading index 3 down to 0 sends the rate most significant byte first. For
+                // example, 250000 (0x0003D090) goes out as 0, 3, 208, 144.
+                c.ChannelConfig[3] = Convert.ToInt16(tempWork[3]);
+                c.ChannelConfig[4] = Convert.ToInt16(tempWork[2]);
+                c.ChannelConfig[5] = Convert.ToInt16(tempWork[1]);
+                c.ChannelConfig[6] = Convert.ToInt16(tempWork[0]);
+                c.ChannelConfig[7] = Convert.ToInt16(255);
+                c.ChannelConfig[8] = Convert.ToInt16(255);
+                c.ChannelConfig[9] = Convert.ToInt16(255);
+                c.ChannelConfig[10] = Convert.ToInt16(255);
+                c.ChannelConfig[11] = Convert.ToInt16(255);
+                c.ChannelConfig[12] = Convert.ToInt16(255);
+                c.ChannelConfig[13] = Convert.ToInt16(255);
+                c.ChannelConfig[14] = Convert.ToInt16(255);
+                c.ChannelConfig[15] = Convert.ToInt16(255);
+                c.Type = CommandType.Setup;
+                cmds.Add(c);
+                return cmds;
+            }
+
+            // An unknown command returns null instead of an empty list, so callers must check for
+            // null.
+            return null;
+        }
+    }
+}

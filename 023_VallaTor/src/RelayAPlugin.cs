@@ -1,0 +1,184 @@
+using System.Collections.Generic;
+using System;
+
+namespace VallaTor
+{
+    public class RelayAPlugin : HardwarePlugin
+    {
+        public RelayAPlugin()
+        {
+            // setting up plugin details :
+            this.Name = "SwitchModule";
+            this.Description = "Hardware Switch Module version A";  
+            this.Version = "2.0.0";
+            this.PluginDetails = this;     
+            this.ModuleName = "SwitchModule";
+            this.Identifier = "2";
+            this.PartNumber = 32;
+            this.Filename = "SW0.bin";
+            this.MaxChannels = 160;
+            this.ChannelName = "Switch#";
+            this.Initialize();
+        }
+        #region Interpret UsbMsg
+        /// <summary>
+        /// Returns one "|"-terminated text line for a version reply (0x10 0xF2 with byte 3 from 32
+        /// to 47) or a relay state reply (0x10 0xFB), and null for any other message. USBData must
+        /// hold at least eight values.
+        /// </summary>
+        public override string DecodeUSBMsg(CommandStructure cmd)
+        {  
+            string returnString;
+            //Version msg received:  Version:RelayUnit#1,40,0,0.10
+            if ((cmd.USBData[0] == 0x10) && (cmd.USBData[1] == 0xF2) && (cmd.USBData[3] <= 47) && (cmd.USBData[3] >= 32))
+            {
+                // Unit number is USBData[2] / 40 + 1, so each unit covers 40 channels: 0 gives
+                // unit 1, 45 gives unit 2. Bytes 4 and 5 join big-endian, so 1 and 2 give 258.
+                returnString = "Version:RelayUnit#"+ Convert.ToString(cmd.USBData[2] / 40 + 1)+","+ Convert.ToString(cmd.USBData[3])
+                 +","+ Convert.ToString(cmd.USBData[4] * 256 + cmd.USBData[5])+","+ Convert.ToString(cmd.USBData[6])+"."+
+                 Convert.ToString(cmd.USBData[7]);
+                //Read Input msg received:  Data:Relay,Relay#0
+                return returnString + "|";
+
+            }
+            else  if ((cmd.USBData[0] == 0x10) && (cmd.USBData[1] == 0xFB))
+            {
+                returnString = "Data:Relay,Relay#"+Convert.ToString(cmd.USBData[2])+ "," + Convert.ToString(cmd.USBData[3]);
+                return returnString + "|";
+            }
+            return null;
+        }
+        #endregion
+        #region Create USB Commands
+        public override List<CommandStructure> CreateCommands(string[] cmd)
+        {
+            try
+            {
+            List<CommandStructure> commands = new List<CommandStructure>();
+
+            string tempstring = cmd[1];
+            // cmd[1] must hold at least two comma-separated fields, as in "Relay,Relay#5"; with
+            // one field words[1] throws and the catch returns null.
+            string[] words = tempstring.Split(',');        //Check to see if a channel was passed or an array
+            string[] words2 = words[1].Split('#');
+            if (words[1] == "")
+                return null;
+
+            byte ch = 0;
+
+            // Without a "#" part the channel stays 0. A number outside 0 to 255 or a non-number
+            // throws and the method returns null.
+            if (words2.Length > 1)
+                ch = Convert.ToByte(words2[1]);
+
+
+            //construct commands
+            if (cmd[0] == "Data")
+            {
+                short condition = Convert.ToInt16(0);
+
+                // Any positive third field turns the relay on (1); zero or negative turns it off
+                // (0). A missing third field throws and gives null.
+                if (Convert.ToInt16(words[2]) > 0)
+                {
+                    condition = Convert.ToInt16(1);
+                }
+
+                CommandStructure temp = new CommandStructure();
+                temp.Data = new short[8];
+
+                temp.Data[0] = Convert.ToInt16(0x10);
+                temp.Data[1] = Convert.ToInt16(0xF4);
+                temp.Data[2] = Convert.ToInt16(ch);
+                temp.Data[3] = Convert.ToInt16(condition);
+                // Unused trailing bytes of every command are padded with 0xFF.
+                temp.Data[4] = Convert.ToInt16(0xFF);
+                temp.Data[5] = Convert.ToInt16(0xFF);
+                temp.Data[6] = Convert.ToInt16(0xFF);
+                temp.Data[7] = Convert.ToInt16(0xFF);
+
+                commands.Add(temp);
+
+                return (commands);
+
+            }
+            else if (cmd[0] == "GetData")
+            {
+                CommandStructure temp = new CommandStructure();
+                temp.Data = new short[8];
+
+                temp.Data[0] = Convert.ToInt16(0x10);
+                // 0xFB matches the reply code DecodeUSBMsg turns into "Data:Relay" text.
+                temp.Data[1] = Convert.ToInt16(0xFB);
+                temp.Data[2] = Convert.ToInt16(ch);
+                temp.Data[3] = Convert.ToInt16(0xFF);
+                temp.Data[4] = Convert.ToInt16(0xFF);
+                temp.Data[5] = Convert.ToInt16(0xFF);
+                temp.Data[6] = Convert.ToInt16(0xFF);
+                temp.Data[7] = Convert.ToInt16(0xFF);
+
+
+                       commands.Add(temp);
+                return (commands);
+            }
+            else if (cmd[0] == "DownloadFirmware")
+            {
+                CreateFirmwarePackets pkt = new CreateFirmwarePackets();
+                // Firmware packets use 0x10 and 0xD0 with 0x11, and read the file named by
+                // Filename.
+                return pkt.ProcessMsg(cmd, Convert.ToInt16(0x10), Convert.ToInt16(0xD0), Convert.ToInt16(0x11), this.Filename);
+            }
+            else if (cmd[0] == "GetInfo")
+            {
+                // GetInfo and Control only act on their single known keyword; anything else falls
+                // through to null.
+                if (words[1] == "GetAllVersionData")
+                {
+                    CommandStructure temp = new CommandStructure();
+                    temp.Data = new short[8];
+
+                    temp.Data[0] = Convert.ToInt16(0x10);
+                    temp.Data[1] = Convert.ToInt16(0xF2);
+                    // Byte 2 holds 0x02 here, the same as Identifier, instead of a channel.
+                    temp.Data[2] = Convert.ToInt16(0x02);
+                    temp.Data[3] = Convert.ToInt16(0xFF);
+                    temp.Data[4] = Convert.ToInt16(0xFF);
+                    temp.Data[5] = Convert.ToInt16(0xFF);
+                    temp.Data[6] = Convert.ToInt16(0xFF);
+                    temp.Data[7] = Convert.ToInt16(0xFF);
+
+                  commands.Add(temp);
+                    return (commands);
+                }
+            }
+            else if (cmd[0] == "Control")
+            {
+                if (words[1] == "Reset")
+                {
+                    CommandStructure temp = new CommandStructure();
+                    temp.Data = new short[8];
+
+                    temp.Data[0] = Convert.ToInt16(0x10);
+                    temp.Data[1] = Convert.ToInt16(0xF1);
+                    temp.Data[2] = Convert.ToInt16(0x02);
+                    temp.Data[3] = Convert.ToInt16(0xFF);
+                    temp.Data[4] = Convert.ToInt16(0xFF);
+                    temp.Data[5] = Convert.ToInt16(0xFF);
+                    temp.Data[6] = Convert.ToInt16(0xFF);
+                    temp.Data[7] = Convert.ToInt16(0xFF);
+
+
+                      commands.Add(temp);
+
+                    return (commands);
+                }
+            }
+            return null;
+            }
+            catch(Exception) {
+                return null;
+            }
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,31 @@
+using System.Text;
+using System.Threading;
+
+namespace USBServerInterface
+{
+    public class WriteClassObject
+    {
+        private Thread writeThread;
+        private MsgData _data;
+
+        public WriteClassObject(MsgData Data)
+        {
+            _data = Data;
+            writeThread = new Thread(SendMsgThread);
+            writeThread.IsBackground = false;
+        }
+
+        private void SendMsgThread()
+        {
+            ASCIIEncoding encoder = new ASCIIEncoding();
+            byte[] outdata = encoder.GetBytes(_data.Data);
+            _data.Client.stream.Write(outdata, 0, outdata.Length);
+            _data.Client.stream.Flush(); 
+        }
+
+        public void Start()
+        {
+            writeThread.Start();
+        }
+    }
+}
