@@ -357,8 +357,8 @@ namespace VallaTor
         /// Takes the split command text and may return several command structures for one input,
         /// because the result is a list.
         /// </summary>
-        System.Collections.Generic.List <VallaTorClient.CommandStructure> CreateCommands(string[] cmd);
-        string DecodeUSBMsg(VallaTorClient.CommandStructure cmd);
+        System.Collections.Generic.List <CommandStructure> CreateCommands(string[] cmd);
+        string DecodeUSBMsg(CommandStructure cmd);
 
         int PartNumber { get; }
         string Filename{get;}
