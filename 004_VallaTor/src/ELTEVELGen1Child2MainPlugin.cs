@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using UICommunication;
-using PluginInterface;
 
 namespace VallaTor
 {

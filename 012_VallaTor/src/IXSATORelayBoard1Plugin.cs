@@ -3,8 +3,6 @@ using System.Net.Sockets;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
-using PluginInterface;
-using CommonComponents;
 
 namespace VallaTor
 {

@@ -1,8 +1,5 @@
 using System;
-using PluginInterface;
-using PluginInterface.Plugins;
 using System.Collections.Generic;
-using CommonComponents;
 
 namespace VallaTor
 {

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using HAL;
-using CYROLIA.AComponents;
 
 namespace VallaTor
 {
