@@ -17,7 +17,8 @@ namespace VallaTor
         private const int BytesPerFrame = 48;
 
         /// <summary>
-        /// Reads the whole file; a missing file throws.
+        /// Sends the file the module names, whatever the command text (cmd) says; the whole file
+        /// is read first, and a missing file throws.
         /// </summary>
         public List<CommandStructure> ProcessMsg(string[] cmd, short category, short protocolID, short destAddr, string filename)
         {
