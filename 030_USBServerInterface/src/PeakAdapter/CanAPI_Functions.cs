@@ -112,6 +112,7 @@ namespace PeakAdapter
         /// instead of equality, except for the handle codes below.
         /// </summary>
         public const uint CAN_ERR_OK = 0;
+        public const uint nERRCODE_NOERROR = CAN_ERR_OK;
         public const uint CAN_ERR_XMTFULL = 1;
         public const uint CAN_ERR_OVERRUN = 2;
         public const uint CAN_ERR_BUSLIGHT = 4;

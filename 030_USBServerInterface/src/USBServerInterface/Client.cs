@@ -1,5 +1,5 @@
 using Microsoft.Win32.SafeHandles;
-using System.IO;
+using System.IO.Pipes;
 
 namespace USBServerInterface
 {
@@ -7,8 +7,8 @@ namespace USBServerInterface
     {
         public string Handle = "";
         public string ClientHandle = "";
-        public SafeFileHandle handle;
-        public FileStream stream;
+        public SafePipeHandle handle;
+        public NamedPipeServerStream stream;
         public ReadClassObject Reader;
     }
 }

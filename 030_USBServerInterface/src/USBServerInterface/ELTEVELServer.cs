@@ -10,7 +10,6 @@ using System.Diagnostics;
 using VallaTor;
 using VallaTor.Types;
 using USB64Talk;
-using PeakAdapterUSBTalk;
 using USB64Wave;
 
 namespace USBServerInterface
@@ -334,7 +333,7 @@ namespace USBServerInterface
             // A missing key makes AppSettings return null and ToString throw. ProtocolID and
             // DestAddr must parse as Int16.
             string pipename = System.Configuration.ConfigurationSettings.AppSettings["Pipename"].ToString();
-            pipeserver.PipeName = @"\\.\pipe\" + pipename;
+            pipeserver.PipeName = pipename;
             protocolID = Convert.ToInt16(System.Configuration.ConfigurationSettings.AppSettings["ProtocolID"].ToString());
             destAddr = Convert.ToInt16(System.Configuration.ConfigurationSettings.AppSettings["DestAddr"].ToString());
 

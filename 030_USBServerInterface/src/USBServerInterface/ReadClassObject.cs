@@ -25,9 +25,6 @@ namespace USBServerInterface
         {
             this.client = (Client)clientObj;
 
-            // Open the stream in a fileStream to allow for asynchronus reading
-            client.stream = new FileStream(client.handle, FileAccess.ReadWrite, BUFFER_SIZE, true);
-
             byte[] buffer = new byte[BUFFER_SIZE] ;
 
             var encoder = new ASCIIEncoding();

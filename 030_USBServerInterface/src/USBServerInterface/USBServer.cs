@@ -8,6 +8,7 @@ using System.Security;
 using System.Threading;
 using System.Diagnostics;
 using System.Security.Principal;
+using System.IO.Pipes;
 
 namespace USBServerInterface
 {
@@ -351,83 +352,21 @@ namespace USBServerInterface
 
             while (enabled)
             {
-                //Security stuff
-                SidIdentifierAuthority id = new SidIdentifierAuthority();
-                id.Value = new byte[] { 0, 0, 0, 0, 0, 1 };
-
-                bool s;
-
-                IntPtr pEveryoneSID = IntPtr.Zero;
-                s = AllocateAndInitializeSid(ref id,
-                    SECURITY_WORLD_SID_AUTHORITY,
-                    SECURITY_WORLD_RID,
-                    0, 0, 0, 0, 0, 0, 0,
-                    out pEveryoneSID);
-
-                // Set up the data structures. Everyone may read and write the pipe;
-                // the account running the server keeps full control.
-                EXPLICIT_ACCESS ea = new EXPLICIT_ACCESS();
-                ea.grfAccessPermissions = (FILE_GENERIC_READ | FILE_GENERIC_WRITE) & ~FILE_CREATE_PIPE_INSTANCE;
-                ea.grfAccessMode = SET_ACCESS;
-                ea.grfInheritance = 0;
-                ea.Trustee.TrusteeForm = (int)TRUSTEE_FORM.TRUSTEE_IS_SID;
-                ea.Trustee.TrusteeType = (int)TRUSTEE_TYPE.TRUSTEE_IS_WELL_KNOWN_GROUP;
-                ea.Trustee.ptstrName = pEveryoneSID;
-
-                IntPtr everyoneAcl = IntPtr.Zero;
-                SetEntriesInAcl(1, ref ea, IntPtr.Zero, out everyoneAcl);
-
-                SecurityIdentifier ownerSid = WindowsIdentity.GetCurrent().User;
-                byte[] ownerSidBytes = new byte[ownerSid.BinaryLength];
-                ownerSid.GetBinaryForm(ownerSidBytes, 0);
-                IntPtr pOwnerSid = Marshal.AllocHGlobal(ownerSidBytes.Length);
-                Marshal.Copy(ownerSidBytes, 0, pOwnerSid, ownerSidBytes.Length);
-
-                EXPLICIT_ACCESS oa = new EXPLICIT_ACCESS();
-                oa.grfAccessPermissions = STANDARD_RIGHTS_ALL | SPECIFIC_RIGHTS_ALL;
-                oa.grfAccessMode = SET_ACCESS;
-                oa.grfInheritance = 0;
-                oa.Trustee.TrusteeForm = (int)TRUSTEE_FORM.TRUSTEE_IS_SID;
-                oa.Trustee.TrusteeType = (int)TRUSTEE_TYPE.TRUSTEE_IS_USER;
-                oa.Trustee.ptstrName = pOwnerSid;
-
-                IntPtr acl = IntPtr.Zero;
-                SetEntriesInAcl(1, ref oa, everyoneAcl, out acl);
-
-                sd = new SECURITY_DESCRIPTOR();
-                pSd = Marshal.AllocHGlobal(Marshal.SizeOf(sd));
-                Marshal.StructureToPtr(sd, pSd, true);
-
-                InitializeSecurityDescriptor(pSd, SECURITY_DESCRIPTOR_REVISION);
-                SetSecurityDescriptorDacl(pSd, true, acl, true);
-                bool ds = IsValidSecurityDescriptor(pSd);
-
-                sa = new SECURITY_ATTRIBUTES();
-                sa.lpSecurityDescriptor = pSd;
-                sa.bInheritHandle = false;
-                sa.Length = Marshal.SizeOf(sa);
-
-                // Create a pipe to send data 
-                SafeFileHandle pipeHandle = CreateNamedPipe(PipeName,
-                       DUPLEX | FILE_FLAG_OVERLAPPED,
-                       0,  // byte-type pipe 
-                       255,  // unlimited instances 
+                // Create a pipe to send data. The pipe keeps the Framework's default security:
+                // the Everyone read/write access set through advapi32 has no counterpart under Mono.
+                NamedPipeServerStream pipe = new NamedPipeServerStream(PipeName, PipeDirection.InOut,
+                       NamedPipeServerStream.MaxAllowedServerInstances,  // unlimited instances 
+                       PipeTransmissionMode.Byte,  // byte-type pipe 
+                       PipeOptions.Asynchronous,
                        BUFFER_SIZE,   // buffer size 
-                       BUFFER_SIZE,   // buffer size 
-                       0,   // time-out interval 
-                       ref sa);// security attributes 
-
-                //Check For Errors
-                if (pipeHandle.IsInvalid)
-                    return;
+                       BUFFER_SIZE);  // buffer size 
 
                 //Wait for a Client to connect
                 try
                 {
-                    // Wait for the client to connect; if it succeeds, 
-                    // the function returns a nonzero value. If the function
-                    // returns zero, GetLastError returns ERROR_PIPE_CONNECTED. 
-                    OpenClient = ConnectNamedPipe(pipeHandle, IntPtr.Zero);
+                    // Wait for the client to connect
+                    pipe.WaitForConnection();
+                    OpenClient = Convert.ToInt32(pipe.IsConnected);
                 }
                 catch (Exception ex)
                 {
@@ -446,8 +385,9 @@ namespace USBServerInterface
                 try
                 {
                     Client client = new Client();
-                    client.Handle = Convert.ToString(pipeHandle.DangerousGetHandle());
-                    client.handle = pipeHandle;
+                    client.handle = pipe.SafePipeHandle;
+                    client.Handle = Convert.ToString(client.handle.DangerousGetHandle());
+                    client.stream = pipe;
                     ReadClassObject rd = new ReadClassObject();
                     rd.MessageReceived += new ReadClassObject.MessageReceivedHandler(rd_MessageReceived);
                     rd.Clients = Clients;

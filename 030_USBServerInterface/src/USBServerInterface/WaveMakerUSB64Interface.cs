@@ -1,5 +1,4 @@
 using USB64Talk;
-using PluginInterface;
 using System;
 using System.Windows.Forms;
 using USB64Wave;
