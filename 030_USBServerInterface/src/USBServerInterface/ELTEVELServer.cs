@@ -1056,12 +1056,13 @@ namespace USBServerInterface
             lock (_packetListToTransmitData)
             {
                 finished = false;
-                if (_packetListToTransmitData.Count != 0)
+                if (_packetListToTransmitData.Count != 0 || _packetListData.Count == 0)
                 {
 
 
                     // After the last ACK nothing is Sent or Queued, so the list is cleared here
-                    // and _xmitDataPacketInProcess goes back to false.
+                    // and _xmitDataPacketInProcess goes back to false. Nothing queued at all
+                    // counts as done too, so a QueEmpty request is answered.
                     foreach (CommandStructure dtBase in _packetListToTransmitData)
                     {
                         if (dtBase.Status == DataPacketStatus.Sent || dtBase.Status == DataPacketStatus.Queued)
