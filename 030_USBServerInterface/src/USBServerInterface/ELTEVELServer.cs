@@ -10,7 +10,6 @@ using System.Diagnostics;
 using VallaTor;
 using VallaTor.Types;
 using USB64Talk;
-using PeakAdapterUSBTalk;
 using USB64Wave;
 
 namespace USBServerInterface
@@ -334,7 +333,7 @@ namespace USBServerInterface
             // A missing key makes AppSettings return null and ToString throw. ProtocolID and
             // DestAddr must parse as Int16.
             string pipename = System.Configuration.ConfigurationSettings.AppSettings["Pipename"].ToString();
-            pipeserver.PipeName = @"\\.\pipe\" + pipename;
+            pipeserver.PipeName = pipename;
             protocolID = Convert.ToInt16(System.Configuration.ConfigurationSettings.AppSettings["ProtocolID"].ToString());
             destAddr = Convert.ToInt16(System.Configuration.ConfigurationSettings.AppSettings["DestAddr"].ToString());
 
@@ -1057,12 +1056,13 @@ namespace USBServerInterface
             lock (_packetListToTransmitData)
             {
                 finished = false;
-                if (_packetListToTransmitData.Count != 0)
+                if (_packetListToTransmitData.Count != 0 || _packetListData.Count == 0)
                 {
 
 
                     // After the last ACK nothing is Sent or Queued, so the list is cleared here
-                    // and _xmitDataPacketInProcess goes back to false.
+                    // and _xmitDataPacketInProcess goes back to false. Nothing queued at all
+                    // counts as done too, so a QueEmpty request is answered.
                     foreach (CommandStructure dtBase in _packetListToTransmitData)
                     {
                         if (dtBase.Status == DataPacketStatus.Sent || dtBase.Status == DataPacketStatus.Queued)
