@@ -514,6 +514,8 @@ namespace VallaTor
         RequestUpdate = 6,
         ResetUpdate = 7,
         RequestRec = 8,
-        DefaultUpdate = 9
+        DefaultUpdate = 9,
+        // The names 002 (ControlUpdateType) gives a value set here and a name set.
+        LocalValue = ValueUpdated, ECMValue = ConfigUpdated
     }
 }

@@ -1,12 +1,43 @@
+using System;
+using System.ComponentModel;
+using System.Drawing;
 using System.Windows.Forms;
 
 namespace VallaTor
 {
     /// <summary>
-    /// The common base of the controls placed on a layout.
+    /// The common base of the controls placed on a layout. It holds every IControlSettings member
+    /// that the containers do not declare, the right-click ControlPopup and the selection handles
+    /// (MyHighlightControl) that move and resize it; the shown part (BaseComponent) sits inside
+    /// the handles. Its properties show in the toolbox but for NamesToRemove.
     /// </summary>
-    public class MyUserControl : UserControl
+    public class MyUserControl : UserControl, IControlSettings, IControlPopup, IPluginContainerObject, ICustomTypeDescriptor
     {
+        private readonly MyHighlightControl highlight = new MyHighlightControl();
+        private readonly ControlPopup popup;
+        private Control component;
+        private Point movePoint;
+        private Rectangle startBounds;
+        private Point startPoint;
+
+        public event MouseEventHandler OnFocus;
+        public event ControlPopupEvent PopupEvent;
+        public event EventHandler DisposeRequest;
+        public event MouseEventHandler ButtonPressed;
+        public event MouseEventHandler ButtonReleased;
+        public event PropertyValueChangedEventHandler PropertyChanged;
+
+        public MyUserControl()
+        {
+            highlight.ChangeHighlightStyle(HighlightStyle.None);
+            highlight.MyHighlightControlMouseDown += Highlight_MouseDown;
+            highlight.AllResizeEvent += Highlight_Resize;
+            Controls.Add(highlight);
+            popup = new ControlPopup(this);
+            popup.OnPopupEvent += (s, e) => PopupEvent?.Invoke(s, e, this);
+            HookMouse(this);
+        }
+
         /// <summary>
         /// True once the control is being disposed.
         /// </summary>
@@ -14,8 +45,291 @@ namespace VallaTor
 
         protected override void Dispose(bool disposing)
         {
-            MyDisposing = true;
+            if (!MyDisposing)
+            {
+                MyDisposing = true;
+                DisposeRequest?.Invoke(this, EventArgs.Empty);
+            }
             base.Dispose(disposing);
         }
+
+        /// <summary>
+        /// The property names the toolbox leaves out.
+        /// </summary>
+        public string[] NamesToRemove { get; set; } = new string[0];
+
+        /// <summary>
+        /// The shown part of the control, placed inside the selection handles.
+        /// </summary>
+        public object BaseComponent
+        {
+            get { return component; }
+            protected set
+            {
+                component = (Control)value;
+                component.Dock = DockStyle.Fill;
+                highlight.Controls.Add(component);
+                HookMouse(component);
+            }
+        }
+
+        public void ChangeHighlightStyle(HighlightStyle style)
+        {
+            highlight.ChangeHighlightStyle(style);
+        }
+
+        /// <summary>
+        /// Raises PropertyChanged for a setting of this control changed in the toolbox.
+        /// </summary>
+        public void RaisePropertyChanged(object s, PropertyValueChangedEventArgs e)
+        {
+            PropertyChanged?.Invoke(this, e);
+        }
+
+        #region Mouse: focus, press, release, move and resize
+
+        private void HookMouse(Control c)
+        {
+            c.MouseDown += Component_MouseDown;
+            c.MouseMove += Component_MouseMove;
+            c.MouseUp += Component_MouseUp;
+            c.ContextMenuStrip = popup;
+            if (c != this)
+                c.KeyUp += (s, e) => OnKeyUp(e);
+            foreach (Control child in c.Controls)
+                if (child != highlight)
+                    HookMouse(child);
+        }
+
+        private void Component_MouseDown(object sender, MouseEventArgs e)
+        {
+            Focus();
+            movePoint = PointToClient(((Control)sender).PointToScreen(e.Location));
+            OnFocus?.Invoke(this, e);
+            ButtonPressed?.Invoke(this, e);
+        }
+
+        private void Component_MouseMove(object sender, MouseEventArgs e)
+        {
+            if (e.Button != MouseButtons.Left || !AllowComponentMove || Parent == null) return;
+            Point p = Parent.PointToClient(((Control)sender).PointToScreen(e.Location));
+            Location = Snap(new Rectangle(p.X - movePoint.X, p.Y - movePoint.Y, Width, Height)).Location;
+        }
+
+        private void Component_MouseUp(object sender, MouseEventArgs e)
+        {
+            ButtonReleased?.Invoke(this, e);
+        }
+
+        private void Highlight_MouseDown(object sender, MouseEventArgs e)
+        {
+            startBounds = Bounds;
+            startPoint = highlight.PointToScreen(e.Location);
+        }
+
+        /// <summary>
+        /// A handle on the left or top (ResizeType.Location) moves that edge, and so the control;
+        /// the others move the right or bottom edge.
+        /// </summary>
+        private void Highlight_Resize(object sender, MouseEventArgs e)
+        {
+            if (!AllowComponentResize) return;
+            Control handle = (Control)sender;
+            Point p = highlight.PointToScreen(e.Location);
+            int dx = p.X - startPoint.X, dy = p.Y - startPoint.Y;
+            bool location = highlight.ResizeRequestType == ResizeType.Location;
+            bool left = location && handle.Left < highlight.Width / 2, top = location && handle.Top < highlight.Height / 2;
+            if ((left || top) && !AllowComponentMove) return;
+            Rectangle r = startBounds;
+            if (left) { r.X += dx; r.Width -= dx; } else r.Width += dx;
+            if (top) { r.Y += dy; r.Height -= dy; } else r.Height += dy;
+            r = Snap(r);
+            if (r.Width > 14 && r.Height > 14) Bounds = r;
+        }
+
+        /// <summary>
+        /// Puts the corners of r on the grid when SnapToGrid is set.
+        /// </summary>
+        private static Rectangle Snap(Rectangle r)
+        {
+            if (!userResources.SnapToGrid) return r;
+            int gx = userResources.GridXSpacing, gy = userResources.GridYSpacing;
+            int x = (int)Math.Round((double)r.X / gx) * gx, y = (int)Math.Round((double)r.Y / gy) * gy;
+            return Rectangle.FromLTRB(x, y, (int)Math.Round((double)r.Right / gx) * gx, (int)Math.Round((double)r.Bottom / gy) * gy);
+        }
+
+        #endregion
+
+        #region IControlPopup
+
+        /// <summary>
+        /// Takes the control off its layout and disposes it.
+        /// </summary>
+        public void DisposeComponent()
+        {
+            Parent?.Controls.Remove(this);
+            Dispose();
+        }
+
+        public bool AllowResizeUpdate
+        {
+            get { return AllowComponentResize; }
+            set { AllowComponentResize = value; }
+        }
+
+        public bool AllowMoveUpdate
+        {
+            get { return AllowComponentMove; }
+            set { AllowComponentMove = value; }
+        }
+
+        public virtual TableLayoutPanel TableLayoutPanel
+        {
+            get { return component as TableLayoutPanel; }
+        }
+
+        #endregion
+
+        #region IControlSettings
+
+        public virtual string ControlName { get; set; }
+        public virtual double Value { get; set; }
+        public virtual double Default { get; set; }
+        public virtual int Type { get; set; }
+        public virtual string TextLine1 { get; set; }
+        public virtual string TextLine2 { get; set; }
+        public virtual double InvertedValue { get { return Value; } }
+        public virtual double HardwareRawValue { get; set; }
+        public virtual double TableValue { get; set; }
+
+        public IndicatorColor IndicatorType { get; set; }
+        public byte ECMSourceID { get; set; }
+        public double Min { get; set; }
+        public double Max { get; set; }
+        public virtual int Resolution { get; set; }
+        public HardwareData IONumber { get; set; } = new HardwareData();
+        public double Multiplier { get; set; } = 1;
+        public InterlockData InterlockSetup { get; set; } = new InterlockData();
+        public string TableName { get; set; } = "None";
+        public string Unit { get; set; }
+        public Point fPoint { get { return Location; } }
+        public string SwitchClosedText { get; set; }
+        public string SwitchOpenText { get; set; }
+        public bool AllowComponentResize { get; set; } = true;
+        public bool AllowComponentMove { get; set; } = true;
+        public bool CanIndex { get; set; }
+        public string Optional1 { get; set; }
+        public string Optional2 { get; set; }
+        public string Pipename { get; set; }
+        public ValueType UpdateType { get; set; }
+        public bool CurrentMaster { get; set; }
+        public bool FreezeValue { get; set; }
+        public bool OldControl { get; set; }
+
+        /// <summary>
+        /// The size, kept while AllowComponentResize is off.
+        /// </summary>
+        public Size ComponentSize
+        {
+            get { return Size; }
+            set { if (AllowComponentResize) Size = value; }
+        }
+
+        public Color BackgroundColor
+        {
+            get { return BackColor; }
+            set { BackColor = value; }
+        }
+
+        public Image BackgroundPicture
+        {
+            get { return BackgroundImage; }
+            set { BackgroundImage = value; }
+        }
+
+        [TypeConverter(typeof(FilteredFontConverter))]
+        public Font LabelFont { get; set; } = DefaultFont;
+        [TypeConverter(typeof(FilteredFontConverter))]
+        public Font GaugeFont { get; set; } = DefaultFont;
+        [TypeConverter(typeof(FilteredFontConverter))]
+        public Font SwitchFont { get; set; } = DefaultFont;
+        [TypeConverter(typeof(FilteredFontConverter))]
+        public virtual Font TextFont { get; set; } = DefaultFont;
+        public virtual Color TextForeColor { get; set; } = DefaultForeColor;
+        public Color SwitchForeColor { get; set; } = DefaultForeColor;
+        public virtual string TextLine { get; set; }
+        public virtual Infragistics.Win.HAlign TextAlign { get; set; }
+        public SwitchState SwitchDefault { get; set; }
+        public SwitchState SwitchValue { get; set; }
+        public string ButtonText { get; set; }
+        public string SwitchName { get; set; }
+        public SwitchTechnology SwitchType { get; set; }
+        public string ComponentName { get; set; }
+        public virtual string EngUnitsName { get; set; }
+        public virtual string HardwareOutputName { get; set; }
+        public virtual string InputName { get; set; }
+        public virtual double EngUnitsValue { get; set; }
+        public virtual double HardwareOutputValue { get; set; }
+        public virtual double InputValue { get; set; }
+        public double PercentLoadValue { get; set; }
+        public double GainValue { get; set; }
+        public string GaugeName { get; set; }
+        public string GaugeUnits { get; set; }
+        public double DitherBaseValue { get; set; }
+        public bool DitherEnable { get; set; }
+        public int DitherRange { get; set; }
+        public DitherType DitherType { get; set; }
+        public int DitherUpdateTime { get; set; }
+
+        /// <summary>
+        /// Copies from source the settings every control has, for each flag set; the controls add
+        /// their own.
+        /// </summary>
+        public virtual void ApplyProperties(SetProperties properties, object source, object target)
+        {
+            IControlSettings s = (IControlSettings)source;
+            if (properties.AllowMove) AllowComponentMove = s.AllowComponentMove;
+            if (properties.AllowResize) AllowComponentResize = s.AllowComponentResize;
+            if (properties.BackgroundColor) BackgroundColor = s.BackgroundColor;
+            if (properties.BackgroundImage) BackgroundPicture = s.BackgroundPicture;
+            if (properties.BackgroundImageLayout) BackgroundImageLayout = s.BackgroundImageLayout;
+            if (properties.BorderStyle) BorderStyle = s.BorderStyle;
+            if (properties.Size) ComponentSize = s.ComponentSize;
+            if (properties.Interlock) InterlockSetup = s.InterlockSetup;
+            if (properties.Hardware) IONumber = s.IONumber;
+            if (properties.InterpolationTable) TableName = s.TableName;
+            if (properties.Server) Pipename = s.Pipename;
+            if (properties.DefaultValue) Default = s.Default;
+        }
+
+        #endregion
+
+        #region ICustomTypeDescriptor: the toolbox shows all properties but NamesToRemove
+
+        PropertyDescriptorCollection ICustomTypeDescriptor.GetProperties(Attribute[] attributes)
+        {
+            PropertyDescriptorCollection all = TypeDescriptor.GetProperties(this, attributes, true), shown = new PropertyDescriptorCollection(null);
+            foreach (PropertyDescriptor p in all)
+                if (Array.IndexOf(NamesToRemove, p.Name) < 0) shown.Add(p);
+            return shown;
+        }
+
+        PropertyDescriptorCollection ICustomTypeDescriptor.GetProperties()
+        {
+            return ((ICustomTypeDescriptor)this).GetProperties(null);
+        }
+
+        AttributeCollection ICustomTypeDescriptor.GetAttributes() { return TypeDescriptor.GetAttributes(this, true); }
+        string ICustomTypeDescriptor.GetClassName() { return TypeDescriptor.GetClassName(this, true); }
+        string ICustomTypeDescriptor.GetComponentName() { return TypeDescriptor.GetComponentName(this, true); }
+        TypeConverter ICustomTypeDescriptor.GetConverter() { return TypeDescriptor.GetConverter(this, true); }
+        EventDescriptor ICustomTypeDescriptor.GetDefaultEvent() { return TypeDescriptor.GetDefaultEvent(this, true); }
+        PropertyDescriptor ICustomTypeDescriptor.GetDefaultProperty() { return TypeDescriptor.GetDefaultProperty(this, true); }
+        object ICustomTypeDescriptor.GetEditor(Type editorBaseType) { return TypeDescriptor.GetEditor(this, editorBaseType, true); }
+        EventDescriptorCollection ICustomTypeDescriptor.GetEvents(Attribute[] attributes) { return TypeDescriptor.GetEvents(this, attributes, true); }
+        EventDescriptorCollection ICustomTypeDescriptor.GetEvents() { return TypeDescriptor.GetEvents(this, true); }
+        object ICustomTypeDescriptor.GetPropertyOwner(PropertyDescriptor pd) { return this; }
+
+        #endregion
     }
 }

@@ -4,6 +4,7 @@ using System.Runtime.Serialization;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Security.Permissions;
+using ControlUpdateType = VallaTor.ValueType;
 
 namespace VallaTor
 {
