@@ -11,7 +11,10 @@ namespace VallaTor
 	{
 		public override PropertyDescriptorCollection GetProperties(ITypeDescriptorContext context, object value, Attribute[] attributes)
 		{
-			PropertyDescriptorCollection props = base.GetProperties(context, value, attributes);
+			// Copied, since the collection FontConverter returns may be read-only (it is under Mono).
+			PropertyDescriptor[] all = new PropertyDescriptor[base.GetProperties(context, value, attributes).Count];
+			base.GetProperties(context, value, attributes).CopyTo(all, 0);
+			PropertyDescriptorCollection props = new PropertyDescriptorCollection(all);
 
 			// Remove these properties
 			PropertyDescriptor prop = props.Find("GdiCharSet", true);

@@ -61,6 +61,8 @@ namespace VallaTor
             {
                 case "Copy":
                     userResources.pasteObject = ObjectCopier.Clone<object>(control);
+                    // ControlPopup enables Paste Special once the clipboard holds this format.
+                    Clipboard.SetData("Serializable", userResources.pasteObject);
                     break;
                 case "Paste Special":
                     SetProperties properties = AskSetProperties();
