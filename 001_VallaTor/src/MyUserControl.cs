@@ -16,7 +16,7 @@ namespace VallaTor
         private readonly MyHighlightControl highlight = new MyHighlightControl();
         private readonly ControlPopup popup;
         private Control component;
-        private Point movePoint;
+        private Point moveLocation, movePoint;
         private Rectangle startBounds;
         private Point startPoint;
 
@@ -104,16 +104,17 @@ namespace VallaTor
         private void Component_MouseDown(object sender, MouseEventArgs e)
         {
             Focus();
-            movePoint = PointToClient(((Control)sender).PointToScreen(e.Location));
+            moveLocation = Location;
+            movePoint = ((Control)sender).PointToScreen(e.Location);
             OnFocus?.Invoke(this, e);
             ButtonPressed?.Invoke(this, e);
         }
 
         private void Component_MouseMove(object sender, MouseEventArgs e)
         {
-            if (e.Button != MouseButtons.Left || !AllowComponentMove || Parent == null) return;
-            Point p = Parent.PointToClient(((Control)sender).PointToScreen(e.Location));
-            Location = Snap(new Rectangle(p.X - movePoint.X, p.Y - movePoint.Y, Width, Height)).Location;
+            if (e.Button != MouseButtons.Left || !AllowComponentMove) return;
+            Point p = ((Control)sender).PointToScreen(e.Location);
+            Location = Snap(new Rectangle(moveLocation.X + p.X - movePoint.X, moveLocation.Y + p.Y - movePoint.Y, Width, Height)).Location;
         }
 
         private void Component_MouseUp(object sender, MouseEventArgs e)
