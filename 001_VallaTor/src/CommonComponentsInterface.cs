@@ -485,7 +485,8 @@ namespace VallaTor
     public enum SwitchState
     {
         Open = 0,
-        Closed = 1
+        Closed = 1,
+        Off = Open, On = Closed // the names 028 gives them
     }
 
     public enum SwitchTechnology
@@ -516,6 +517,8 @@ namespace VallaTor
         RequestRec = 8,
         DefaultUpdate = 9,
         // The names 002 (ControlUpdateType) gives a value set here and a name set.
-        LocalValue = ValueUpdated, ECMValue = ConfigUpdated
+        LocalValue = ValueUpdated, ECMValue = ConfigUpdated,
+        // and 028 (Gfunctions.ValueType).
+        Value = ValueUpdated, Name = ConfigUpdated
     }
 }

@@ -323,8 +323,9 @@ namespace VallaTor
             {
                 IControlSettings RefObject;
                 RefObject = (IControlSettings)sender;
-                // On release the button always shows the open text.
-                RefObject.ButtonText = RefObject.SwitchOpenText;
+                // On release the button shows the text of the value, as on a press: a toggled
+                // switch stays closed, a momentary one has opened.
+                RefObject.ButtonText = Convert.ToBoolean(RefObject.Value) ? RefObject.SwitchClosedText : RefObject.SwitchOpenText;
             }
         }
 

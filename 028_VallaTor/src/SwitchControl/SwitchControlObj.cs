@@ -1,0 +1,90 @@
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
+using VallaTor;
+
+namespace SwitchControl
+{
+    /// <summary>
+    /// The switch: SwitchName ("line1,line2") as two text lines in LabelFont and ForeColor over a
+    /// button showing ButtonText in SwitchFont and SwitchForeColor. A press of the button flips a
+    /// Toggle switch's SwitchValue; a Momentary one is closed while pressed. A value changed so is
+    /// flagged in UpdateType. Press and release reach the plug-in as ButtonPressed and
+    /// ButtonReleased (MyUserControl).
+    /// </summary>
+    public class SwitchControlObj : MyUserControl
+    {
+        private readonly TableLayoutPanel table = new TableLayoutPanel { ColumnCount = 1, RowCount = 3 };
+        private readonly Label line1 = new Label { Dock = DockStyle.Fill, TextAlign = ContentAlignment.BottomCenter };
+        private readonly Label line2 = new Label { Dock = DockStyle.Fill, TextAlign = ContentAlignment.TopCenter };
+        private readonly Button button = new Button { Dock = DockStyle.Fill, ForeColor = DefaultForeColor };
+        private string switchName = ",";
+        private SwitchState switchValue;
+
+        public SwitchControlObj()
+        {
+            Size = new Size(100, 90);
+            BorderStyle = BorderStyle.FixedSingle;
+            table.RowStyles.Add(new RowStyle(SizeType.Percent, 25F));
+            table.RowStyles.Add(new RowStyle(SizeType.Percent, 25F));
+            table.RowStyles.Add(new RowStyle(SizeType.Percent, 50F));
+            table.Controls.Add(line1, 0, 0);
+            table.Controls.Add(line2, 0, 1);
+            table.Controls.Add(button, 0, 2);
+            // Hooked before BaseComponent hooks the button, so ButtonPressed and ButtonReleased
+            // are raised with the value already changed.
+            button.MouseDown += (s, e) => { if (e.Button == MouseButtons.Left) Press(true); };
+            button.MouseUp += (s, e) => { if (e.Button == MouseButtons.Left) Press(false); };
+            BaseComponent = table;
+            // Open and closed texts edited in the toolbox show at once.
+            PropertyChanged += (s, e) => ShowValue();
+        }
+
+        private void Press(bool down)
+        {
+            SwitchState old = switchValue;
+            if (SwitchType == SwitchTechnology.Momentary) SwitchValue = down ? SwitchState.Closed : SwitchState.Open;
+            else if (down) SwitchValue = switchValue == SwitchState.Closed ? SwitchState.Open : SwitchState.Closed;
+            if (switchValue != old) UpdateType = VallaTor.ValueType.ValueUpdated;
+        }
+
+        /// <summary>
+        /// The two text lines, split at the first comma; a name without one is the first line.
+        /// </summary>
+        public new string SwitchName
+        {
+            get { return switchName; }
+            set
+            {
+                switchName = value == null || !value.Contains(",") ? value + "," : value;
+                int index = switchName.IndexOf(",");
+                line1.Text = switchName.Substring(0, index);
+                line2.Text = switchName.Substring(index + 1);
+            }
+        }
+
+        /// <summary>
+        /// The button shows SwitchClosedText while Closed, SwitchOpenText while Open.
+        /// </summary>
+        public new SwitchState SwitchValue
+        {
+            get { return switchValue; }
+            set { switchValue = value; ShowValue(); }
+        }
+
+        private void ShowValue()
+        {
+            ButtonText = switchValue == SwitchState.Closed ? SwitchClosedText : SwitchOpenText;
+        }
+
+        public new string ButtonText { get { return button.Text; } set { button.Text = value; } }
+
+        [TypeConverter(typeof(FilteredFontConverter))]
+        public new Font SwitchFont { get { return button.Font; } set { button.Font = value; } }
+
+        public new Color SwitchForeColor { get { return button.ForeColor; } set { button.ForeColor = value; } }
+
+        [TypeConverter(typeof(FilteredFontConverter))]
+        public new Font LabelFont { get { return line1.Font; } set { line1.Font = line2.Font = value; } }
+    }
+}
