@@ -323,9 +323,8 @@ namespace VallaTor
             {
                 IControlSettings RefObject;
                 RefObject = (IControlSettings)sender;
-                // On release the button shows the text of the value, as on a press: a toggled
-                // switch stays closed, a momentary one has opened.
-                RefObject.ButtonText = Convert.ToBoolean(RefObject.Value) ? RefObject.SwitchClosedText : RefObject.SwitchOpenText;
+                // On release the button always shows the open text.
+                RefObject.ButtonText = RefObject.SwitchOpenText;
             }
         }
 

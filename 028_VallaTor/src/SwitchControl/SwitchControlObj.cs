@@ -36,6 +36,9 @@ namespace SwitchControl
             button.MouseDown += (s, e) => { if (e.Button == MouseButtons.Left) Press(true); };
             button.MouseUp += (s, e) => { if (e.Button == MouseButtons.Left) Press(false); };
             BaseComponent = table;
+            // The plug-in shows the open text on every release; hooked after BaseComponent, this
+            // shows the value again, so a toggled switch stays closed.
+            button.MouseUp += (s, e) => ShowValue();
             // Open and closed texts edited in the toolbox show at once.
             PropertyChanged += (s, e) => ShowValue();
         }
