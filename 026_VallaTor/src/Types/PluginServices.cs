@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 
 namespace VallaTor.Types
@@ -23,12 +24,14 @@ namespace VallaTor.Types
         /// <summary>
         /// Loads each assembly in the folder and keeps one AvailablePlugin for each public,
         /// non-abstract plug-in class in it; the base classes themselves are left out. An
-        /// assembly that cannot be loaded is passed over.
+        /// assembly that cannot be loaded is passed over. Files are taken in name order, as Windows
+        /// lists them, because the server hands a record to the first plug-in that decodes it
+        /// (PeakAdapterPlugin, last by name, decodes every 0x12 record).
         /// </summary>
         public void FindPlugins(string folder)
         {
             AvailablePlugins.Clear();
-            foreach (string file in Directory.GetFiles(folder, "*.dll"))
+            foreach (string file in Directory.GetFiles(folder, "*.dll").OrderBy(f => f, StringComparer.OrdinalIgnoreCase))
             {
                 Type[] types;
                 try

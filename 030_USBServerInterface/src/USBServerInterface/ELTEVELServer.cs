@@ -731,7 +731,7 @@ namespace USBServerInterface
                             }
                             if (partsplit[0] == "RemoveFilter")
                             {
-                                usb.RemoveFilter(partsplit[1].Trim(), Convert.ToUInt16(partsplit[2].Trim()));
+                                usb.RemoveFilter(partsplit[1].Trim(), Convert.ToUInt32(partsplit[2].Trim()));
                             }
                             if (partsplit[0] == "ClearFilters")
                             {
