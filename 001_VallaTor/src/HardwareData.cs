@@ -1,4 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Globalization;
+using System.Linq;
 
 namespace VallaTor
 {
@@ -21,6 +25,46 @@ namespace VallaTor
         public override string ToString()
         {
             return Type + ", " + Channel;
+        }
+    }
+
+    /// <summary>
+    /// Offers the hardware channels ("module, channel", set by the editor from the hardware
+    /// plug-ins) as the choices of an IONumber in the property toolbox.
+    /// </summary>
+    public class HardwareDataConverter : StringConverter
+    {
+        private static List<string> _list = new List<string>();
+
+        public static void SetList(List<string> list)
+        {
+            _list = list;
+        }
+
+        public override bool GetStandardValuesSupported(ITypeDescriptorContext context)
+        {
+            return true;
+        }
+
+        public override bool GetStandardValuesExclusive(ITypeDescriptorContext context)
+        {
+            return true;
+        }
+
+        public override StandardValuesCollection GetStandardValues(ITypeDescriptorContext context)
+        {
+            return new StandardValuesCollection(_list.Select(s => ConvertFrom(context, null, s)).ToList());
+        }
+
+        /// <summary>
+        /// "module, channel" to its HardwareData; neither name holds a comma.
+        /// </summary>
+        public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
+        {
+            string[] parts = ((string)value).Split(new[] { ", " }, 2, StringSplitOptions.None);
+            HardwareData data = new HardwareData();
+            data.SetChannelType(parts[1], parts[0]);
+            return data;
         }
     }
 

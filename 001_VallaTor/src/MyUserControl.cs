@@ -208,8 +208,10 @@ namespace VallaTor
         public double Min { get; set; }
         public double Max { get; set; }
         public virtual int Resolution { get; set; }
+        [TypeConverter(typeof(HardwareDataConverter))]
         public HardwareData IONumber { get; set; } = new HardwareData();
         public double Multiplier { get; set; } = 1;
+        [TypeConverter(typeof(ExpandableObjectConverter))]
         public InterlockData InterlockSetup { get; set; } = new InterlockData();
         public string TableName { get; set; } = "None";
         public string Unit { get; set; }
@@ -221,6 +223,7 @@ namespace VallaTor
         public bool CanIndex { get; set; }
         public string Optional1 { get; set; }
         public string Optional2 { get; set; }
+        [TypeConverter(typeof(ServerTypeConverter))]
         public string Pipename { get; set; }
         public ValueType UpdateType { get; set; }
         public bool CurrentMaster { get; set; }

@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
+using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows.Forms;
 using Infragistics.Win.UltraWinDock;
 
@@ -10,12 +14,26 @@ namespace VallaTor
     /// <summary>
     /// The editor's presenter: Host of every plug-in and userResources.BasePresenter. It holds
     /// the layout tile and the property toolbox, shows the focused control in the toolbox and
-    /// carries out the items of the controls' right-click menu (ControlPopup).
+    /// carries out the items of the controls' right-click menu (ControlPopup). It joins the
+    /// controls to the servers of its ServerList: a control takes the values its server sends for
+    /// its channel (IONumber) and sends the values the user gives it.
     /// </summary>
     public class EditorPresenter : IBasePresenter, IPluginHost
     {
         private readonly List<IObserver> observers = new List<IObserver>();
         private IControlSettings focused;
+        private ServerList servers;
+        private readonly Dictionary<ServerInfo, string> unfinished = new Dictionary<ServerInfo, string>();
+
+        /// <summary>
+        /// The control plug-ins, which place and load the controls.
+        /// </summary>
+        public List<Plugin> ControlPlugins { get; } = new List<Plugin>();
+
+        /// <summary>
+        /// The hardware plug-ins: the modules and channels a control can belong to.
+        /// </summary>
+        public List<IStandardHardware> Hardware { get; } = new List<IStandardHardware>();
 
         public UltraTileComponent Tile { get; } = new UltraTileComponent { Control = new UserLayoutPanel() };
         public ToolBoxControlObj ToolBox { get; } = new ToolBoxControlObj();
@@ -87,10 +105,21 @@ namespace VallaTor
         }
 
         /// <summary>
-        /// Shows the changed control afresh in the toolbox.
+        /// Sends a value the user gave the control (UpdateType ValueUpdated) to its server and
+        /// shows the changed control afresh in the toolbox.
         /// </summary>
         public void OnPropertyChange(object sender, PropertyValueChangedEventArgs e)
         {
+            IControlSettings control = (IControlSettings)sender;
+            if (control.UpdateType == ValueType.ValueUpdated)
+            {
+                control.UpdateType = ValueType.NoUpdate;
+                ServerInfo server = servers == null ? null : servers.GetServer(control.Pipename);
+                // A control on no channel ("None") sends nothing.
+                if (server != null && control.IONumber.Type != "None")
+                    server.SendMsg("Data:" + control.IONumber.Type + "," + control.IONumber.Channel + ","
+                        + (control.Value / control.Multiplier).ToString(CultureInfo.InvariantCulture));
+            }
             ToolBox.TargetObject = sender;
         }
 
@@ -124,6 +153,179 @@ namespace VallaTor
             }
             return properties;
         }
+
+        #region Servers
+
+        /// <summary>
+        /// Offers the hardware plug-ins' channels to IONumber and connects the servers of a new
+        /// ServerList (InitList).
+        /// </summary>
+        public void ConnectServers()
+        {
+            List<string> channels = new List<string>();
+            foreach (IStandardHardware h in Hardware)
+            {
+                IEnumerable<string> names = h.ChannelAssignmentNames != null && h.ChannelAssignmentNames.Count > 0
+                    ? h.ChannelAssignmentNames : Enumerable.Range(1, h.MaxChannels).Select(n => h.ChannelName + n);
+                channels.AddRange(names.Select(name => h.ModuleName + ", " + name));
+            }
+            HardwareDataConverter.SetList(channels);
+
+            ServerList list = new ServerList();
+            ((IBasePresenter)this).ServerList = list;
+            list.InitList();
+        }
+
+        /// <summary>
+        /// What a server sent, on the pipe's thread: its '|'-ended messages are routed on the UI
+        /// thread; a piece without its end waits for the rest.
+        /// </summary>
+        public void ServerMessageReceived(string message, ServerInfo server)
+        {
+            string[] messages;
+            lock (unfinished)
+            {
+                string rest;
+                unfinished.TryGetValue(server, out rest);
+                messages = (rest + message).Split('|');
+                unfinished[server] = messages[messages.Length - 1];
+            }
+            Action route = () =>
+            {
+                for (int i = 0; i < messages.Length - 1; i++)
+                    Route(messages[i], server);
+            };
+            if (Tile.InvokeRequired)
+                Tile.BeginInvoke(route);
+            else
+                route();
+        }
+
+        /// <summary>
+        /// "Data:module,channel,value" goes to the controls of that server and channel,
+        /// "DataMux:plugin,..." through that plug-in's ConvertDataMuxData to the same, and
+        /// "Version:unit,part,serial,firmware" into the server's components.
+        /// </summary>
+        private void Route(string message, ServerInfo server)
+        {
+            int colon = message.IndexOf(':');
+            string kind = colon < 0 ? message : message.Substring(0, colon), text = message.Substring(colon + 1);
+            string[] fields = text.Split(',');
+            if (kind == "Data")
+                SetValue(server.Name, fields);
+            else if (kind == "DataMux")
+            {
+                IStandardHardware module = Hardware.Find(h => ((IPlugin)h).Name == fields[0]);
+                if (module != null)
+                    foreach (string data in module.ConvertDataMuxData(text).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+                        SetValue(server.Name, data.Split(','));
+            }
+            else if (kind == "Version" && fields.Length >= 4)
+                servers.AddServerComponent(server.Name, fields[0], fields[1], fields[2], fields[3]);
+        }
+
+        /// <summary>
+        /// The value is the hardware's (HardwareRawValue); the control's Value is it times the
+        /// Multiplier. It comes from the server, so it is no update of the user's.
+        /// </summary>
+        private void SetValue(string server, string[] data)
+        {
+            double value;
+            if (data.Length < 3 || !double.TryParse(data[2], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                return;
+            foreach (IControlSettings control in Tile.Control.Controls.OfType<IControlSettings>())
+            {
+                if (control.Pipename != server || control.IONumber.Type != data[0] || control.IONumber.Channel != data[1])
+                    continue;
+                control.HardwareRawValue = value;
+                control.Value = value * control.Multiplier;
+                control.UpdateType = ValueType.NoUpdate;
+            }
+        }
+
+        /// <summary>
+        /// Asks the servers for their components and shows them (GetAllServerAndComponents) in a
+        /// window, brought up to date while it is open.
+        /// </summary>
+        public Form ShowInventory()
+        {
+            servers.RequestAllInventory();
+            Form form = new Form { Text = "Inventory", ClientSize = new Size(560, 240) };
+            ListBox list = new ListBox { Dock = DockStyle.Fill };
+            form.Controls.Add(list);
+            Action fill = () =>
+            {
+                List<string> items = servers.GetAllServerAndComponents();
+                if (!items.SequenceEqual(list.Items.Cast<string>()))
+                {
+                    list.Items.Clear();
+                    list.Items.AddRange(items.ToArray());
+                }
+            };
+            fill();
+            Timer timer = new Timer { Interval = 500, Enabled = true };
+            timer.Tick += (s, e) => fill();
+            form.Disposed += (s, e) => timer.Dispose();
+            form.Show();
+            return form;
+        }
+
+        #endregion
+
+        #region Layouts and interlocks
+
+        /// <summary>
+        /// Writes each control of the tile with the name of its plug-in.
+        /// </summary>
+        public void SaveLayout(string filename)
+        {
+            List<KeyValuePair<string, object>> layout = new List<KeyValuePair<string, object>>();
+            foreach (Control control in Tile.Control.Controls)
+                layout.Add(new KeyValuePair<string, object>(ControlPlugins.Find(p => p.ObjectType == control.GetType()).Name, control));
+            using (FileStream stream = File.Create(filename))
+                new BinaryFormatter().Serialize(stream, layout);
+        }
+
+        /// <summary>
+        /// Puts the saved controls on the tile in place of its own: each plug-in adds a new control
+        /// and copies the saved one over it. A control whose plug-in is missing is left out.
+        /// </summary>
+        public void LoadLayout(string filename)
+        {
+            List<KeyValuePair<string, object>> layout;
+            using (FileStream stream = File.OpenRead(filename))
+                layout = (List<KeyValuePair<string, object>>)new BinaryFormatter().Deserialize(stream);
+            foreach (MyUserControl control in Tile.Control.Controls.OfType<MyUserControl>().ToList())
+            {
+                observers.Remove(control as IObserver);
+                control.DisposeComponent();
+            }
+            foreach (KeyValuePair<string, object> saved in layout)
+            {
+                Plugin plugin = ControlPlugins.Find(p => p.Name == saved.Key);
+                if (plugin == null) continue;
+                plugin.AddNewObject(Tile);
+                plugin.CopyOverObject(saved.Value);
+            }
+        }
+
+        /// <summary>
+        /// The controls whose InterlockSetup names the focused control's channel.
+        /// </summary>
+        public frmInterlockDependent ShowInterlockDependents()
+        {
+            frmInterlockDependent form = new frmInterlockDependent();
+            List<HardwareDataInterlocks> listing = new List<HardwareDataInterlocks>();
+            if (focused != null && focused.IONumber.Type != "None")
+                foreach (IControlSettings control in Tile.Control.Controls.OfType<IControlSettings>())
+                    if (control.InterlockSetup.Type == focused.IONumber.Type && control.InterlockSetup.Channel == focused.IONumber.Channel)
+                        listing.Add(new HardwareDataInterlocks { Name = control.ControlName, HwData = control.IONumber });
+            form.Listing = listing;
+            form.Show();
+            return form;
+        }
+
+        #endregion
 
         #region IBasePresenter
 
@@ -170,7 +372,25 @@ namespace VallaTor
         object IBasePresenter.AllChannels { get { throw No; } set { throw No; } }
         void IBasePresenter.UpdateTableListing() { throw No; }
         List<string> IBasePresenter.GetPluginListing() { throw No; }
-        object IBasePresenter.ServerList { get { throw No; } set { throw No; } }
+        /// <summary>
+        /// The servers the controls talk to; a new list replaces (and disconnects) the old one and
+        /// is given the hardware plug-ins' modules (Plugins), which its inventory asks for.
+        /// </summary>
+        object IBasePresenter.ServerList
+        {
+            get { return servers; }
+            set
+            {
+                if (servers != null)
+                {
+                    servers.MessageReceived -= ServerMessageReceived;
+                    servers.DisconnectAllServers();
+                }
+                servers = (ServerList)value;
+                servers.Plugins = Hardware.Select(h => h.ModuleName).ToList();
+                servers.MessageReceived += ServerMessageReceived;
+            }
+        }
         void IBasePresenter.FixServerListAfterLoad() { throw No; }
         void IBasePresenter.LoadConfigFromStart(string filename) { throw No; }
         ConfigLoadOptions IBasePresenter.LoadOption { get { throw No; } set { throw No; } }
@@ -221,7 +441,7 @@ namespace VallaTor
         object IBasePresenter.ClipBoardData { get { throw No; } }
         void IBasePresenter.RemoveEventHandlers() { throw No; }
         void IBasePresenter.ReconnectEventHandlers() { throw No; }
-        void IBasePresenter.DisconnectServers() { throw No; }
+        void IBasePresenter.DisconnectServers() { servers.DisconnectAllServers(); }
         List<string> IBasePresenter.PeakAdapterServers { get { throw No; } }
         List<string> IBasePresenter.DefaultChannelNames { get { throw No; } }
 
