@@ -1,6 +1,4 @@
 using System;
-using FMETControl;
-using Utils;
 
 namespace VallaTor
 {

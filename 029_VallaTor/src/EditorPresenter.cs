@@ -170,7 +170,8 @@ namespace VallaTor
         object IBasePresenter.AllChannels { get { throw No; } set { throw No; } }
         void IBasePresenter.UpdateTableListing() { throw No; }
         List<string> IBasePresenter.GetPluginListing() { throw No; }
-        object IBasePresenter.ServerList { get { throw No; } set { throw No; } }
+        private object serverList;
+        object IBasePresenter.ServerList { get { return serverList; } set { serverList = value; } }
         void IBasePresenter.FixServerListAfterLoad() { throw No; }
         void IBasePresenter.LoadConfigFromStart(string filename) { throw No; }
         ConfigLoadOptions IBasePresenter.LoadOption { get { throw No; } set { throw No; } }
