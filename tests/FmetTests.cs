@@ -74,7 +74,7 @@ namespace VallaTor.Tests
                     pipe.WaitForConnection();
                     for (int n; (n = pipe.Read(buffer, 0, buffer.Length)) > 0;) lock (pipe) text += Encoding.ASCII.GetString(buffer, 0, n);
                 }
-                catch (ObjectDisposedException) { }
+                catch (Exception) { }
             }) { IsBackground = true }.Start();
             ServerList list = new ServerList();
             ServerInfo info = new ServerInfo { Name = name };
