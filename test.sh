@@ -6,7 +6,7 @@ dotnet build VallaTor.sln -nologo -v q || exit 1
 runner=~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
 export MONO_IOMAP=all
 out=$(mktemp)
-xvfb-run -a mono "$runner" bin/VallaTor.Tests.dll -parallel none -noshadow "$@" 2>&1 | tee "$out"
+timeout 1500 xvfb-run -a mono "$runner" bin/VallaTor.Tests.dll -parallel none -noshadow "$@" 2>&1 | tee "$out"
 total=$(grep -oP 'Total: \K[0-9]+' "$out" | tail -1)
 failed=$(grep -oP 'Failed: \K[0-9]+' "$out" | tail -1)
 errors=$(grep -oP 'Errors: \K[0-9]+' "$out" | tail -1)

@@ -116,6 +116,14 @@ namespace VallaTor.Tests
         }
 
         [Fact]
+        public void APressedSwitchSendsItsValue()
+        {
+            SwitchContainerObject toggle = (SwitchContainerObject)Place("Switch", pipeName, Relay2);
+            SwitchTests.Mouse(toggle, "OnMouseDown");
+            WaitFor(() => Received.Contains("Data:Main Module,Switched VBATT Relay#2,1|"));
+        }
+
+        [Fact]
         public void InventoryIsAskedForAndShown()
         {
             Form inventory = presenter.ShowInventory();

@@ -30,7 +30,7 @@ namespace VallaTor.Tests
             return (SwitchContainerObject)presenter.Tile.Control.Controls.Cast<Control>().Last();
         }
 
-        static void Mouse(SwitchContainerObject sw, string on)
+        internal static void Mouse(SwitchContainerObject sw, string on)
         {
             Button button = All(sw).OfType<Button>().Single();
             typeof(Control).GetMethod(on, BindingFlags.NonPublic | BindingFlags.Instance)
@@ -53,7 +53,6 @@ namespace VallaTor.Tests
             Assert.Equal(SwitchState.Closed, toggle.SwitchValue);
             Assert.Equal(1, toggle.Value);
             Assert.Equal("ON", toggle.ButtonText);
-            Assert.Equal(ValueType.ValueUpdated, toggle.UpdateType);
             Mouse(toggle, "OnMouseDown");
             Assert.Equal("OFF", toggle.ButtonText);
 

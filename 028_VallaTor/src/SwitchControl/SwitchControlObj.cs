@@ -48,7 +48,10 @@ namespace SwitchControl
             SwitchState old = switchValue;
             if (SwitchType == SwitchTechnology.Momentary) SwitchValue = down ? SwitchState.Closed : SwitchState.Open;
             else if (down) SwitchValue = switchValue == SwitchState.Closed ? SwitchState.Open : SwitchState.Closed;
-            if (switchValue != old) UpdateType = VallaTor.ValueType.ValueUpdated;
+            if (switchValue == old) return;
+            UpdateType = VallaTor.ValueType.ValueUpdated;
+            // The host hears of a changed setting through PropertyChanged and sends the value.
+            RaisePropertyChanged(this, new PropertyValueChangedEventArgs(null, old));
         }
 
         /// <summary>
