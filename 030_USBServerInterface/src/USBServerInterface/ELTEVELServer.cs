@@ -808,6 +808,7 @@ namespace USBServerInterface
             {
                 // Replaces any list still pending.
                 multipacketList = new List<CommandStructure>();
+                _multimsgcounter = 0;
                 foreach (CommandStructure strc in list)
                     multipacketList.Add(strc);
                 multipacket_timer.Enabled = true;
@@ -895,6 +896,7 @@ namespace USBServerInterface
                         {
                             _multimsgcounter = multipacketList.Count+1;
                             _serverResponseCode = "error";
+                            _checkForQueEmpty = true;
                             _ack_packet = false;
                             _xmitDataPacketInProcess = false;
                             timeout = 0;
