@@ -15,8 +15,8 @@ namespace VallaTor.Tests
 {
     /// <summary>
     /// The server as its program starts it (settings from the test assembly's App.config), on the
-    /// USB64Talk stand-in, with one hardware plug-in: "Set:Echo,n" becomes one CCOW command
-    /// carrying n, and a device record starting with 0x42 decodes to "Echo:" and its second byte.
+    /// USB64Talk stand-in, with the hardware plug-ins and one more: "Set:Echo,n" becomes one CCOW
+    /// command carrying n, and a device record starting with 0x42 decodes to "Echo:" and its second byte.
     /// </summary>
     public class ServerFixture : IDisposable
     {
@@ -30,6 +30,8 @@ namespace VallaTor.Tests
             EventLog log = new EventLog();
             log.Source = "VallaTor.Tests";
             Server = new ELTEVELServer(log, USBInterfaceTypes.ELTEVEL, IntPtr.Zero);
+            // The hardware plug-ins beside the tests, as the server finds them beside its program.
+            ELTEVELServer.Plugins.FindPlugins(Path.GetDirectoryName(typeof(ServerFixture).Assembly.Location));
             ELTEVELServer.Plugins.AvailablePlugins.Add(new AvailablePlugin { Instance = new EchoModule() });
             Server.StartService();
         }
@@ -67,7 +69,7 @@ namespace VallaTor.Tests
         }
     }
 
-    public class ServerTests : IClassFixture<ServerFixture>
+    public partial class ServerTests : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture f;
 
@@ -75,26 +77,6 @@ namespace VallaTor.Tests
         {
             f = fixture;
             WaitFor(() => Clients.Count == 0);
-        }
-
-        [Fact]
-        public void ServerRelaysACommandThroughItsPlugInToTheDeviceAndTheReplyToTheClientItNames()
-        {
-            List<string> a = new List<string>(), b = new List<string>();
-            using (ELTEVELClient ca = Connect(a))
-            using (ELTEVELClient cb = Connect(b))
-            {
-                int sent = Sent().Length;
-                // A frame starting with 0xD4 holds 40-byte records; a record's last 16 bytes name
-                // the client it is for.
-                File.AppendAllText(Path.Combine(f.Dir, "USB64Talk-replies.hex"), "d4000000000031" + "4207" + new string('0', 44) + cb.Handle + "ffff\n");
-                ca.SendMsg("Set:Echo,5");
-
-                WaitFor(() => Sent().Length > sent);
-                Assert.Equal(Frame(5), Sent()[sent]);
-                WaitFor(() => Text(b).Contains("Echo:7|"));
-                Assert.DoesNotContain("Echo", Text(a));
-            }
         }
 
         [Fact]
@@ -163,10 +145,14 @@ namespace VallaTor.Tests
         private static object Field(object o, string name) =>
             o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 
-        private string[] Sent()
+        private string[] Sent(string device = "USB64Talk")
         {
-            string path = Path.Combine(f.Dir, "USB64Talk-sent.hex");
-            return File.Exists(path) ? File.ReadAllLines(path) : new string[0];
+            string path = Path.Combine(f.Dir, device + "-sent.hex");
+            if (!File.Exists(path))
+                return new string[0];
+            // Shared with the stand-in writing it; only whole lines count.
+            using (StreamReader reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                return reader.ReadToEnd().Split('\n').Where(l => l.Length == 128).ToArray();
         }
 
         /// <summary>
@@ -207,12 +193,12 @@ namespace VallaTor.Tests
             return Encoding.ASCII.GetString(buffer);
         }
 
-        private static void WaitFor(Func<bool> condition)
+        private static void WaitFor(Func<bool> condition, int ms = 5000)
         {
             Stopwatch sw = Stopwatch.StartNew();
             while (!condition())
             {
-                Assert.True(sw.ElapsedMilliseconds < 5000, "timed out");
+                Assert.True(sw.ElapsedMilliseconds < ms, "timed out");
                 Thread.Sleep(20);
             }
         }

@@ -6,6 +6,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 namespace USB64Talk
@@ -22,8 +23,15 @@ namespace USB64Talk
 
         private string[] Replies()
         {
+            // Read while others may be writing; a line counts once its end is written.
             string path = DevicePath("-replies.hex");
-            return File.Exists(path) ? File.ReadAllLines(path) : new string[0];
+            if (!File.Exists(path))
+                return new string[0];
+            using (StreamReader reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            {
+                string[] lines = reader.ReadToEnd().Split('\n');
+                return lines.Take(lines.Length - 1).ToArray();
+            }
         }
 
         public void CloseDeviceHandle() { }

@@ -859,12 +859,13 @@ namespace USBServerInterface
                             else
                             {
                                 timeout = 0;
+                                // Cleared before sending: the ACK may come back before the send returns.
+                                _ack_packet = false;
                                 if (dtBase.CommandPackets.Count > 1)
                                     usb.SendPacketDataToUSB(dtBase.CommandPackets, (20));
                                 else
                                     foreach (CommandDataPacket dt in dtBase.CommandPackets)
                                         usb.SendOnePacketDataToUSB(dt, (0));
-                                _ack_packet = false;
                                 _xmitDataPacketInProcess = true;
                             }
                         }

@@ -175,7 +175,7 @@ namespace USBServerInterface
             {
                 _eventLog.WriteEntry("Error: SendDataToUSB: " + ex.Message);
 
-                sw.Stop();
+                sw.Start();
             }
 
             while (sw.ElapsedMilliseconds <= 20) { }
