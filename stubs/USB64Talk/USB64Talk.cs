@@ -58,14 +58,21 @@ namespace USB64Talk
             return Replies().Length > _repliesRead;
         }
 
+        /// <summary>
+        /// Reads overlapping on several threads each take their own line.
+        /// </summary>
         public void ReadViaBulkTransfer(byte pipeId, uint bufferLength, ref byte[] buffer, ref uint length, uint timeout, ref bool success)
         {
-            string[] replies = Replies();
-            success = replies.Length > _repliesRead;
-            length = 0;
-            if (!success)
-                return;
-            string line = replies[_repliesRead++].Trim();
+            string line;
+            lock (this)
+            {
+                string[] replies = Replies();
+                success = replies.Length > _repliesRead;
+                length = 0;
+                if (!success)
+                    return;
+                line = replies[_repliesRead++].Trim();
+            }
             for (; length < bufferLength && length < line.Length / 2; length++)
                 buffer[length] = byte.Parse(line.Substring((int)length * 2, 2), NumberStyles.HexNumber);
         }
