@@ -6,6 +6,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 namespace USB64Talk
@@ -22,8 +23,15 @@ namespace USB64Talk
 
         private string[] Replies()
         {
+            // Read while others may be writing; a line counts once its end is written.
             string path = DevicePath("-replies.hex");
-            return File.Exists(path) ? File.ReadAllLines(path) : new string[0];
+            if (!File.Exists(path))
+                return new string[0];
+            using (StreamReader reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            {
+                string[] lines = reader.ReadToEnd().Split('\n');
+                return lines.Take(lines.Length - 1).ToArray();
+            }
         }
 
         public void CloseDeviceHandle() { }
@@ -50,14 +58,21 @@ namespace USB64Talk
             return Replies().Length > _repliesRead;
         }
 
+        /// <summary>
+        /// Reads overlapping on several threads each take their own line.
+        /// </summary>
         public void ReadViaBulkTransfer(byte pipeId, uint bufferLength, ref byte[] buffer, ref uint length, uint timeout, ref bool success)
         {
-            string[] replies = Replies();
-            success = replies.Length > _repliesRead;
-            length = 0;
-            if (!success)
-                return;
-            string line = replies[_repliesRead++].Trim();
+            string line;
+            lock (this)
+            {
+                string[] replies = Replies();
+                success = replies.Length > _repliesRead;
+                length = 0;
+                if (!success)
+                    return;
+                line = replies[_repliesRead++].Trim();
+            }
             for (; length < bufferLength && length < line.Length / 2; length++)
                 buffer[length] = byte.Parse(line.Substring((int)length * 2, 2), NumberStyles.HexNumber);
         }

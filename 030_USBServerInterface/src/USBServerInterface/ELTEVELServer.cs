@@ -808,6 +808,7 @@ namespace USBServerInterface
             {
                 // Replaces any list still pending.
                 multipacketList = new List<CommandStructure>();
+                _multimsgcounter = 0;
                 foreach (CommandStructure strc in list)
                     multipacketList.Add(strc);
                 multipacket_timer.Enabled = true;
@@ -858,12 +859,13 @@ namespace USBServerInterface
                             else
                             {
                                 timeout = 0;
+                                // Cleared before sending: the ACK may come back before the send returns.
+                                _ack_packet = false;
                                 if (dtBase.CommandPackets.Count > 1)
                                     usb.SendPacketDataToUSB(dtBase.CommandPackets, (20));
                                 else
                                     foreach (CommandDataPacket dt in dtBase.CommandPackets)
                                         usb.SendOnePacketDataToUSB(dt, (0));
-                                _ack_packet = false;
                                 _xmitDataPacketInProcess = true;
                             }
                         }
@@ -895,6 +897,7 @@ namespace USBServerInterface
                         {
                             _multimsgcounter = multipacketList.Count+1;
                             _serverResponseCode = "error";
+                            _checkForQueEmpty = true;
                             _ack_packet = false;
                             _xmitDataPacketInProcess = false;
                             timeout = 0;
