@@ -12,8 +12,9 @@ namespace VallaTor
 		public override PropertyDescriptorCollection GetProperties(ITypeDescriptorContext context, object value, Attribute[] attributes)
 		{
 			// Copied, since the collection FontConverter returns may be read-only (it is under Mono).
-			PropertyDescriptor[] all = new PropertyDescriptor[base.GetProperties(context, value, attributes).Count];
-			base.GetProperties(context, value, attributes).CopyTo(all, 0);
+			PropertyDescriptorCollection given = base.GetProperties(context, value, attributes);
+			PropertyDescriptor[] all = new PropertyDescriptor[given.Count];
+			given.CopyTo(all, 0);
 			PropertyDescriptorCollection props = new PropertyDescriptorCollection(all);
 
 			// Remove these properties
