@@ -100,18 +100,37 @@ namespace VallaTor.Tests
                     WaitFor(() => Text(a).Contains("Server:ResponseRequest,error|"), 15000);
                     Assert.Equal(sent + 1, Sent().Length);
 
+                    // The ACK comes late, drawn by the next frame; the next download starts all the same.
+                    Reply("d011020101001110e50101ffffffffffff");
+                    ca.SendMsg("Data:Main Module,Switched VBATT Relay#2,1");
+                    WaitFor(() => Sent().Length == sent + 2);
                     Reply("d011020101001110e50101ffffffffffff");
                     ca.SendMsg("DownloadFirmware:Main Module,MA0.bin");
                     // Open, three frames of the file, close: the close waits for its ACK.
-                    WaitFor(() => Sent().Length == sent + 6);
+                    WaitFor(() => Sent().Length == sent + 7);
                     Reply("d011020101001110e801ffffffffffffff");
                     WaitFor(() => Text(a).Contains("Server:ResponseRequest,FirmwareXferComplete|"));
-                    Assert.Equal(new[] { "e5", "ad", "ad", "ad", "e8", "aa" }, Sent().Skip(sent + 1).Select(l => l.Substring(16, 2)));
+                    Assert.Equal(new[] { "e5", "ad", "ad", "ad", "e8", "aa" }, Sent().Skip(sent + 2).Select(l => l.Substring(16, 2)));
                 }
             }
             finally
             {
                 Environment.CurrentDirectory = cwd;
+            }
+        }
+
+        [Fact]
+        public void SwitchModuleRepliesUnderTheModuleAndChannelItsCommandsName()
+        {
+            List<string> a = new List<string>();
+            using (ELTEVELClient ca = Connect(a))
+            {
+                int sent = Sent().Length;
+                Reply("d011020101001110fb0501ffffffffffff");
+                ca.SendMsg("Data:SwitchModule,Switch#5,1");
+                WaitFor(() => Sent().Length > sent);
+                Assert.Equal(Pad("d011020101001110f40501ffffffffffff"), Sent()[sent]);
+                WaitFor(() => Text(a).Contains("Data:SwitchModule,Switch#5,1|"));
             }
         }
 

@@ -37,13 +37,13 @@ namespace VallaTor
                 returnString = "Version:RelayUnit#"+ Convert.ToString(cmd.USBData[2] / 40 + 1)+","+ Convert.ToString(cmd.USBData[3])
                  +","+ Convert.ToString(cmd.USBData[4] * 256 + cmd.USBData[5])+","+ Convert.ToString(cmd.USBData[6])+"."+
                  Convert.ToString(cmd.USBData[7]);
-                //Read Input msg received:  Data:Relay,Relay#0
+                //Read Input msg received:  Data:SwitchModule,Switch#0
                 return returnString + "|";
 
             }
             else  if ((cmd.USBData[0] == 0x10) && (cmd.USBData[1] == 0xFB))
             {
-                returnString = "Data:Relay,Relay#"+Convert.ToString(cmd.USBData[2])+ "," + Convert.ToString(cmd.USBData[3]);
+                returnString = "Data:SwitchModule,Switch#"+Convert.ToString(cmd.USBData[2])+ "," + Convert.ToString(cmd.USBData[3]);
                 return returnString + "|";
             }
             return null;
@@ -57,7 +57,7 @@ namespace VallaTor
             List<CommandStructure> commands = new List<CommandStructure>();
 
             string tempstring = cmd[1];
-            // cmd[1] must hold at least two comma-separated fields, as in "Relay,Relay#5"; with
+            // cmd[1] must hold at least two comma-separated fields, as in "SwitchModule,Switch#5"; with
             // one field words[1] throws and the catch returns null.
             string[] words = tempstring.Split(',');        //Check to see if a channel was passed or an array
             string[] words2 = words[1].Split('#');
@@ -108,7 +108,7 @@ namespace VallaTor
                 temp.Data = new short[8];
 
                 temp.Data[0] = Convert.ToInt16(0x10);
-                // 0xFB matches the reply code DecodeUSBMsg turns into "Data:Relay" text.
+                // 0xFB matches the reply code DecodeUSBMsg turns into "Data:SwitchModule" text.
                 temp.Data[1] = Convert.ToInt16(0xFB);
                 temp.Data[2] = Convert.ToInt16(ch);
                 temp.Data[3] = Convert.ToInt16(0xFF);

@@ -806,9 +806,11 @@ namespace USBServerInterface
         {
             if (list.Count > 0)
             {
-                // Replaces any list still pending.
+                // Replaces any list still pending, with its ACK and in-process state.
                 multipacketList = new List<CommandStructure>();
                 _multimsgcounter = 0;
+                _ack_packet = false;
+                _xmitDataPacketInProcess = false;
                 foreach (CommandStructure strc in list)
                     multipacketList.Add(strc);
                 multipacket_timer.Enabled = true;
