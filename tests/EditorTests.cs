@@ -62,7 +62,6 @@ namespace VallaTor.Tests
             Assert.IsType<PanelContainerObject>(panel);
             Assert.True(presenter.ControlExistAlready(typeof(PanelContainerObject)));
             Assert.Same(presenter, userResources.BasePresenter);
-            Assert.Throws<NotSupportedException>(() => ((IBasePresenter)presenter).SaveConfiguration());
         }
 
         [Fact]

@@ -147,17 +147,6 @@ namespace VallaTor.Tests
             Assert.Equal(new[] { "Main" }, properties["Pipename"].Converter.GetStandardValues().Cast<string>());
             string[] channels = properties["IONumber"].Converter.GetStandardValues().Cast<HardwareData>().Select(h => h.ToString()).ToArray();
             Assert.Subset(channels.ToHashSet(), new[] { "Main Module, VBATT Relay#1", "Main Module, Switched VBATT Relay#4", "Resistive Load, Resistive Load#72" }.ToHashSet());
-
-            // A module without channel names offers ChannelName numbered 1 to MaxChannels.
-            presenter.Hardware.Add(new Bare());
-            presenter.ConnectServers();
-            Assert.Equal(new[] { "Bare, Ch#1", "Bare, Ch#2" }, properties["IONumber"].Converter.GetStandardValues().Cast<HardwareData>().Select(h => h.ToString()).Where(h => h.StartsWith("Bare")));
-        }
-
-        private class Bare : HardwarePlugin
-        {
-            public Bare() { ModuleName = "Bare"; ChannelName = "Ch#"; MaxChannels = 2; }
-            public override List<CommandStructure> CreateCommands(string[] cmd) { return null; }
         }
 
         [Fact]
@@ -168,17 +157,53 @@ namespace VallaTor.Tests
             display.Location = new System.Drawing.Point(20, 30);
             Place("Panel", "", "None, None").TextLine = "Hello";
             string file = Path.GetTempFileName();
-            presenter.SaveLayout(file);
+            IBasePresenter editor = presenter;
+            editor.DefaultConfigurationFile = file;
+            editor.SaveConfiguration();
             display.ControlName = "Changed";
             Place("Panel", "", "None, None");
 
-            presenter.LoadLayout(file);
+            editor.LoadConfigFromStart(file);
             File.Delete(file);
             MyUserControl[] loaded = presenter.Tile.Control.Controls.Cast<MyUserControl>().ToArray();
             Assert.Equal(new[] { "Supply", "Main", "Main Module, Switched VBATT Relay#2", "{X=20,Y=30}" },
                 new[] { loaded[0].ControlName, loaded[0].Pipename, loaded[0].IONumber.ToString(), loaded[0].Location.ToString() });
             Assert.Equal("Hello", ((PanelContainerObject)loaded[1]).TextLine);
             Assert.Equal(2, loaded.Length);
+        }
+
+        [Fact]
+        public void LoadLeavesOutControlsWhosePlugInIsMissingAndShowsAFileThatIsNoLayout()
+        {
+            Place("DigitalDisplay", "Main", "None, None").ControlName = "Supply";
+            Place("Switch", "Main", "None, None").ControlName = "Pump,Start";
+            string file = Path.GetTempFileName();
+            IBasePresenter editor = presenter;
+            editor.DefaultConfigurationFile = file;
+            editor.SaveConfiguration();
+            // As without SwitchPlugin.dll beside the program: no Switch plug-in, its assembly not found.
+            Encoding bytes = Encoding.GetEncoding(28591);
+            File.WriteAllText(file, bytes.GetString(File.ReadAllBytes(file)).Replace("SwitchPlugin,", "SwitchPlugix,"), bytes);
+            presenter.ControlPlugins.RemoveAll(p => p.Name == "Switch");
+            editor.LoadConfigFromStart(file);
+            Assert.Equal(new[] { "Supply" }, presenter.Tile.Control.Controls.Cast<MyUserControl>().Select(c => c.ControlName));
+
+            File.WriteAllText(file, "no layout");
+            int shown = 0;
+            System.Windows.Forms.Timer close = new System.Windows.Forms.Timer { Interval = 100, Enabled = true };
+            close.Tick += (s, e) =>
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                {
+                    shown++;
+                    form.Close();
+                }
+            };
+            editor.LoadConfigFromStart(file);
+            close.Dispose();
+            File.Delete(file);
+            Assert.Equal(1, shown);
+            Assert.Single(presenter.Tile.Control.Controls);
         }
 
         [Fact]

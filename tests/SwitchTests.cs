@@ -32,9 +32,13 @@ namespace VallaTor.Tests
 
         internal static void Mouse(SwitchContainerObject sw, string on)
         {
-            Button button = All(sw).OfType<Button>().Single();
+            Fire(All(sw).OfType<Button>().Single(), on);
+        }
+
+        static void Fire(Control part, string on)
+        {
             typeof(Control).GetMethod(on, BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(button, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0) });
+                .Invoke(part, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0) });
         }
 
         static System.Collections.Generic.IEnumerable<Control> All(Control c)
@@ -53,6 +57,9 @@ namespace VallaTor.Tests
             Assert.Equal(SwitchState.Closed, toggle.SwitchValue);
             Assert.Equal(1, toggle.Value);
             Assert.Equal("ON", toggle.ButtonText);
+            // A release on its name, as when the switch is selected or moved, shows its state too.
+            Fire(All(toggle).OfType<Label>().First(), "OnMouseUp");
+            Assert.Equal("ON", toggle.ButtonText);
             Mouse(toggle, "OnMouseDown");
             Assert.Equal("OFF", toggle.ButtonText);
 
@@ -68,7 +75,8 @@ namespace VallaTor.Tests
         public void SwitchIsRenamedOverTwoLines()
         {
             SwitchContainerObject sw = Place();
-            // Placed as "Name": a name without a comma is the first line alone.
+            // Placed as "Name", kept as given: a name without a comma is the first line alone.
+            Assert.Equal("Name", sw.SwitchName);
             Assert.Equal(new[] { "Name", "" }, new[] { sw.TextLine1, sw.TextLine2 });
             sw.TextLine1 = "Pump";
             sw.TextLine2 = "Start";

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows.Forms;
@@ -23,26 +22,41 @@ namespace VallaTor
         private readonly List<IObserver> observers = new List<IObserver>();
         private IControlSettings focused;
         private ServerList servers;
+        private string defaultConfigurationFile;
         private readonly Dictionary<ServerInfo, string> unfinished = new Dictionary<ServerInfo, string>();
+        private readonly List<Plugin> controlPlugins = new List<Plugin>();
+        private readonly List<IStandardHardware> hardware = new List<IStandardHardware>();
+        private readonly UltraTileComponent tile = new UltraTileComponent();
+        private readonly ToolBoxControlObj toolBox = new ToolBoxControlObj();
+
+        private delegate void RouteHandler(string[] messages, ServerInfo server);
 
         /// <summary>
         /// The control plug-ins, which place and load the controls.
         /// </summary>
-        public List<Plugin> ControlPlugins { get; } = new List<Plugin>();
+        public List<Plugin> ControlPlugins { get { return controlPlugins; } }
 
         /// <summary>
         /// The hardware plug-ins: the modules and channels a control can belong to.
         /// </summary>
-        public List<IStandardHardware> Hardware { get; } = new List<IStandardHardware>();
+        public List<IStandardHardware> Hardware { get { return hardware; } }
 
-        public UltraTileComponent Tile { get; } = new UltraTileComponent { Control = new UserLayoutPanel() };
-        public ToolBoxControlObj ToolBox { get; } = new ToolBoxControlObj();
+        public UltraTileComponent Tile { get { return tile; } }
+        public ToolBoxControlObj ToolBox { get { return toolBox; } }
 
         public EditorPresenter()
         {
+            tile.Control = new UserLayoutPanel();
             // A setting edited in the toolbox is raised by its control, which its plug-in passes
             // back to OnPropertyChange.
-            ToolBox.PropertyChanged += (s, e) => (focused as MyUserControl)?.RaisePropertyChanged(s, e);
+            toolBox.PropertyChanged += new PropertyValueChangedEventHandler(toolBox_PropertyChanged);
+        }
+
+        private void toolBox_PropertyChanged(object s, PropertyValueChangedEventArgs e)
+        {
+            MyUserControl control = focused as MyUserControl;
+            if (control != null)
+                control.RaisePropertyChanged(s, e);
         }
 
         #region IPluginHost
@@ -141,11 +155,20 @@ namespace VallaTor
         {
             SetProperties properties = new SetProperties();
             PropertyInfo[] flags = typeof(SetProperties).GetProperties();
-            using (Form form = new Form { Text = "Paste Special", ClientSize = new Size(220, 360), StartPosition = FormStartPosition.CenterParent })
+            Form form = new Form();
+            form.Text = "Paste Special";
+            form.ClientSize = new Size(220, 360);
+            form.StartPosition = FormStartPosition.CenterParent;
+            using (form)
             {
-                CheckedListBox list = new CheckedListBox { Dock = DockStyle.Fill, CheckOnClick = true };
+                CheckedListBox list = new CheckedListBox();
+                list.Dock = DockStyle.Fill;
+                list.CheckOnClick = true;
                 foreach (PropertyInfo flag in flags) list.Items.Add(flag.Name);
-                Button ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Bottom };
+                Button ok = new Button();
+                ok.Text = "OK";
+                ok.DialogResult = DialogResult.OK;
+                ok.Dock = DockStyle.Bottom;
                 form.Controls.Add(list);
                 form.Controls.Add(ok);
                 if (form.ShowDialog() != DialogResult.OK) return null;
@@ -164,11 +187,8 @@ namespace VallaTor
         {
             List<string> channels = new List<string>();
             foreach (IStandardHardware h in Hardware)
-            {
-                IEnumerable<string> names = h.ChannelAssignmentNames != null && h.ChannelAssignmentNames.Count > 0
-                    ? h.ChannelAssignmentNames : Enumerable.Range(1, h.MaxChannels).Select(n => h.ChannelName + n);
-                channels.AddRange(names.Select(name => h.ModuleName + ", " + name));
-            }
+                foreach (string name in h.ChannelAssignmentNames)
+                    channels.Add(h.ModuleName + ", " + name);
             HardwareDataConverter.SetList(channels);
 
             ServerList list = new ServerList();
@@ -190,15 +210,19 @@ namespace VallaTor
                 messages = (rest + message).Split('|');
                 unfinished[server] = messages[messages.Length - 1];
             }
-            Action route = () =>
-            {
-                for (int i = 0; i < messages.Length - 1; i++)
-                    Route(messages[i], server);
-            };
             if (Tile.InvokeRequired)
-                Tile.BeginInvoke(route);
+                Tile.BeginInvoke(new RouteHandler(RouteAll), new object[] { messages, server });
             else
-                route();
+                RouteAll(messages, server);
+        }
+
+        /// <summary>
+        /// Routes each whole message, the last piece (after the last '|') left out.
+        /// </summary>
+        private void RouteAll(string[] messages, ServerInfo server)
+        {
+            for (int i = 0; i < messages.Length - 1; i++)
+                Route(messages[i], server);
         }
 
         /// <summary>
@@ -215,10 +239,14 @@ namespace VallaTor
                 SetValue(server.Name, fields);
             else if (kind == "DataMux")
             {
-                IStandardHardware module = Hardware.Find(h => ((IPlugin)h).Name == fields[0]);
-                if (module != null)
-                    foreach (string data in module.ConvertDataMuxData(text).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+                foreach (IStandardHardware module in Hardware)
+                {
+                    if (((IPlugin)module).Name != fields[0])
+                        continue;
+                    foreach (string data in module.ConvertDataMuxData(text).Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
                         SetValue(server.Name, data.Split(','));
+                    break;
+                }
             }
             else if (kind == "Version" && fields.Length >= 4)
                 servers.AddServerComponent(server.Name, fields[0], fields[1], fields[2], fields[3]);
@@ -233,9 +261,10 @@ namespace VallaTor
             double value;
             if (data.Length < 3 || !double.TryParse(data[2], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
                 return;
-            foreach (IControlSettings control in Tile.Control.Controls.OfType<IControlSettings>())
+            foreach (Control c in Tile.Control.Controls)
             {
-                if (control.Pipename != server || control.IONumber.Type != data[0] || control.IONumber.Channel != data[1])
+                IControlSettings control = c as IControlSettings;
+                if (control == null || control.Pipename != server || control.IONumber.Type != data[0] || control.IONumber.Channel != data[1])
                     continue;
                 control.HardwareRawValue = value;
                 control.Value = value * control.Multiplier;
@@ -250,24 +279,48 @@ namespace VallaTor
         public Form ShowInventory()
         {
             servers.RequestAllInventory();
-            Form form = new Form { Text = "Inventory", ClientSize = new Size(560, 240) };
-            ListBox list = new ListBox { Dock = DockStyle.Fill };
+            Form form = new Form();
+            form.Text = "Inventory";
+            form.ClientSize = new Size(560, 240);
+            ListBox list = new ListBox();
+            list.Dock = DockStyle.Fill;
             form.Controls.Add(list);
-            Action fill = () =>
-            {
-                List<string> items = servers.GetAllServerAndComponents();
-                if (!items.SequenceEqual(list.Items.Cast<string>()))
-                {
-                    list.Items.Clear();
-                    list.Items.AddRange(items.ToArray());
-                }
-            };
-            fill();
-            Timer timer = new Timer { Interval = 500, Enabled = true };
-            timer.Tick += (s, e) => fill();
-            form.Disposed += (s, e) => timer.Dispose();
+            FillInventory(list);
+            Timer timer = new Timer();
+            timer.Interval = 500;
+            timer.Tag = list;
+            timer.Tick += new EventHandler(inventoryTimer_Tick);
+            timer.Enabled = true;
+            form.Tag = timer;
+            form.Disposed += new EventHandler(inventory_Disposed);
             form.Show();
             return form;
+        }
+
+        private void inventoryTimer_Tick(object sender, EventArgs e)
+        {
+            FillInventory((ListBox)((Timer)sender).Tag);
+        }
+
+        private void inventory_Disposed(object sender, EventArgs e)
+        {
+            ((Timer)((Form)sender).Tag).Dispose();
+        }
+
+        /// <summary>
+        /// Lists the servers and their components afresh when they changed.
+        /// </summary>
+        private void FillInventory(ListBox list)
+        {
+            List<string> items = servers.GetAllServerAndComponents();
+            bool same = items.Count == list.Items.Count;
+            for (int i = 0; same && i < items.Count; i++)
+                same = items[i] == (string)list.Items[i];
+            if (!same)
+            {
+                list.Items.Clear();
+                list.Items.AddRange(items.ToArray());
+            }
         }
 
         #endregion
@@ -275,38 +328,97 @@ namespace VallaTor
         #region Layouts and interlocks
 
         /// <summary>
-        /// Writes each control of the tile with the name of its plug-in.
+        /// Writes each control of the tile, on its own, with the name of its plug-in to
+        /// DefaultConfigurationFile, or to the file asked for while none is set.
         /// </summary>
-        public void SaveLayout(string filename)
+        void IBasePresenter.SaveConfiguration()
         {
-            List<KeyValuePair<string, object>> layout = new List<KeyValuePair<string, object>>();
+            string filename = defaultConfigurationFile;
+            if (string.IsNullOrEmpty(filename))
+            {
+                using (SaveFileDialog dialog = new SaveFileDialog())
+                {
+                    if (dialog.ShowDialog() != DialogResult.OK) return;
+                    filename = dialog.FileName;
+                }
+            }
+            BinaryFormatter formatter = new BinaryFormatter();
+            List<KeyValuePair<string, byte[]>> layout = new List<KeyValuePair<string, byte[]>>();
             foreach (Control control in Tile.Control.Controls)
-                layout.Add(new KeyValuePair<string, object>(ControlPlugins.Find(p => p.ObjectType == control.GetType()).Name, control));
+            {
+                foreach (Plugin plugin in ControlPlugins)
+                {
+                    if (plugin.ObjectType != control.GetType())
+                        continue;
+                    using (MemoryStream stream = new MemoryStream())
+                    {
+                        formatter.Serialize(stream, control);
+                        layout.Add(new KeyValuePair<string, byte[]>(plugin.Name, stream.ToArray()));
+                    }
+                    break;
+                }
+            }
             using (FileStream stream = File.Create(filename))
-                new BinaryFormatter().Serialize(stream, layout);
+                formatter.Serialize(stream, layout);
+        }
+
+        /// <summary>
+        /// Loads the layout file asked for.
+        /// </summary>
+        void IBasePresenter.LoadConfiguration()
+        {
+            using (OpenFileDialog dialog = new OpenFileDialog())
+                if (dialog.ShowDialog() == DialogResult.OK)
+                    ((IBasePresenter)this).LoadConfigFromStart(dialog.FileName);
         }
 
         /// <summary>
         /// Puts the saved controls on the tile in place of its own: each plug-in adds a new control
-        /// and copies the saved one over it. A control whose plug-in is missing is left out.
+        /// and copies the saved one over it. A control whose plug-in is missing is left out. A file
+        /// that is no layout is shown as an error and leaves the tile as it was.
         /// </summary>
-        public void LoadLayout(string filename)
+        void IBasePresenter.LoadConfigFromStart(string filename)
         {
-            List<KeyValuePair<string, object>> layout;
-            using (FileStream stream = File.OpenRead(filename))
-                layout = (List<KeyValuePair<string, object>>)new BinaryFormatter().Deserialize(stream);
-            foreach (MyUserControl control in Tile.Control.Controls.OfType<MyUserControl>().ToList())
+            try
             {
-                observers.Remove(control as IObserver);
-                control.DisposeComponent();
+                BinaryFormatter formatter = new BinaryFormatter();
+                List<KeyValuePair<string, byte[]>> layout;
+                using (FileStream stream = File.OpenRead(filename))
+                    layout = (List<KeyValuePair<string, byte[]>>)formatter.Deserialize(stream);
+                List<MyUserControl> old = new List<MyUserControl>();
+                foreach (Control control in Tile.Control.Controls)
+                    if (control is MyUserControl) old.Add((MyUserControl)control);
+                foreach (MyUserControl control in old)
+                {
+                    observers.Remove(control as IObserver);
+                    control.DisposeComponent();
+                }
+                foreach (KeyValuePair<string, byte[]> saved in layout)
+                {
+                    foreach (Plugin plugin in ControlPlugins)
+                    {
+                        if (plugin.Name != saved.Key)
+                            continue;
+                        plugin.AddNewObject(Tile);
+                        using (MemoryStream stream = new MemoryStream(saved.Value))
+                            plugin.CopyOverObject(formatter.Deserialize(stream));
+                        break;
+                    }
+                }
             }
-            foreach (KeyValuePair<string, object> saved in layout)
+            catch (Exception e)
             {
-                Plugin plugin = ControlPlugins.Find(p => p.Name == saved.Key);
-                if (plugin == null) continue;
-                plugin.AddNewObject(Tile);
-                plugin.CopyOverObject(saved.Value);
+                MessageBox.Show("Error unable to load " + filename + ": " + e.Message);
             }
+        }
+
+        /// <summary>
+        /// The file Save writes; while none is set, Save asks for one.
+        /// </summary>
+        string IBasePresenter.DefaultConfigurationFile
+        {
+            get { return defaultConfigurationFile; }
+            set { defaultConfigurationFile = value; }
         }
 
         /// <summary>
@@ -317,9 +429,18 @@ namespace VallaTor
             frmInterlockDependent form = new frmInterlockDependent();
             List<HardwareDataInterlocks> listing = new List<HardwareDataInterlocks>();
             if (focused != null && focused.IONumber.Type != "None")
-                foreach (IControlSettings control in Tile.Control.Controls.OfType<IControlSettings>())
-                    if (control.InterlockSetup.Type == focused.IONumber.Type && control.InterlockSetup.Channel == focused.IONumber.Channel)
-                        listing.Add(new HardwareDataInterlocks { Name = control.ControlName, HwData = control.IONumber });
+            {
+                foreach (Control c in Tile.Control.Controls)
+                {
+                    IControlSettings control = c as IControlSettings;
+                    if (control == null || control.InterlockSetup.Type != focused.IONumber.Type || control.InterlockSetup.Channel != focused.IONumber.Channel)
+                        continue;
+                    HardwareDataInterlocks row = new HardwareDataInterlocks();
+                    row.Name = control.ControlName;
+                    row.HwData = control.IONumber;
+                    listing.Add(row);
+                }
+            }
             form.Listing = listing;
             form.Show();
             return form;
@@ -366,8 +487,6 @@ namespace VallaTor
         void IBasePresenter.UpdateToolbarImage(string Name, Bitmap image) { throw No; }
         void IBasePresenter.RenameChildWindow(string Oldname, string Newname, Bitmap image) { throw No; }
         void IBasePresenter.ClearConfiguration() { throw No; }
-        void IBasePresenter.LoadConfiguration() { throw No; }
-        void IBasePresenter.SaveConfiguration() { throw No; }
         object IBasePresenter.AllWaveforms { get { throw No; } set { throw No; } }
         object IBasePresenter.AllChannels { get { throw No; } set { throw No; } }
         void IBasePresenter.UpdateTableListing() { throw No; }
@@ -383,16 +502,18 @@ namespace VallaTor
             {
                 if (servers != null)
                 {
-                    servers.MessageReceived -= ServerMessageReceived;
+                    servers.MessageReceived -= new ServerList.MessageReceivedHandler(ServerMessageReceived);
                     servers.DisconnectAllServers();
                 }
                 servers = (ServerList)value;
-                servers.Plugins = Hardware.Select(h => h.ModuleName).ToList();
-                servers.MessageReceived += ServerMessageReceived;
+                List<string> modules = new List<string>();
+                foreach (IStandardHardware h in Hardware)
+                    modules.Add(h.ModuleName);
+                servers.Plugins = modules;
+                servers.MessageReceived += new ServerList.MessageReceivedHandler(ServerMessageReceived);
             }
         }
         void IBasePresenter.FixServerListAfterLoad() { throw No; }
-        void IBasePresenter.LoadConfigFromStart(string filename) { throw No; }
         ConfigLoadOptions IBasePresenter.LoadOption { get { throw No; } set { throw No; } }
         void IBasePresenter.PushConfigurationToHardware() { throw No; }
         void IBasePresenter.PullConfigurationFromHardware() { throw No; }
@@ -409,7 +530,6 @@ namespace VallaTor
         string IBasePresenter.AssemblyCopyright { get { throw No; } }
         string IBasePresenter.AssemblyCompany { get { throw No; } }
         void IBasePresenter.HelpAbout() { throw No; }
-        string IBasePresenter.DefaultConfigurationFile { get { throw No; } set { throw No; } }
         bool IBasePresenter.LoadStartupPage { get { throw No; } set { throw No; } }
         bool IBasePresenter.LoadConfigFileOnStartUp { get { throw No; } set { throw No; } }
         string IBasePresenter.ActionAfterLoad { get { throw No; } set { throw No; } }

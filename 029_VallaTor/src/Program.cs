@@ -34,7 +34,11 @@ namespace VallaTor
             PluginServices services = new PluginServices();
             services.FindPlugins(folder);
 
-            ToolStrip tools = new ToolStrip { Dock = DockStyle.Left, LayoutStyle = ToolStripLayoutStyle.VerticalStackWithOverflow };
+            // The buttons' handlers find the presenter in the strip's Tag.
+            ToolStrip tools = new ToolStrip();
+            tools.Dock = DockStyle.Left;
+            tools.LayoutStyle = ToolStripLayoutStyle.VerticalStackWithOverflow;
+            tools.Tag = presenter;
             foreach (AvailablePlugin available in services.AvailablePlugins)
             {
                 IPlugin plugin = available.Instance;
@@ -42,24 +46,70 @@ namespace VallaTor
                 if (plugin.Type != PluginType.control) continue;
                 presenter.ControlPlugins.Add((Plugin)plugin);
                 plugin.Host = presenter;
-                tools.Items.Add(new ToolStripButton(plugin.Name, plugin.IconImage, (s, e) => plugin.CreateObject(presenter.Tile)) { Name = plugin.Name });
+                AddButton(tools, plugin.Name, plugin.IconImage, new EventHandler(plugin_Click)).Tag = plugin;
             }
 
             tools.Items.Add(new ToolStripSeparator());
-            tools.Items.Add(new ToolStripButton("Save", null, (s, e) => { using (SaveFileDialog d = new SaveFileDialog()) if (d.ShowDialog() == DialogResult.OK) presenter.SaveLayout(d.FileName); }) { Name = "Save" });
-            tools.Items.Add(new ToolStripButton("Load", null, (s, e) => { using (OpenFileDialog d = new OpenFileDialog()) if (d.ShowDialog() == DialogResult.OK) presenter.LoadLayout(d.FileName); }) { Name = "Load" });
-            tools.Items.Add(new ToolStripButton("Inventory", null, (s, e) => presenter.ShowInventory()) { Name = "Inventory" });
-            tools.Items.Add(new ToolStripButton("Interlocks", null, (s, e) => presenter.ShowInterlockDependents()) { Name = "Interlocks" });
+            AddButton(tools, "Save", null, new EventHandler(Save_Click));
+            AddButton(tools, "Load", null, new EventHandler(Load_Click));
+            AddButton(tools, "Inventory", null, new EventHandler(Inventory_Click));
+            AddButton(tools, "Interlocks", null, new EventHandler(Interlocks_Click));
             presenter.ConnectServers();
 
-            Form main = new Form { Text = "VallaTor", ClientSize = new Size(900, 560) };
-            main.Disposed += (s, e) => ((IBasePresenter)presenter).DisconnectServers();
+            Form main = new Form();
+            main.Text = "VallaTor";
+            main.ClientSize = new Size(900, 560);
+            main.Tag = presenter;
+            main.Disposed += new EventHandler(main_Disposed);
             presenter.Tile.Dock = DockStyle.Fill;
             presenter.ToolBox.Dock = DockStyle.Right;
             main.Controls.Add(presenter.Tile);
             main.Controls.Add(presenter.ToolBox);
             main.Controls.Add(tools);
             return main;
+        }
+
+        private static ToolStripButton AddButton(ToolStrip tools, string name, Image image, EventHandler click)
+        {
+            ToolStripButton button = new ToolStripButton(name, image, click);
+            button.Name = name;
+            tools.Items.Add(button);
+            return button;
+        }
+
+        private static EditorPresenter PresenterOf(object button)
+        {
+            return (EditorPresenter)((ToolStripItem)button).Owner.Tag;
+        }
+
+        private static void plugin_Click(object sender, EventArgs e)
+        {
+            ((IPlugin)((ToolStripItem)sender).Tag).CreateObject(PresenterOf(sender).Tile);
+        }
+
+        private static void Save_Click(object sender, EventArgs e)
+        {
+            ((IBasePresenter)PresenterOf(sender)).SaveConfiguration();
+        }
+
+        private static void Load_Click(object sender, EventArgs e)
+        {
+            ((IBasePresenter)PresenterOf(sender)).LoadConfiguration();
+        }
+
+        private static void Inventory_Click(object sender, EventArgs e)
+        {
+            PresenterOf(sender).ShowInventory();
+        }
+
+        private static void Interlocks_Click(object sender, EventArgs e)
+        {
+            PresenterOf(sender).ShowInterlockDependents();
+        }
+
+        private static void main_Disposed(object sender, EventArgs e)
+        {
+            ((IBasePresenter)((Form)sender).Tag).DisconnectServers();
         }
     }
 }

@@ -14,10 +14,10 @@ namespace SwitchControl
     /// </summary>
     public class SwitchControlObj : MyUserControl
     {
-        private readonly TableLayoutPanel table = new TableLayoutPanel { ColumnCount = 1, RowCount = 3 };
-        private readonly Label line1 = new Label { Dock = DockStyle.Fill, TextAlign = ContentAlignment.BottomCenter };
-        private readonly Label line2 = new Label { Dock = DockStyle.Fill, TextAlign = ContentAlignment.TopCenter };
-        private readonly Button button = new Button { Dock = DockStyle.Fill, ForeColor = DefaultForeColor };
+        private readonly TableLayoutPanel table = new TableLayoutPanel();
+        private readonly Label line1 = new Label();
+        private readonly Label line2 = new Label();
+        private readonly Button button = new Button();
         private string switchName = ",";
         private SwitchState switchValue;
 
@@ -25,6 +25,14 @@ namespace SwitchControl
         {
             Size = new Size(100, 90);
             BorderStyle = BorderStyle.FixedSingle;
+            table.ColumnCount = 1;
+            table.RowCount = 3;
+            line1.Dock = DockStyle.Fill;
+            line1.TextAlign = ContentAlignment.BottomCenter;
+            line2.Dock = DockStyle.Fill;
+            line2.TextAlign = ContentAlignment.TopCenter;
+            button.Dock = DockStyle.Fill;
+            button.ForeColor = DefaultForeColor;
             table.RowStyles.Add(new RowStyle(SizeType.Percent, 25F));
             table.RowStyles.Add(new RowStyle(SizeType.Percent, 25F));
             table.RowStyles.Add(new RowStyle(SizeType.Percent, 50F));
@@ -33,14 +41,35 @@ namespace SwitchControl
             table.Controls.Add(button, 0, 2);
             // Hooked before BaseComponent hooks the button, so ButtonPressed and ButtonReleased
             // are raised with the value already changed.
-            button.MouseDown += (s, e) => { if (e.Button == MouseButtons.Left) Press(true); };
-            button.MouseUp += (s, e) => { if (e.Button == MouseButtons.Left) Press(false); };
+            button.MouseDown += new MouseEventHandler(button_MouseDown);
+            button.MouseUp += new MouseEventHandler(button_MouseUp);
             BaseComponent = table;
-            // The plug-in shows the open text on every release; hooked after BaseComponent, this
-            // shows the value again, so a toggled switch stays closed.
-            button.MouseUp += (s, e) => ShowValue();
+            // The plug-in shows the open text on every release of any part; hooked after
+            // BaseComponent, this shows the value again, so a toggled switch stays closed.
+            foreach (Control part in new Control[] { this, table, line1, line2, button })
+                part.MouseUp += new MouseEventHandler(part_MouseUp);
             // Open and closed texts edited in the toolbox show at once.
-            PropertyChanged += (s, e) => ShowValue();
+            PropertyChanged += new PropertyValueChangedEventHandler(SwitchControlObj_PropertyChanged);
+        }
+
+        private void button_MouseDown(object sender, MouseEventArgs e)
+        {
+            if (e.Button == MouseButtons.Left) Press(true);
+        }
+
+        private void button_MouseUp(object sender, MouseEventArgs e)
+        {
+            if (e.Button == MouseButtons.Left) Press(false);
+        }
+
+        private void part_MouseUp(object sender, MouseEventArgs e)
+        {
+            ShowValue();
+        }
+
+        private void SwitchControlObj_PropertyChanged(object s, PropertyValueChangedEventArgs e)
+        {
+            ShowValue();
         }
 
         private void Press(bool down)
@@ -62,10 +91,10 @@ namespace SwitchControl
             get { return switchName; }
             set
             {
-                switchName = value == null || !value.Contains(",") ? value + "," : value;
-                int index = switchName.IndexOf(",");
-                line1.Text = switchName.Substring(0, index);
-                line2.Text = switchName.Substring(index + 1);
+                switchName = value;
+                int index = value == null ? -1 : value.IndexOf(",");
+                line1.Text = index < 0 ? value : value.Substring(0, index);
+                line2.Text = index < 0 ? "" : value.Substring(index + 1);
             }
         }
 

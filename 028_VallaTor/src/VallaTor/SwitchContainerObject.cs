@@ -237,9 +237,9 @@ namespace VallaTor
         {
             get
             {
-                // Assumes SwitchName contains a comma; without one IndexOf returns -1 and
-                // Substring throws.
+                // A name without a comma is the first line alone.
                 int index = SwitchName.IndexOf(",");
+                if (index < 0) return SwitchName;
                 return SwitchName.Substring(0, index);
             }
             // Rebuilds the comma-joined name while keeping the current second line.
@@ -260,6 +260,7 @@ namespace VallaTor
             get
             {
                 int index = SwitchName.IndexOf(",");
+                if (index < 0) return "";
                 // Everything after the first comma, e.g. "A,B,C" gives "B,C".
                 return SwitchName.Substring(index + 1, SwitchName.Length - index - 1);
             }
