@@ -24,6 +24,7 @@ namespace VallaTor
         private readonly List<string> _pending = new List<string>();
         private NamedPipeClientStream _pipe;
         private bool _running;
+        private readonly string _handle = Guid.NewGuid().ToString("N");
 
         /// <summary>
         /// The name of the server's pipe.
@@ -33,7 +34,10 @@ namespace VallaTor
         /// <summary>
         /// 32 hex digits that name this client to the server; replies addressed to it carry them.
         /// </summary>
-        public string Handle { get; } = Guid.NewGuid().ToString("N");
+        public string Handle
+        {
+            get { return _handle; }
+        }
 
         public bool ConnectionToServer { get; private set; }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
-using System.Linq;
 
 namespace VallaTor
 {
@@ -13,8 +12,18 @@ namespace VallaTor
     [Serializable]
     public class HardwareData
     {
-        public string Type { get; set; } = "None";
-        public string Channel { get; set; } = "None";
+        public string Type { get; set; }
+        public string Channel { get; set; }
+
+        /// <summary>
+        /// The defaults are set here rather than in fields of their own, so that a saved layout
+        /// holds the members under the names it always had.
+        /// </summary>
+        public HardwareData()
+        {
+            Type = "None";
+            Channel = "None";
+        }
 
         public void SetChannelType(string channel, string type)
         {
@@ -53,7 +62,10 @@ namespace VallaTor
 
         public override StandardValuesCollection GetStandardValues(ITypeDescriptorContext context)
         {
-            return new StandardValuesCollection(_list.Select(s => ConvertFrom(context, null, s)).ToList());
+            List<object> values = new List<object>();
+            foreach (string s in _list)
+                values.Add(ConvertFrom(context, null, s));
+            return new StandardValuesCollection(values);
         }
 
         /// <summary>
@@ -83,8 +95,17 @@ namespace VallaTor
     [Serializable]
     public class InterlockData
     {
-        public string Type { get; set; } = "None";
-        public string Channel { get; set; } = "None";
+        public string Type { get; set; }
+        public string Channel { get; set; }
+
+        /// <summary>
+        /// The defaults are set here, as in HardwareData.
+        /// </summary>
+        public InterlockData()
+        {
+            Type = "None";
+            Channel = "None";
+        }
 
         /// <summary>
         /// Renames an old relay link to the switch module, as an old IONumber is renamed.

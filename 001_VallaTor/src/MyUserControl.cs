@@ -19,6 +19,19 @@ namespace VallaTor
         private Point moveLocation, movePoint;
         private Rectangle startBounds;
         private Point startPoint;
+        private string[] namesToRemove = new string[0];
+        private HardwareData ioNumber = new HardwareData();
+        private double multiplier = 1;
+        private InterlockData interlockSetup = new InterlockData();
+        private string tableName = "None";
+        private bool allowComponentResize = true;
+        private bool allowComponentMove = true;
+        private Font labelFont = DefaultFont;
+        private Font gaugeFont = DefaultFont;
+        private Font switchFont = DefaultFont;
+        private Font textFont = DefaultFont;
+        private Color textForeColor = DefaultForeColor;
+        private Color switchForeColor = DefaultForeColor;
 
         public event MouseEventHandler OnFocus;
         public event ControlPopupEvent PopupEvent;
@@ -30,12 +43,21 @@ namespace VallaTor
         public MyUserControl()
         {
             highlight.ChangeHighlightStyle(HighlightStyle.None);
-            highlight.MyHighlightControlMouseDown += Highlight_MouseDown;
-            highlight.AllResizeEvent += Highlight_Resize;
+            highlight.MyHighlightControlMouseDown += new MouseEventHandler(Highlight_MouseDown);
+            highlight.AllResizeEvent += new MouseEventHandler(Highlight_Resize);
             Controls.Add(highlight);
             popup = new ControlPopup(this);
-            popup.OnPopupEvent += (s, e) => PopupEvent?.Invoke(s, e, this);
+            popup.OnPopupEvent += new PopupEvent(Popup_OnPopupEvent);
             HookMouse(this);
+        }
+
+        /// <summary>
+        /// Passes a chosen menu item on as PopupEvent, with this control as its main object.
+        /// </summary>
+        private void Popup_OnPopupEvent(object sender, MouseEventArgs e)
+        {
+            if (PopupEvent != null)
+                PopupEvent(sender, e, this);
         }
 
         /// <summary>
@@ -48,7 +70,8 @@ namespace VallaTor
             if (!MyDisposing)
             {
                 MyDisposing = true;
-                DisposeRequest?.Invoke(this, EventArgs.Empty);
+                if (DisposeRequest != null)
+                    DisposeRequest(this, EventArgs.Empty);
             }
             base.Dispose(disposing);
         }
@@ -56,7 +79,11 @@ namespace VallaTor
         /// <summary>
         /// The property names the toolbox leaves out.
         /// </summary>
-        public string[] NamesToRemove { get; set; } = new string[0];
+        public string[] NamesToRemove
+        {
+            get { return namesToRemove; }
+            set { namesToRemove = value; }
+        }
 
         /// <summary>
         /// The shown part of the control, placed inside the selection handles.
@@ -83,19 +110,20 @@ namespace VallaTor
         /// </summary>
         public void RaisePropertyChanged(object s, PropertyValueChangedEventArgs e)
         {
-            PropertyChanged?.Invoke(this, e);
+            if (PropertyChanged != null)
+                PropertyChanged(this, e);
         }
 
         #region Mouse: focus, press, release, move and resize
 
         private void HookMouse(Control c)
         {
-            c.MouseDown += Component_MouseDown;
-            c.MouseMove += Component_MouseMove;
-            c.MouseUp += Component_MouseUp;
+            c.MouseDown += new MouseEventHandler(Component_MouseDown);
+            c.MouseMove += new MouseEventHandler(Component_MouseMove);
+            c.MouseUp += new MouseEventHandler(Component_MouseUp);
             c.ContextMenuStrip = popup;
             if (c != this)
-                c.KeyUp += (s, e) => OnKeyUp(e);
+                c.KeyUp += new KeyEventHandler(Component_KeyUp);
             foreach (Control child in c.Controls)
                 if (child != highlight)
                     HookMouse(child);
@@ -106,8 +134,10 @@ namespace VallaTor
             Focus();
             moveLocation = Location;
             movePoint = ((Control)sender).PointToScreen(e.Location);
-            OnFocus?.Invoke(this, e);
-            ButtonPressed?.Invoke(this, e);
+            if (OnFocus != null)
+                OnFocus(this, e);
+            if (ButtonPressed != null)
+                ButtonPressed(this, e);
         }
 
         private void Component_MouseMove(object sender, MouseEventArgs e)
@@ -119,7 +149,16 @@ namespace VallaTor
 
         private void Component_MouseUp(object sender, MouseEventArgs e)
         {
-            ButtonReleased?.Invoke(this, e);
+            if (ButtonReleased != null)
+                ButtonReleased(this, e);
+        }
+
+        /// <summary>
+        /// A key released on a part of the control is raised as the control's own KeyUp.
+        /// </summary>
+        private void Component_KeyUp(object sender, KeyEventArgs e)
+        {
+            OnKeyUp(e);
         }
 
         private void Highlight_MouseDown(object sender, MouseEventArgs e)
@@ -168,7 +207,8 @@ namespace VallaTor
         /// </summary>
         public void DisposeComponent()
         {
-            Parent?.Controls.Remove(this);
+            if (Parent != null)
+                Parent.Controls.Remove(this);
             Dispose();
         }
 
@@ -208,18 +248,50 @@ namespace VallaTor
         public double Min { get; set; }
         public double Max { get; set; }
         public virtual int Resolution { get; set; }
+
         [TypeConverter(typeof(HardwareDataConverter))]
-        public HardwareData IONumber { get; set; } = new HardwareData();
-        public double Multiplier { get; set; } = 1;
+        public HardwareData IONumber
+        {
+            get { return ioNumber; }
+            set { ioNumber = value; }
+        }
+
+        public double Multiplier
+        {
+            get { return multiplier; }
+            set { multiplier = value; }
+        }
+
         [TypeConverter(typeof(ExpandableObjectConverter))]
-        public InterlockData InterlockSetup { get; set; } = new InterlockData();
-        public string TableName { get; set; } = "None";
+        public InterlockData InterlockSetup
+        {
+            get { return interlockSetup; }
+            set { interlockSetup = value; }
+        }
+
+        public string TableName
+        {
+            get { return tableName; }
+            set { tableName = value; }
+        }
+
         public string Unit { get; set; }
         public Point fPoint { get { return Location; } }
         public string SwitchClosedText { get; set; }
         public string SwitchOpenText { get; set; }
-        public bool AllowComponentResize { get; set; } = true;
-        public bool AllowComponentMove { get; set; } = true;
+
+        public bool AllowComponentResize
+        {
+            get { return allowComponentResize; }
+            set { allowComponentResize = value; }
+        }
+
+        public bool AllowComponentMove
+        {
+            get { return allowComponentMove; }
+            set { allowComponentMove = value; }
+        }
+
         public bool CanIndex { get; set; }
         public string Optional1 { get; set; }
         public string Optional2 { get; set; }
@@ -252,15 +324,45 @@ namespace VallaTor
         }
 
         [TypeConverter(typeof(FilteredFontConverter))]
-        public Font LabelFont { get; set; } = DefaultFont;
+        public Font LabelFont
+        {
+            get { return labelFont; }
+            set { labelFont = value; }
+        }
+
         [TypeConverter(typeof(FilteredFontConverter))]
-        public Font GaugeFont { get; set; } = DefaultFont;
+        public Font GaugeFont
+        {
+            get { return gaugeFont; }
+            set { gaugeFont = value; }
+        }
+
         [TypeConverter(typeof(FilteredFontConverter))]
-        public Font SwitchFont { get; set; } = DefaultFont;
+        public Font SwitchFont
+        {
+            get { return switchFont; }
+            set { switchFont = value; }
+        }
+
         [TypeConverter(typeof(FilteredFontConverter))]
-        public virtual Font TextFont { get; set; } = DefaultFont;
-        public virtual Color TextForeColor { get; set; } = DefaultForeColor;
-        public Color SwitchForeColor { get; set; } = DefaultForeColor;
+        public virtual Font TextFont
+        {
+            get { return textFont; }
+            set { textFont = value; }
+        }
+
+        public virtual Color TextForeColor
+        {
+            get { return textForeColor; }
+            set { textForeColor = value; }
+        }
+
+        public Color SwitchForeColor
+        {
+            get { return switchForeColor; }
+            set { switchForeColor = value; }
+        }
+
         public virtual string TextLine { get; set; }
         public virtual Infragistics.Win.HAlign TextAlign { get; set; }
         public SwitchState SwitchDefault { get; set; }

@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -17,13 +18,27 @@ namespace VallaTor
         /// </summary>
         private static readonly string[] Boards = { "Control Board (FMET)", "Relay Board 2 (FMET)", "Relay Board 3 (FMET)", "Relay Board 5 (FMET)" };
 
-        private readonly TableLayoutPanel table = new TableLayoutPanel { ColumnCount = 2, RowCount = 4 };
-        private readonly ComboBox faultType = new ComboBox { Name = "FaultType", DropDownStyle = ComboBoxStyle.DropDownList, Dock = DockStyle.Fill };
-        private readonly ComboBox faultPlace = new ComboBox { Name = "FaultPlace", DropDownStyle = ComboBoxStyle.DropDownList, Dock = DockStyle.Fill };
-        private readonly NumericUpDown maxCurrent = new NumericUpDown { Name = "MaxCurrent", DecimalPlaces = 4, Increment = 0.0125M, Maximum = 409.5M, Value = 1, Dock = DockStyle.Fill };
+        private readonly TableLayoutPanel table = new TableLayoutPanel();
+        private readonly ComboBox faultType = new ComboBox();
+        private readonly ComboBox faultPlace = new ComboBox();
+        private readonly NumericUpDown maxCurrent = new NumericUpDown();
 
         public FMETControlObj()
         {
+            table.ColumnCount = 2;
+            table.RowCount = 4;
+            faultType.Name = "FaultType";
+            faultType.DropDownStyle = ComboBoxStyle.DropDownList;
+            faultType.Dock = DockStyle.Fill;
+            faultPlace.Name = "FaultPlace";
+            faultPlace.DropDownStyle = ComboBoxStyle.DropDownList;
+            faultPlace.Dock = DockStyle.Fill;
+            maxCurrent.Name = "MaxCurrent";
+            maxCurrent.DecimalPlaces = 4;
+            maxCurrent.Increment = 0.0125M;
+            maxCurrent.Maximum = 409.5M;
+            maxCurrent.Value = 1;
+            maxCurrent.Dock = DockStyle.Fill;
             Size = new Size(260, 130);
             BorderStyle = BorderStyle.FixedSingle;
             faultType.Items.AddRange(new object[] { "Open", "VBATT", "GND", "Fault 1", "Fault 2" });
@@ -32,11 +47,15 @@ namespace VallaTor
             faultPlace.SelectedIndex = 0;
             table.Controls.Add(faultType, 0, 0);
             table.Controls.Add(faultPlace, 1, 0);
-            table.Controls.Add(NewButton("SetFault", "Set Fault", () => SendToBoards("SetFault," + faultType.Text + "," + faultPlace.Text)), 0, 1);
-            table.Controls.Add(NewButton("ClearFault", "Clear Fault", () => SendToBoards("ClearFault")), 1, 1);
-            table.Controls.Add(new Label { Text = "Max current (A)", Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleLeft }, 0, 2);
+            table.Controls.Add(NewButton("SetFault", "Set Fault", new EventHandler(SetFault_Click)), 0, 1);
+            table.Controls.Add(NewButton("ClearFault", "Clear Fault", new EventHandler(ClearFault_Click)), 1, 1);
+            Label label = new Label();
+            label.Text = "Max current (A)";
+            label.Dock = DockStyle.Fill;
+            label.TextAlign = ContentAlignment.MiddleLeft;
+            table.Controls.Add(label, 0, 2);
             table.Controls.Add(maxCurrent, 1, 2);
-            table.Controls.Add(NewButton("SetMaxCurrent", "Set Max Current", () => Send("Data:Control Board (FMET),SetMaxCurrent," + maxCurrent.Value)), 1, 3);
+            table.Controls.Add(NewButton("SetMaxCurrent", "Set Max Current", new EventHandler(SetMaxCurrent_Click)), 1, 3);
             BaseComponent = table;
         }
 
@@ -50,11 +69,29 @@ namespace VallaTor
         /// </summary>
         public override Color TextForeColor { get { return ForeColor; } set { ForeColor = value; } }
 
-        private static Button NewButton(string name, string text, System.Action click)
+        private static Button NewButton(string name, string text, EventHandler click)
         {
-            Button button = new Button { Name = name, Text = text, Dock = DockStyle.Fill };
-            button.Click += (s, e) => click();
+            Button button = new Button();
+            button.Name = name;
+            button.Text = text;
+            button.Dock = DockStyle.Fill;
+            button.Click += click;
             return button;
+        }
+
+        private void SetFault_Click(object sender, EventArgs e)
+        {
+            SendToBoards("SetFault," + faultType.Text + "," + faultPlace.Text);
+        }
+
+        private void ClearFault_Click(object sender, EventArgs e)
+        {
+            SendToBoards("ClearFault");
+        }
+
+        private void SetMaxCurrent_Click(object sender, EventArgs e)
+        {
+            Send("Data:Control Board (FMET),SetMaxCurrent," + maxCurrent.Value);
         }
 
         /// <summary>

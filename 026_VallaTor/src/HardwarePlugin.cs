@@ -9,6 +9,9 @@ namespace VallaTor
     /// </summary>
     public abstract class HardwarePlugin : Plugin, IStandardHardware
     {
+        private readonly List<string> _channelAssignmentNames = new List<string>();
+        private readonly List<int> _channelAssignmentNumbers = new List<int>();
+
         public string ModuleName { get; set; }
         public string Identifier { get; set; }
         public int PartNumber { get; set; }
@@ -17,8 +20,16 @@ namespace VallaTor
         public string ChannelName { get; set; }
         public string ServerDescriptor { get; set; }
         public string SpecialFunction { get; set; }
-        public List<string> ChannelAssignmentNames { get; } = new List<string>();
-        public List<int> ChannelAssignmentNumbers { get; } = new List<int>();
+
+        public List<string> ChannelAssignmentNames
+        {
+            get { return _channelAssignmentNames; }
+        }
+
+        public List<int> ChannelAssignmentNumbers
+        {
+            get { return _channelAssignmentNumbers; }
+        }
 
         protected HardwarePlugin()
         {

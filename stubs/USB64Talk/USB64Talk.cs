@@ -6,7 +6,6 @@
 using System;
 using System.Globalization;
 using System.IO;
-using System.Linq;
 using System.Text;
 
 namespace USB64Talk
@@ -30,7 +29,9 @@ namespace USB64Talk
             using (StreamReader reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
             {
                 string[] lines = reader.ReadToEnd().Split('\n');
-                return lines.Take(lines.Length - 1).ToArray();
+                string[] complete = new string[lines.Length - 1];
+                Array.Copy(lines, complete, complete.Length);
+                return complete;
             }
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 
 namespace VallaTor.Types
@@ -19,7 +18,12 @@ namespace VallaTor.Types
     /// </summary>
     public class PluginServices
     {
-        public AvailablePlugins AvailablePlugins { get; } = new AvailablePlugins();
+        private readonly AvailablePlugins _availablePlugins = new AvailablePlugins();
+
+        public AvailablePlugins AvailablePlugins
+        {
+            get { return _availablePlugins; }
+        }
 
         /// <summary>
         /// Loads each assembly in the folder and keeps one AvailablePlugin for each public,
@@ -31,7 +35,9 @@ namespace VallaTor.Types
         public void FindPlugins(string folder)
         {
             AvailablePlugins.Clear();
-            foreach (string file in Directory.GetFiles(folder, "*.dll").OrderBy(f => f, StringComparer.OrdinalIgnoreCase))
+            string[] files = Directory.GetFiles(folder, "*.dll");
+            Array.Sort(files, StringComparer.OrdinalIgnoreCase);
+            foreach (string file in files)
             {
                 Type[] types;
                 try
@@ -47,7 +53,10 @@ namespace VallaTor.Types
                     if (type.IsAbstract || !typeof(IPlugin).IsAssignableFrom(type) || type.Assembly == typeof(Plugin).Assembly
                         || type.GetConstructor(Type.EmptyTypes) == null)
                         continue;
-                    AvailablePlugins.Add(new AvailablePlugin { AssemblyPath = file, Instance = (IPlugin)Activator.CreateInstance(type) });
+                    AvailablePlugin plugin = new AvailablePlugin();
+                    plugin.AssemblyPath = file;
+                    plugin.Instance = (IPlugin)Activator.CreateInstance(type);
+                    AvailablePlugins.Add(plugin);
                 }
             }
         }
