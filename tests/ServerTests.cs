@@ -8,15 +8,13 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using USBServerInterface;
-using VallaTor.Types;
 using Xunit;
 
 namespace VallaTor.Tests
 {
     /// <summary>
     /// The server as its program starts it (settings from the test assembly's App.config), on the
-    /// USB64Talk stand-in, with the hardware plug-ins and one more: "Set:Echo,n" becomes one CCOW
-    /// command carrying n, and a device record starting with 0x42 decodes to "Echo:" and its second byte.
+    /// USB64Talk stand-in, with the hardware plug-ins beside the tests.
     /// </summary>
     public class ServerFixture : IDisposable
     {
@@ -32,7 +30,6 @@ namespace VallaTor.Tests
             Server = new ELTEVELServer(log, USBInterfaceTypes.ELTEVEL, IntPtr.Zero);
             // The hardware plug-ins beside the tests, as the server finds them beside its program.
             ELTEVELServer.Plugins.FindPlugins(Path.GetDirectoryName(typeof(ServerFixture).Assembly.Location));
-            ELTEVELServer.Plugins.AvailablePlugins.Add(new AvailablePlugin { Instance = new EchoModule() });
             Server.StartService();
         }
 
@@ -41,31 +38,6 @@ namespace VallaTor.Tests
             Server.StopService();
             Server.Dispose();
             Directory.Delete(Dir, true);
-        }
-
-        class EchoModule : Plugin, IStandardHardware
-        {
-            public EchoModule() { Name = "Echo"; }
-            public string ModuleName => "Echo";
-            public string Identifier => "Echo";
-            public List<string> ChannelAssignmentNames => null;
-            public List<int> ChannelAssignmentNumbers => null;
-            public int ConvertChannelNameToHardwareNumber(string name) => 0;
-            public string ConvertHardwareNumberToChannelName(int number) => null;
-            public List<CommandStructure> CreateCommands(string[] cmd)
-            {
-                CommandStructure c = new CommandStructure { Type = CommandType.CCOW };
-                c.USBData[0] = int.Parse(cmd[1].Split(',')[1]);
-                return new List<CommandStructure> { c };
-            }
-            public string DecodeUSBMsg(CommandStructure cmd) => cmd.USBData[0] == 0x42 ? "Echo:" + cmd.USBData[1] : null;
-            public int PartNumber => 0;
-            public string Filename => null;
-            public string ConvertDataMuxData(string data) => data;
-            public int MaxChannels => 0;
-            public string ChannelName => null;
-            public string ServerDescriptor => null;
-            public string SpecialFunction => null;
         }
     }
 
@@ -118,25 +90,27 @@ namespace VallaTor.Tests
         }
 
         [Fact]
-        public void ServerRunsABatchSplitOnBarsOnceEachCarriesAPartOverAndDropsABatchWithABadCommand()
+        public void ServerRunsABatchSplitOnBarsOnceEachCarriesAPartOverAndEndsItAtABadCommand()
         {
             using (NamedPipeClientStream raw = new NamedPipeClientStream(".", "VallaTor_Test", PipeDirection.InOut))
             {
                 raw.Connect(5000);
                 int sent = Sent().Length;
-                Write(raw, "Set:Echo,1|Set:Echo,1|Set:Echo,2|Set:Echo,3");
+                const string relay = "Data:Main Module,Switched VBATT Relay#";
+                Write(raw, relay + "1,1|" + relay + "1,1|" + relay + "2,1|" + relay + "3");
                 WaitFor(() => Sent().Length > sent);
-                Assert.Equal(Frame(1, 2), Sent()[sent]);
-                Write(raw, "|");
+                Assert.Equal(Pad("d01102010100191ff40101ffffffff1ff40201ffffffffffff"), Sent()[sent]);
+                Write(raw, ",1|");
                 WaitFor(() => Sent().Length > sent + 1);
-                Assert.Equal(Frame(3), Sent()[sent + 1]);
+                Assert.Equal(Pad("d01102010100111ff40301ffffffffffff"), Sent()[sent + 1]);
 
-                // A command without ',' ends the whole batch.
-                Write(raw, "Set:Echo|Set:Echo,4|");
-                Thread.Sleep(300);
-                Write(raw, "Set:Echo,6|");
+                // A command without ',' (ClearFilters without its x) ends the batch; what came before it goes.
+                Write(raw, relay + "4,1|Server:ClearFilters|" + relay + "4,0|");
                 WaitFor(() => Sent().Length > sent + 2);
-                Assert.Equal(Frame(6), Sent()[sent + 2]);
+                Thread.Sleep(300);
+                Write(raw, relay + "3,0|");
+                WaitFor(() => Sent().Length > sent + 3);
+                Assert.Equal(new[] { Pad("d01102010100111ff40401ffffffffffff"), Pad("d01102010100111ff40300ffffffffffff") }, Sent().Skip(sent + 2));
             }
         }
 
@@ -154,13 +128,6 @@ namespace VallaTor.Tests
             using (StreamReader reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                 return reader.ReadToEnd().Split('\n').Where(l => l.Length == 128).ToArray();
         }
-
-        /// <summary>
-        /// The 64-byte frame the server builds for CCOW commands carrying these values.
-        /// </summary>
-        private static string Frame(params int[] values) =>
-            ("d01102010100" + (values.Length * 16 + 9).ToString("x2") +
-             string.Concat(values.Select(v => v.ToString("x2") + new string('0', 30))) + "ffff").PadRight(128, '0');
 
         /// <summary>
         /// Connects a client and waits until the server has named it and ended that batch: text
