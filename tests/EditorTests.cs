@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
-using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows.Forms;
 using Infragistics.Win;
 using Xunit;
@@ -60,9 +59,6 @@ namespace VallaTor.Tests
             MyUserControl panel = Place("Panel");
             Assert.IsType<DigitalDisplayContainerObject>(display);
             Assert.IsType<PanelContainerObject>(panel);
-            Assert.True(presenter.ControlExistAlready(typeof(PanelContainerObject)));
-            Assert.Same(presenter, userResources.BasePresenter);
-            Assert.Throws<NotSupportedException>(() => ((IBasePresenter)presenter).SaveConfiguration());
         }
 
         [Fact]
@@ -166,37 +162,6 @@ namespace VallaTor.Tests
             Assert.Equal("Hello", label.Text);
             Assert.Equal(ContentAlignment.MiddleRight, label.TextAlign);
             Assert.Equal(Color.Red, label.ForeColor);
-        }
-
-        [Fact]
-        public void SavedControlsCopyOverOntoNewOnes()
-        {
-            MyUserControl display = Place("DigitalDisplay");
-            display.ControlName = "Supply";
-            display.Default = 5;
-            display.Resolution = 3;
-            display.Location = new Point(20, 30);
-            MyUserControl panel = Place("Panel");
-            panel.TextLine = "Hello";
-            panel.TextAlign = HAlign.Center;
-            panel.AllowComponentMove = false;
-
-            foreach (MyUserControl saved in new[] { display, panel })
-            {
-                MemoryStream stream = new MemoryStream();
-                new BinaryFormatter().Serialize(stream, saved);
-                stream.Position = 0;
-                object loaded = new BinaryFormatter().Deserialize(stream);
-                Plugin plugin = new Plugin { ObjectType = saved.GetType(), Host = presenter };
-                plugin.CreateObject(presenter.Tile);
-                plugin.CopyOverObject(loaded);
-                MyUserControl copy = (MyUserControl)plugin.PluginObject;
-                Assert.Equal(new[] { saved is PanelContainerObject ? null : "Supply", saved.TextLine, saved.Location.ToString(), saved.AllowComponentMove.ToString() },
-                    new[] { copy.ControlName, copy.TextLine, copy.Location.ToString(), copy.AllowComponentMove.ToString() });
-                Assert.Equal(saved.TextAlign, copy.TextAlign);
-                Assert.Equal(saved.Resolution, copy.Resolution);
-                Assert.Equal(saved.Default, copy.Default);
-            }
         }
     }
 

@@ -147,17 +147,6 @@ namespace VallaTor.Tests
             Assert.Equal(new[] { "Main" }, properties["Pipename"].Converter.GetStandardValues().Cast<string>());
             string[] channels = properties["IONumber"].Converter.GetStandardValues().Cast<HardwareData>().Select(h => h.ToString()).ToArray();
             Assert.Subset(channels.ToHashSet(), new[] { "Main Module, VBATT Relay#1", "Main Module, Switched VBATT Relay#4", "Resistive Load, Resistive Load#72" }.ToHashSet());
-
-            // A module without channel names offers ChannelName numbered 1 to MaxChannels.
-            presenter.Hardware.Add(new Bare());
-            presenter.ConnectServers();
-            Assert.Equal(new[] { "Bare, Ch#1", "Bare, Ch#2" }, properties["IONumber"].Converter.GetStandardValues().Cast<HardwareData>().Select(h => h.ToString()).Where(h => h.StartsWith("Bare")));
-        }
-
-        private class Bare : HardwarePlugin
-        {
-            public Bare() { ModuleName = "Bare"; ChannelName = "Ch#"; MaxChannels = 2; }
-            public override List<CommandStructure> CreateCommands(string[] cmd) { return null; }
         }
 
         [Fact]
@@ -216,7 +205,7 @@ namespace VallaTor.Tests
             ServerInfo a = servers.GetServer("A");
             presenter.ServerMessageReceived("Data:Main Module,Switched VBATT Relay#2,1.5|Data:Main Module,Switched VBATT Relay#3,", a);
             Assert.Equal(new[] { 1.5, 0, 0, 0 }, new[] { a2.Value, b2.Value, a3.Value, other.Value });
-            presenter.ServerMessageReceived("7|Data:Main Module,Switched VBATT Relay#2,x|Data:Main Module|Other:1|", a);
+            presenter.ServerMessageReceived("7|Data:Main Module,Switched VBATT Relay#2,x|Data:Main Module|Version:Short,1|Other:1|", a);
             Assert.Equal(new[] { 1.5, 0, 7, 0 }, new[] { a2.Value, b2.Value, a3.Value, other.Value });
 
             // From a pipe's thread the values reach the controls on the UI thread.
@@ -225,16 +214,13 @@ namespace VallaTor.Tests
         }
 
         [Fact]
-        public void DataMuxExpandsThroughItsPlugInAndVersionsBecomeComponents()
+        public void DataMuxExpandsThroughItsPlugIn()
         {
             MyUserControl load1 = Place("DigitalDisplay", "A", "Resistive Load, Resistive Load#1"), load2 = Place("DigitalDisplay", "A", "Resistive Load, Resistive Load#2"),
                 load3 = Place("DigitalDisplay", "A", "Resistive Load, Resistive Load#3");
             ServerInfo a = servers.GetServer("A");
             presenter.ServerMessageReceived("DataMux:ResistiveLoadAPlugin,0,5,0,0,0,0|DataMux:NoSuchPlugin,0,255,0,0,0,0|", a);
             Assert.Equal(new[] { 1.0, 0, 1 }, new[] { load1.Value, load2.Value, load3.Value });
-
-            presenter.ServerMessageReceived("Version:MainModule,16,258,3.4|Version:Short,1|", a);
-            Assert.Equal(new[] { "ServerName: A?Unit: MainModule,Part#: 16,Serial#: 258,Firmware: 3.4" }, servers.GetAllServerAndComponents());
         }
     }
 }

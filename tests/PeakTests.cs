@@ -172,7 +172,8 @@ namespace VallaTor.Tests
                     Run(ca, "Data:Control Board (FMET),SetMaxCurrent,2.5", "FMETControl:Control Board (FMET),SetFault,GND,ECM",
                         "GetInfoNoWait:Control Board (FMET),GetAllVersionData"));
                 Feed("18EFF1F7 02 08 06 00 02 07 00 00 00 00");
-                WaitFor(() => Text(a) == "Version:Control Board (FMET),N/A,ControlBoard,2.7||");
+                Feed("18EFF1F7 02 08 04 00 00 00 00 00 00 00");
+                WaitFor(() => Text(a) == "Version:Control Board (FMET),N/A,ControlBoard,2.7||PowerUp:Control Board (FMET)||");
             }
         }
 

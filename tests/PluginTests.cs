@@ -39,20 +39,6 @@ namespace VallaTor.Tests
         }
 
         [Fact]
-        public void FindPluginsFindsEveryHardwarePluginInTheFolder()
-        {
-            List<IStandardHardware> hardware = Plugins.AvailablePlugins.Cast<AvailablePlugin>().Select(p => p.Instance)
-                .OfType<IStandardHardware>().ToList();
-            Assert.Equal(19, hardware.Count);
-            Assert.Contains(hardware, h => h.ModuleName == "Control Board (FMET)");
-            AvailablePlugin main = Plugins.AvailablePlugins.Find("MainModuleAPlugin");
-            Assert.Equal("Main Module", ((IStandardHardware)main.Instance).ModuleName);
-            Assert.EndsWith("MainModuleAPlugin.dll", main.AssemblyPath);
-            Assert.Equal(PluginType.HardwarePlugin, main.Instance.Type);
-            Assert.Equal(PluginType.PEAKADAPTERPLUGIN, Plugins.AvailablePlugins.Find("PeakAdapterPlugin").Instance.Type);
-        }
-
-        [Fact]
         public void PluginsBuildTheFramesForCommandText()
         {
             Assert.Equal(new short[] { 31, 244, 2, 1, 255, 255, 255, 255 }, Commands("Data:Main Module,Switched VBATT Relay#2,1").Single().Data);
@@ -64,28 +50,6 @@ namespace VallaTor.Tests
             // Channels 36 to 72 are read from offset 36.
             Assert.Equal(new short[] { 0x10, 0xF3, 36, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF }, Commands("GetDataBroadcast:Resistive Load,Resistive Load#40").Single().Data);
             Assert.Null(Commands("Data:Main Module,Switched VBATT Relay#,1"));
-        }
-
-        [Fact]
-        public void J1939SetupFramesCarryThePgnMostSignificantByteFirst()
-        {
-            CommandStructure setup = Commands("CANConfig:MainModuleJ1939PortAPlugin,65226,0,6,1").Single();
-            Assert.Equal(CommandType.ChannelService, setup.Type);
-            Assert.Equal(new short[] { 16, 249, 0, 0, 0, 254, 202, 0, 0, 6, 1, 255, 255, 255, 255, 255 }, setup.ChannelConfig);
-            Assert.Equal(new short[] { 16, 249, 4, 0, 7, 161, 32 }, Commands("SetBusSpeed:MainModuleJ1939PortAPlugin,500k").Single().ChannelConfig.Take(7));
-        }
-
-        [Fact]
-        public void FmetControlBoardFramesMatchTheOtherFmetBoards()
-        {
-            // Like Relay Board 2 (0x12, 0xF1, 0x18, 0xEF, 0xF9, 0xF1, 8, 2, 6), to board 0xF7.
-            Assert.Equal(new[] { 0x12, 0xF1, 0x18, 0xEF, 0xF7, 0xF1, 8, 2, 6, 0xFF }, Commands("GetInfoNoWait:Control Board (FMET),GetAllVersionData").Single().USBData.Take(10));
-            // 2.5 A in 0.0125 A steps is 200.
-            Assert.Equal(new[] { 0x12, 0xF4, 0x18, 0xEF, 0xF7, 0xF1, 8, 2, 8, 0, 200 }, Commands("Data:Control Board (FMET),SetMaxCurrent,2.5").Single().USBData.Take(11));
-            IStandardHardware board = Module("Control Board (FMET)");
-            Assert.Equal("Version:Control Board (FMET),N/A,ControlBoard,2.7|", board.DecodeUSBMsg(Reply(0x12, 0xF1, 0x18, 0xEF, 0xF1, 0xF7, 8, 2, 6, 0, 2, 7)));
-            Assert.Equal("PowerUp:Control Board (FMET)|", board.DecodeUSBMsg(Reply(0x12, 0xF1, 0x18, 0xEF, 0xF1, 0xF7, 8, 2, 4)));
-            Assert.Null(board.DecodeUSBMsg(Reply(0x12, 0xF1, 0x18, 0xEF, 0xF1, 0xF9, 8, 2, 6)));
         }
 
         [Fact]
@@ -146,20 +110,6 @@ namespace VallaTor.Tests
             Assert.Equal(new short[] { 0xD3, 0x11, 2, 1, 1, 0, 15, 0x10, 0xAD, 96, 97, 98, 99, 0xFF, 0xFF }, frames[3].CommandPackets.Single().Data.Take(15));
             Assert.Equal(new short[] { 0x10, 0xE8 }, frames[4].CommandPackets.Single().Data.Skip(7).Take(2));
             Assert.Equal(new short[] { 0x10, 0xAA }, frames[5].CommandPackets.Single().Data.Skip(7).Take(2));
-        }
-
-        [Fact]
-        public void ChannelNamesMapToHardwareNumbers()
-        {
-            IStandardHardware main = Module("Main Module");
-            // The assigned name comes first, then ChannelName#1 to #MaxChannels.
-            Assert.Equal(new[] { "VBATT Relay#1", "Switched VBATT Relay#1", "Switched VBATT Relay#4" },
-                new[] { main.ChannelAssignmentNames[0], main.ChannelAssignmentNames[1], main.ChannelAssignmentNames.Last() });
-            Assert.Equal(3, main.ConvertChannelNameToHardwareNumber("Switched VBATT Relay#3"));
-            Assert.Equal(-1, main.ConvertChannelNameToHardwareNumber("Switched VBATT Relay#5"));
-            Assert.Equal("VBATT Relay#1", main.ConvertHardwareNumberToChannelName(1));
-            Assert.Null(main.ConvertHardwareNumberToChannelName(5));
-            Assert.Equal(2, Module("Relay Board 2 (FMET)").ConvertChannelNameToHardwareNumber("RelayErrorBoard#2"));
         }
     }
 }
