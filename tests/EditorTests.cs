@@ -18,11 +18,12 @@ namespace VallaTor.Tests
         public EditorTests()
         {
             main.Show();
-            userResources.SnapToGrid = false;
         }
 
         public void Dispose()
         {
+            // Off, as the editor starts, for the tests after this one.
+            userResources.SnapToGrid = false;
             main.Dispose();
         }
 

@@ -10,17 +10,24 @@ using Xunit;
 
 namespace VallaTor.Tests
 {
-    public class SwitchTests
+    public class SwitchTests : IDisposable
     {
+        readonly Form main;
         readonly EditorPresenter presenter;
         readonly ToolStrip tools;
 
         // The editor as Program.Start joins it to the plug-ins in bin/.
         public SwitchTests()
         {
-            Form main = Program.Start(Path.GetDirectoryName(typeof(SwitchTests).Assembly.Location));
+            main = Program.Start(Path.GetDirectoryName(typeof(SwitchTests).Assembly.Location));
             presenter = (EditorPresenter)userResources.BasePresenter;
             tools = main.Controls.OfType<ToolStrip>().Single();
+        }
+
+        // The window lets its servers go.
+        public void Dispose()
+        {
+            main.Dispose();
         }
 
         // Places a switch as a click on its tool does.
