@@ -27,8 +27,14 @@ namespace VallaTor.Tests
         {
             Directory.CreateDirectory(Dir);
             Environment.SetEnvironmentVariable("CANAPI2_DIR", Dir);
-            string bin = Path.GetDirectoryName(typeof(PeakHost).Assembly.Location);
-            AppDomain domain = AppDomain.CreateDomain("PeakAdapter", null, new AppDomainSetup { ApplicationBase = bin, ConfigurationFile = Path.Combine(bin, "PeakTests.config") });
+            // The program beside its plug-ins in a folder of its own, PeakTests.config as its config:
+            // Mono maps CANAPI2.DLL only from the config beside the assembly that imports it.
+            string bin = Path.GetDirectoryName(typeof(PeakHost).Assembly.Location), server = Path.Combine(Dir, "bin");
+            Directory.CreateDirectory(server);
+            foreach (string file in Directory.GetFiles(bin))
+                File.Copy(file, Path.Combine(server, Path.GetFileName(file)));
+            File.Copy(Path.Combine(bin, "PeakTests.config"), Path.Combine(server, "USBServerInterface.exe.config"), true);
+            AppDomain domain = AppDomain.CreateDomain("PeakAdapter", null, new AppDomainSetup { ApplicationBase = server, ConfigurationFile = Path.Combine(server, "PeakTests.config") });
             Host = (PeakHost)domain.CreateInstanceAndUnwrap(typeof(PeakHost).Assembly.FullName, typeof(PeakHost).FullName);
             Host.Start();
         }

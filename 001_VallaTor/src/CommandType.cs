@@ -1,9 +1,10 @@
 namespace VallaTor
 {
     /// <summary>
-    /// The category of a command, stored in CommandStructure.Type. The server packs Control (8
-    /// values in Data), ChannelService (16 in ChannelConfig) and CCOW (16 in USBData), and sends
-    /// OEMBDCommand alone, acknowledged; the plug-ins name the same kinds in their own words.
+    /// The category of a command, stored in CommandStructure.Type.
+    /// The server packs Control (8 values in Data), ChannelService (16 in ChannelConfig) and CCOW
+    /// (16 in USBData), and sends OEMBDCommand alone, acknowledged; the plug-ins name the same
+    /// kinds in their own words.
     /// </summary>
     public enum CommandType
     {

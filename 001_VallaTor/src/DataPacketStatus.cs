@@ -1,7 +1,8 @@
 namespace VallaTor
 {
     /// <summary>
-    /// Packet progress. It starts at None, which the server's send queue calls Queued.
+    /// Packet progress. It starts at None.
+    /// The server's send queue calls None Queued.
     /// </summary>
     public enum DataPacketStatus
     {

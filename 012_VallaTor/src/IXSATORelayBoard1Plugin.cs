@@ -3,6 +3,7 @@ using System.Net.Sockets;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
+using CommonComponents;
 
 namespace VallaTor
 {

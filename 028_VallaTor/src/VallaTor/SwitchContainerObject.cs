@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.Serialization;
+using CommonComponents;
 using Gfunctions = VallaTor;
 using SwitchControl;
 using System.Windows.Forms;
