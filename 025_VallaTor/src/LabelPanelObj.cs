@@ -10,13 +10,14 @@ namespace VallaTor
     /// </summary>
     public class LabelPanelObj : MyUserControl
     {
-        private readonly Label label = new Label { TextAlign = ContentAlignment.MiddleLeft };
+        private readonly Label label = new Label();
         private HAlign textAlign;
 
         public LabelPanelObj()
         {
             Size = new Size(160, 40);
             BorderStyle = BorderStyle.FixedSingle;
+            label.TextAlign = ContentAlignment.MiddleLeft;
             BaseComponent = label;
         }
 

@@ -12,8 +12,8 @@ namespace VallaTor
     /// </summary>
     public class DualDigitalDisplayObj : MyUserControl
     {
-        private readonly TableLayoutPanel table = new TableLayoutPanel { ColumnCount = 3, RowCount = 3 };
-        private readonly Label title = new Label { Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleCenter };
+        private readonly TableLayoutPanel table = new TableLayoutPanel();
+        private readonly Label title = new Label();
         private readonly Label[] names = new Label[3], values = new Label[3];
         private string ddName, engUnitsName = "Eng. Units", hardwareOutputName = "Hardware Output", inputName = "Input";
         private double engUnitsValue, hardwareOutputValue, inputValue;
@@ -23,14 +23,23 @@ namespace VallaTor
         {
             Size = new Size(240, 80);
             BorderStyle = BorderStyle.FixedSingle;
+            table.ColumnCount = 3;
+            table.RowCount = 3;
+            title.Dock = DockStyle.Fill;
+            title.TextAlign = ContentAlignment.MiddleCenter;
             table.Controls.Add(title, 0, 0);
             table.SetColumnSpan(title, 3);
             for (int i = 0; i < 3; i++)
             {
                 table.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 33.3F));
                 table.RowStyles.Add(new RowStyle(SizeType.Percent, 33.3F));
-                names[i] = new Label { Dock = DockStyle.Fill, TextAlign = ContentAlignment.BottomCenter };
-                values[i] = new Label { Dock = DockStyle.Fill, TextAlign = ContentAlignment.TopCenter, BorderStyle = BorderStyle.Fixed3D };
+                names[i] = new Label();
+                names[i].Dock = DockStyle.Fill;
+                names[i].TextAlign = ContentAlignment.BottomCenter;
+                values[i] = new Label();
+                values[i].Dock = DockStyle.Fill;
+                values[i].TextAlign = ContentAlignment.TopCenter;
+                values[i].BorderStyle = BorderStyle.Fixed3D;
                 table.Controls.Add(names[i], i, 1);
                 table.Controls.Add(values[i], i, 2);
             }
