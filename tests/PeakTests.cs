@@ -201,10 +201,11 @@ namespace VallaTor.Tests
             const string eec1 = "0CF00400 02 08 00 00 7D 40 1F 00 00 00";
             using (ELTEVELClient ca = Connect(a, "217056256"))
             {
-                // Bits count from 1 at the low bit of byte 0: bits 25-40 are bytes 3-4, 0x1F40.
-                Send(ca, "PGNData:PeakAdapterPlugin,AddPGN,217056256,Speed,25,16,0.125,0,Torque,17,8,1,-125");
+                // Bits count from 1 at the low bit of byte 0: bits 25-40 are bytes 3-4, 0x1F40; bits
+                // 1-40 are 0x1F407D0000, past the 32-bit range.
+                Send(ca, "PGNData:PeakAdapterPlugin,AddPGN,217056256,Speed,25,16,0.125,0,Torque,17,8,1,-125,Total,1,40,1,0");
                 Feed(eec1);
-                WaitFor(() => Text(a) == "Data:PeakAdapterPlugin,Speed,1000|Data:PeakAdapterPlugin,Torque,0||");
+                WaitFor(() => Text(a) == "Data:PeakAdapterPlugin,Speed,1000|Data:PeakAdapterPlugin,Torque,0|Data:PeakAdapterPlugin,Total,134225920000||");
                 foreach (string end in new[] { "RemovePGN,217056256", "ClearList,x" })
                 {
                     Send(ca, "PGNData:PeakAdapterPlugin,AddPGN,217056256,Speed,25,16,0.125,0", "PGNData:PeakAdapterPlugin," + end);

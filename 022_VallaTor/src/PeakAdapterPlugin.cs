@@ -172,8 +172,8 @@ namespace VallaTor
                             // shifts by 64, which C# treats as 0 and keeps every bit.
                             mask = mask >> (64 - param.Length);
                             // Offset is added before scaling, so raw 10, offset -5, multiplier 0.5
-                            // gives 2.5; raw values above int range throw.
-                            param.CurrentValue = Convert.ToDouble((Convert.ToInt32(value & mask) + param.Offset) * param.Multiplier);
+                            // gives 2.5.
+                            param.CurrentValue = Convert.ToDouble((Convert.ToDouble(value & mask) + param.Offset) * param.Multiplier);
                             messages += "Data:" + ModuleName + "," + param.Name + "," + Convert.ToString(param.CurrentValue) + "|";
                         }
                     }
