@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Text;
 
 namespace PeakAdapter
 {
@@ -265,19 +266,19 @@ namespace PeakAdapter
         #region CAN-API-Function
         /// <summary>
         /// Every binding uses SetLastError so Marshal.GetLastWin32Error can be read after a failing
-        /// call. The string parameters marshal as input only, so text the driver writes into them
-        /// does not return to the caller.
+        /// call. The string parameters marshal as input only; text the driver writes comes back in
+        /// a StringBuilder, whose capacity must hold it.
         /// </summary>
         [DllImport("CANAPI2.DLL", SetLastError = true)]
-        public static extern byte CAN_GetDeviceName(string szBuff);
+        public static extern byte CAN_GetDeviceName(StringBuilder szBuff);
         [DllImport("CANAPI2.DLL", SetLastError = true)]
         public static extern byte CAN_SetDeviceName(string szDeviceName);
         [DllImport("CANAPI2.DLL", SetLastError = true)]
-        public static extern byte CAN_RegisterHardware(byte hHw, uint wDriverNo, uint wBusID, long PortBase, uint wIntNo);
+        public static extern byte CAN_RegisterHardware(byte hHw, uint wDriverNo, uint wBusID, uint PortBase, uint wIntNo);
         [DllImport("CANAPI2.DLL", SetLastError = true)]
         public static extern byte CAN_RegisterHardwarePCI(byte hHw, uint wDriverNo,
-                                                            long dwPCIslotBus, long dwPCIslotDevice,
-                                                            long dwPCIslotFunction, long dwControllerNo);
+                                                            uint dwPCIslotBus, uint dwPCIslotDevice,
+                                                            uint dwPCIslotFunction, uint dwControllerNo);
         [DllImport("CANAPI2.DLL", SetLastError = true)]
         public static extern byte CAN_RegisterNet(byte hNet, string  lpszName, uint hHw, uint wBTR0BTR1);
         [DllImport("CANAPI2.DLL", SetLastError = true)]
@@ -301,11 +302,11 @@ namespace PeakAdapter
         [DllImport("CANAPI2.DLL", SetLastError = true)]
         public static extern uint CAN_Read(byte hClient, ref TCANMsg msgbuff, ref byte hNet, ref TCANTimestamp pRcvTime);
         /// <summary>
-        /// nMaxMsgCount limits how many records are written at pMultiMsgBuff; it is passed a single
-        /// TCANRcvMsg by ref, so only one record's worth of memory is supplied.
+        /// nMaxMsgCount limits how many records are written at pMultiMsgBuff, so the array must
+        /// hold at least that many; pMsgCoun returns how many were read.
         /// </summary>
         [DllImport("CANAPI2.DLL", SetLastError = true)]
-        public static extern uint CAN_Read_Multi(byte hClient, ref TCANRcvMsg pMultiMsgBuff, long nMaxMsgCount, ref long pMsgCoun);
+        public static extern uint CAN_Read_Multi(byte hClient, [In, Out] TCANRcvMsg[] pMultiMsgBuff, int nMaxMsgCount, ref int pMsgCoun);
         /// <summary>
         /// On success the new client handle is written into hClient; that handle is what the read,
         /// write and connect calls take.
@@ -317,17 +318,17 @@ namespace PeakAdapter
         [DllImport("CANAPI2.DLL", SetLastError = true)]
         public static extern uint CAN_RegisterMsg(byte hClient, byte hNet, ref TCANMsg pMsg1, ref TCANMsg pMsg2);
         [DllImport("CANAPI2.DLL", SetLastError = true)]
-        public static extern byte CAN_SetClientFilter(byte hClient, byte hNet, long nExtended, long dwAccCode, long dwAccMask);
+        public static extern byte CAN_SetClientFilter(byte hClient, byte hNet, int nExtended, uint dwAccCode, uint dwAccMask);
         [DllImport("CANAPI2.DLL", SetLastError = true)]
         public static extern uint CAN_DisconnectFromNet(byte hClient,byte hNet);
         [DllImport("CANAPI2.DLL", SetLastError = true)]
         public static extern uint CAN_RemoveClient(byte hClient);
         [DllImport("CANAPI2.DLL", SetLastError = true)]
-        public static extern byte CAN_GetDriverName(uint i,string lpszNameBuff);
+        public static extern byte CAN_GetDriverName(uint i,StringBuilder lpszNameBuff);
         [DllImport("CANAPI2.DLL", SetLastError = true)]
-        public static extern byte CAN_Msg2Text(ref TCANMsg pMsgBuff,string lpszTextBuff);
+        public static extern byte CAN_Msg2Text(ref TCANMsg pMsgBuff,StringBuilder lpszTextBuff);
         [DllImport("CANAPI2.DLL", SetLastError = true)]
-        public static extern byte CAN_GetDiagnostic(string lpszTextBuff);
+        public static extern byte CAN_GetDiagnostic(StringBuilder lpszTextBuff);
         [DllImport("CANAPI2.DLL", SetLastError = true)]
         public static extern uint CAN_GetSystemTime(ref TCANTimestamp pTimeBuff);
 
@@ -337,9 +338,9 @@ namespace PeakAdapter
          */
 
         [DllImport("CANAPI2.DLL", SetLastError = true)]
-        public static extern byte CAN_GetErrText(long dwError, string lpszTextBuff);
+        public static extern byte CAN_GetErrText(uint dwError, StringBuilder lpszTextBuff);
         [DllImport("CANAPI2.DLL", SetLastError = true)]
-        public static extern byte CAN_SetHwParam(byte hHw, uint wParam, long dwValue);
+        public static extern byte CAN_SetHwParam(byte hHw, uint wParam, uint dwValue);
         /// <summary>
         /// pBuff is a single Int32 passed by ref, so wBuffLen should not claim more room than that
         /// one value.
@@ -347,17 +348,17 @@ namespace PeakAdapter
         [DllImport("CANAPI2.DLL", SetLastError = true)]
         public static extern byte CAN_GetHwParam(byte hHw, uint wParam,ref Int32 pBuff, uint wBuffLen);
         [DllImport("CANAPI2.DLL", SetLastError = true)]
-        public static extern byte CAN_SetNetParam(byte hNet, uint wParam, long dwValue);
+        public static extern byte CAN_SetNetParam(byte hNet, uint wParam, uint dwValue);
         [DllImport("CANAPI2.DLL", SetLastError = true)]
         public static extern uint CAN_GetNetParam(byte hNet,Int32 wParam,ref uint pBuff, uint wBuffLen);
         [DllImport("CANAPI2.DLL", SetLastError = true)]
-        public static extern byte CAN_SetClientParam(byte hClient, uint wParam, long dwValue);
+        public static extern byte CAN_SetClientParam(byte hClient, uint wParam, uint dwValue);
         [DllImport("CANAPI2.DLL", SetLastError = true)]
         public static extern byte CAN_GetClientParam(byte hClient, uint wParam, ref Int32 pBuff, uint wBuffLen);
         [DllImport("CANAPI2.DLL", SetLastError = true)]
-        public static extern uint CAN_VersionInfo(ref string lpszTextBuff);
+        public static extern uint CAN_VersionInfo(StringBuilder lpszTextBuff);
         [DllImport("CANAPI2.DLL", SetLastError = true)]
-        public static extern byte CAN_SetDriverParam(uint wParam, long dwValue);
+        public static extern byte CAN_SetDriverParam(uint wParam, uint dwValue);
         [DllImport("CANAPI2.DLL", SetLastError = true)]
         public static extern byte CAN_GetDriverParam(uint wParam, ref Int32 pBuff, uint wBuffLen);
 
