@@ -38,10 +38,13 @@ namespace PeakAdapter
                     return;
                 // System.Timers.Timer raises ticks on pool threads. This flag makes a tick return
                 // while an earlier one is still draining.
-                if (isBusy == true)
-                    return;
+                lock (bufferTimer)
+                {
+                    if (isBusy == true)
+                        return;
 
-                isBusy = true;
+                    isBusy = true;
+                }
 
                 err = 0;
                 // Reads until the driver returns non-zero, so one tick drains every frame already
@@ -84,7 +87,7 @@ namespace PeakAdapter
                                     msgRcv.msgbuff.Data[7] = (byte)((ulong)msg1.Data >> 56);
                                     msgRcv.rcvtime = buff;
                                     msgRcv.handle = v.handle;
-                                    lock(msgRcv)
+                                    lock(msgList)
                                         msgList.Add(msgRcv);
                                 }
                             }  
