@@ -47,7 +47,8 @@ namespace VallaTor.Tests
             // 1000 goes out high byte first: 3, 232.
             Assert.Equal(new short[] { 0x10, 0xF8, 5, 1, 3, 232, 0xFF, 0xFF }, Commands("Data:Analog Output,Analog Output#5,1000").Single().Data);
             Assert.Equal(new short[] { 0x10, 0xF4, 12, 0, 0xFF, 0xFF, 0xFF, 0xFF }, Commands("Data:SwitchModule,Switch#12,0").Single().Data);
-            // Channels 36 to 72 are read from offset 36.
+            // Channels 1 to 36 are read from offset 0, 37 to 72 from offset 36.
+            Assert.Equal(new short[] { 0x10, 0xF3, 0, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF }, Commands("GetDataBroadcast:Resistive Load,Resistive Load#36").Single().Data);
             Assert.Equal(new short[] { 0x10, 0xF3, 36, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF }, Commands("GetDataBroadcast:Resistive Load,Resistive Load#40").Single().Data);
             Assert.Null(Commands("Data:Main Module,Switched VBATT Relay#,1"));
         }

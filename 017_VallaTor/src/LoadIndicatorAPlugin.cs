@@ -149,13 +149,13 @@ namespace VallaTor
                 if (temp1.Length > 1)
                     ch = Convert.ToByte(temp1[1]);
 
-                // Channels up to 35 use offset 0 and channels 36 to 72 use offset 36; channels
+                // Channels up to 36 use offset 0 and channels 37 to 72 use offset 36; channels
                 // above 72 keep offset 0.
-                if (ch <= 35)
+                if (ch <= 36)
                 {
                     Offset = 0;
                 }
-                else if (ch > 35 && ch <= 0x48)
+                else if (ch > 36 && ch <= 0x48)
                 {
                     Offset = 36;
                 }
