@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Pipes;
 using System.Linq;
+using System.Threading.Tasks;
 using USBServerInterface;
 using Xunit;
 
@@ -132,6 +133,20 @@ namespace VallaTor.Tests
                 Assert.Equal(Pad("d011020101001110f40501ffffffffffff"), Sent()[sent]);
                 WaitFor(() => Text(a).Contains("Data:SwitchModule,Switch#5,1|"));
             }
+        }
+
+        [Fact]
+        public void DriverInterfacesEndASendWhoseDriverFailsAndPassOnAOneCharacterReply()
+        {
+            EventLog log = new EventLog();
+            log.Source = "VallaTor.Tests";
+            USBInterface talk = new USBInterface(log, IntPtr.Zero);
+            WaveMakerUSBInterface wave = new WaveMakerUSBInterface(log, IntPtr.Zero);
+            // Neither USBTalk.dll nor USBWaveMaker.dll is here, so each write throws.
+            Task sends = Task.Run(() => { talk.SendDataToUSB(new short[64], 1); wave.SendDataToUSB(new short[64], 1); });
+            WaitFor(() => sends.IsCompleted);
+            Assert.Equal(1, talk.getReadData(1, "e"));
+            Assert.Equal(1, wave.getReadData(1, "e"));
         }
 
         private static ELTEVELServer waveMaker;

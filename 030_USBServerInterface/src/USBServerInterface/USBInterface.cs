@@ -30,7 +30,7 @@ namespace USBServerInterface
         private IntPtr hWinUSBHandle_Eltevel = IntPtr.Zero;
         /// <summary>
         /// Byte count passed by reference to each write; SendDataToUSB treats anything other than
-        /// 64 after a write as a reason to stop.
+        /// 64 after a write as a failed write.
         /// </summary>
         uint bWritten = 64;
         /// <summary>
@@ -158,14 +158,14 @@ namespace USBServerInterface
 
         /// <summary>
         /// Reply callback. Text not starting with "d" has its last two characters moved to the
-        /// front, e.g. "abcdXY" becomes "XYabcd". The reply must be at least two characters long,
-        /// or Substring throws.
+        /// front, e.g. "abcdXY" becomes "XYabcd". A reply shorter than two characters is passed on
+        /// as it came.
         /// </summary>
         public int getReadData(int siz, string marBuf)
         {
             clBuffer = string.Copy(marBuf);
             string aux;
-            if (!clBuffer.StartsWith("d"))
+            if (!clBuffer.StartsWith("d") && clBuffer.Length >= 2)
             {
                 aux = clBuffer.Substring(clBuffer.Length - 2, 2);
                 clBuffer = aux + clBuffer;
@@ -241,9 +241,9 @@ namespace USBServerInterface
         }
 
         /// <summary>
-        /// Tries the write up to 5 times and runs setup again between tries. It returns at once,
-        /// skipping the read and the pause, if the byte count is not 64. On a normal path it spins
-        /// until more than 20 ms have passed since the write.
+        /// Tries the write up to 5 times and runs setup again between tries; a write that reports
+        /// fewer than 64 bytes counts as failed. It spins until more than 20 ms have passed since
+        /// the write.
         /// </summary>
         public void SendDataToUSB(short[] data, int NumberOfMessages)
         {
@@ -256,7 +256,8 @@ namespace USBServerInterface
                     InitUSB();
                     bool status_Eltevel = WriteToBulkEndpoint(hWinUSBHandle_Eltevel, pipeOutId_Eltevel, data, ref bWritten);
                     if (bWritten != 64)
-                        return;
+                        status_Eltevel = false;
+                    bWritten = 64;
                     if (!status_Eltevel)
                         hDeviceHandle_Eltevel = IntPtr.Zero;
                     else
@@ -274,7 +275,7 @@ namespace USBServerInterface
             catch (Exception error)
             {
                 _eventLog.WriteEntry("Error: SendDataToUSB: " + error.Message);
-                sw.Stop();
+                sw.Start();
             }
             // Busy-wait on the UI or calling thread; it blocks without sleeping.
             while (sw.ElapsedMilliseconds <= 20) { }
@@ -310,10 +311,9 @@ namespace USBServerInterface
                         }
 
                         // The byte count is set to the copied length for this write and reset to
-                        // 64 afterwards, so other senders still expect 64.
+                        // 64 after the zero check, so other senders still expect 64.
                         bWritten = Convert.ToUInt32(array.Length);
                         status_Eltevel = WriteToBulkEndpoint(hWinUSBHandle_Eltevel, pipeOutId_Eltevel, array, ref bWritten);
-                        bWritten = 64;
                     }
                     else
                     {
@@ -330,10 +330,12 @@ namespace USBServerInterface
                     // packets without a final read.
                     if(bWritten==0)
                     {
+                        bWritten = 64;
                         hDeviceHandle_Eltevel=IntPtr.Zero;
                         InitUSB();
                         return;
                     }
+                    bWritten = 64;
                     while (sw.ElapsedMilliseconds < delay) { }
                     sw.Stop();
                 }
@@ -368,12 +370,14 @@ namespace USBServerInterface
                         array[x] = data.Data[x];
                     }
 
-                    status_Eltevel = WriteToBulkEndpoint(hWinUSBHandle_Eltevel, pipeOutId_Eltevel, array, ref bWritten);                    
+                    bWritten = Convert.ToUInt32(array.Length);
+                    status_Eltevel = WriteToBulkEndpoint(hWinUSBHandle_Eltevel, pipeOutId_Eltevel, array, ref bWritten);
                 }
                 else
                 {
                     status_Eltevel = WriteToBulkEndpoint(hWinUSBHandle_Eltevel, pipeOutId_Eltevel, data.Data, ref bWritten);
                 }
+                bWritten = 64;
 
                 sw.Start();                
 

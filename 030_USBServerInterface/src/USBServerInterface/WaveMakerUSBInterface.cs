@@ -140,10 +140,9 @@ namespace USBServerInterface
         public int getReadData(int siz, string marBuf)
         {
             clBuffer = string.Copy(marBuf);
-            if(!clBuffer.StartsWith("d"))
+            // A string shorter than two characters is passed on as it came.
+            if(!clBuffer.StartsWith("d") && clBuffer.Length >= 2)
             {
-                // Needs at least two characters; a shorter string throws here, inside the native
-                // callback.
                 string t = clBuffer.Substring(clBuffer.Length - 2, 2);
                 clBuffer =t+ clBuffer;
                 clBuffer = clBuffer.Remove(clBuffer.Length-2,2);
@@ -236,6 +235,7 @@ namespace USBServerInterface
 
 
                     resul = WriteToBulkEndpoint(hWinUSBHandle_Eltevel, pipeOutId_Eltevel, data, ref bWritten);
+                    bWritten = 64;
                     if (!resul)
                         hDeviceHandle_Eltevel = IntPtr.Zero;
                     else
@@ -253,10 +253,10 @@ namespace USBServerInterface
             catch (Exception ex)
             {
                 _eventLog.WriteEntry("Error: SendDataToUSB: " + ex.Message);
-                sw.Stop();
+                sw.Start();
             }
             // Busy-waits until at least 20 ms have passed since the stopwatch started. If an
-            // exception skipped sw.Start, this loop ends at once.
+            // exception skipped sw.Start, the catch starts it.
             while (sw.ElapsedMilliseconds <= 20)
             { };
             sw.Stop();
@@ -281,7 +281,7 @@ namespace USBServerInterface
                 {
                     sw.Reset();
                     // A nonzero Length copies only the first Length shorts and sets the byte count
-                    // to match; afterwards it goes back to 64.
+                    // to match; after the zero check it goes back to 64.
                     if (pack.Length != 0)
                     {
                         short[] arr_Sh = new short[pack.Length];
@@ -291,7 +291,6 @@ namespace USBServerInterface
 
                         bWritten = Convert.ToUInt32(arr_Sh.Length);
                         resul = WriteToBulkEndpoint(hWinUSBHandle_Eltevel, pipeOutId_Eltevel, arr_Sh, ref bWritten);
-                        bWritten = 64;
                     }
                     else
                     {
@@ -302,10 +301,12 @@ namespace USBServerInterface
                         hDeviceHandle_Eltevel = IntPtr.Zero;
                     if (bWritten == 0)
                     {
+                        bWritten = 64;
                         hDeviceHandle_Eltevel = IntPtr.Zero;
                         InitUSB();
                         return;
                     }
+                    bWritten = 64;
                     while (sw.ElapsedMilliseconds < delay) ;
 
                     sw.Stop();
@@ -343,12 +344,14 @@ namespace USBServerInterface
                     short[] arr_Sh = new short[data.Length];
                     for (int i = 0; i < data.Length; i++)
                         arr_Sh[i] = data.Data[i];
+                    bWritten = Convert.ToUInt32(arr_Sh.Length);
                     resul = WriteToBulkEndpoint(hWinUSBHandle_Eltevel, pipeOutId_Eltevel, arr_Sh, ref bWritten);
                 }
                 else
                 {
                     resul = WriteToBulkEndpoint(hWinUSBHandle_Eltevel, pipeOutId_Eltevel, data.Data, ref bWritten);
                 }
+                bWritten = 64;
                 sw.Start();
                 if (!resul)
                     hDeviceHandle_Eltevel = IntPtr.Zero;
