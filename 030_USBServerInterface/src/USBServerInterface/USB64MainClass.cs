@@ -19,7 +19,6 @@ namespace USBServerInterface
         private delegate void ReadFromDeviceDelegate(byte pipeId, uint bufferLength, ref byte[] Buffer, ref uint Length, uint readTimeoutDelay, ref bool success);
         IUSB64Type WUD;
         IntPtr handleValue;
-        ReadFromDeviceDelegate deleg;
         #region IServer Members
 
         string _netName;
@@ -87,13 +86,16 @@ namespace USBServerInterface
 
         /// <summary>
         /// Async completion, running on a thread-pool thread. The delegate comes back through
-        /// AsyncState and EndInvoke fills the shared fields.
+        /// AsyncState and EndInvoke fills locals, so overlapping reads keep their own results.
         /// </summary>
         void GetReceivedData(IAsyncResult ar)
         {
             try
             {
-                deleg = (ReadFromDeviceDelegate)ar.AsyncState;
+                ReadFromDeviceDelegate deleg = (ReadFromDeviceDelegate)ar.AsyncState;
+                byte[] receivedDataBuffer = null;
+                uint bytesRead = 0;
+                bool success = false;
                 deleg.EndInvoke(ref receivedDataBuffer, ref bytesRead, ref success, ar);
                 if (ar.IsCompleted && success)
                 {
@@ -103,7 +105,7 @@ namespace USBServerInterface
                     foreach (byte b in receivedDataBuffer)
                         sb.AppendFormat("{0:x2}", b);
 
-                    clBuffer = sb.ToString();
+                    string clBuffer = sb.ToString();
                     if (USBMessageReceived != null)
                         USBMessageReceived(clBuffer);
                 }
@@ -298,17 +300,11 @@ namespace USBServerInterface
         }        
         #endregion
 
-        string clBuffer = "";
-
         char pipeInId_Eltevel = '\0';
         char pipeOutId_Eltevel = '\0';
         char speedDev_Eltevel = '\0';
         byte[] speeddev_eltevel = new byte[1], pipeIn = new byte[1], pipeOut = new byte[1];
 
         System.Diagnostics.Stopwatch sw = new System.Diagnostics.Stopwatch();
-
-        uint bytesRead = 0;
-        byte[] receivedDataBuffer = null;
-        bool success = false;
     }
 }
