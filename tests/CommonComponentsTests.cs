@@ -49,7 +49,7 @@ namespace VallaTor.Tests
             Assert.Equal("-", new CheckForNumber(new KeyEventArgs(Keys.Subtract)).strNumber);
 
             KeyEventArgs letter = new KeyEventArgs(Keys.A);
-            new CheckForNumber(letter);
+            Assert.Null(new CheckForNumber(letter).strNumber);
             Assert.True(letter.Handled);
         }
 

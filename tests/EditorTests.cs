@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -98,6 +99,8 @@ namespace VallaTor.Tests
             MyUserControl panel = Place("Panel");
             panel.Location = new Point(40, 40);
             Control highlight = panel.Controls[0], bottomRight = highlight.Controls[1], leftTop = highlight.Controls[5];
+            // The placed control has the focus: all eight handles show.
+            Assert.Equal(8, highlight.Controls.OfType<PictureBox>().Count(h => h.Visible));
             Action<Control, int, int> drag = (handle, dx, dy) =>
             {
                 Cursor.Position = handle.PointToScreen(new Point(3, 3));
@@ -216,6 +219,14 @@ namespace VallaTor.Tests
             Assert.Equal(HAlign.Default, panel.TextAlign);
             Assert.Equal("Old panel", panel.TextLine);
             Assert.Equal(Color.Green, panel.TextForeColor);
+        }
+
+        [Fact]
+        public void SavedControlsHideWhatNewOnesHide()
+        {
+            Func<object, string> shown = c => string.Join(",", TypeDescriptor.GetProperties(c).Cast<PropertyDescriptor>().Select(p => p.Name));
+            foreach (MyUserControl control in new MyUserControl[] { new DigitalDisplayContainerObject(), new PanelContainerObject(), new SwitchContainerObject(), new FMETContainerObject() })
+                Assert.Equal(shown(control), shown(ObjectCopier.Clone<object>(control)));
         }
 
         [Fact]

@@ -81,10 +81,10 @@ namespace VallaTor
             {
                 _Number = "-";
             }
-            else
+            else if (!e.Handled)
             {
-                // This still appends a character after a rejected key, so strNumber is not null
-                // even when Handled is true; only keypad minus gives "-".
+                // Only an accepted key appends its character; a rejected key leaves strNumber
+                // null. Only keypad minus gives "-".
                 _Number = _Number + (char)(e.KeyValue - myindex);
             }
         }

@@ -385,6 +385,11 @@ namespace VallaTor
 				_bottomMiddlePic.Visible = true;
 				_bottomRightPic.Visible = true;
 				_rightMiddlePic.Visible = true;
+				_rightTopPic.Visible = true;
+				_topMiddlePic.Visible = true;
+				_leftTopPic.Visible = true;
+				_leftMiddlePic.Visible = true;
+				_leftBottomPic.Visible = true;
 				_topHighlight.Visible = false;
 				_leftHighlight.Visible = false;
 				_rightHighlight.Visible = false;
@@ -400,6 +405,11 @@ namespace VallaTor
 				_bottomMiddlePic.Visible = true;
 				_bottomRightPic.Visible = true;
 				_rightMiddlePic.Visible = true;
+				_rightTopPic.Visible = true;
+				_topMiddlePic.Visible = true;
+				_leftTopPic.Visible = true;
+				_leftMiddlePic.Visible = true;
+				_leftBottomPic.Visible = true;
 				_topHighlight.Visible = true;
 				_leftHighlight.Visible = true;
 				_rightHighlight.Visible = true;

@@ -46,7 +46,7 @@ namespace VallaTor
         /// outer block is swallowed, so the fields read before the failure keep their values and
         /// the rest keep their defaults.
         /// </summary>
-        private FMETContainerObject(SerializationInfo info, StreamingContext ctxt)
+        private FMETContainerObject(SerializationInfo info, StreamingContext ctxt) : this()
         {
             try
             {

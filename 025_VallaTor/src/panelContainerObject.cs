@@ -147,7 +147,7 @@ namespace VallaTor
         /// Deserialization constructor. Every key read here must match a key written by
         /// GetObjectData.
         /// </summary>
-        private PanelContainerObject(SerializationInfo info, StreamingContext ctxt)
+        private PanelContainerObject(SerializationInfo info, StreamingContext ctxt) : this()
         {
             // If any read before the inner blocks throws, the remaining values are skipped and
             // keep their defaults.

@@ -121,7 +121,7 @@ namespace VallaTor
         /// keep required keys ahead of optional ones.
         /// </summary>
         private DigitalDisplayContainerObject(SerializationInfo info, StreamingContext ctxt) :
-            base()
+            this()
         {
             try
             {

@@ -35,8 +35,8 @@ namespace VallaTor
 
         public SwitchContainerObject()
         {
-            // Defaults for a newly placed switch; a deserialised one takes these from the stream
-            // instead.
+            // Defaults for a newly placed switch; a deserialised one starts from them too and
+            // then takes the saved ones from the stream.
             this.Pipename = ServerTypeConverter.GetDefault();
             this.Multiplier = 1;
             this.Unit = "";
@@ -50,7 +50,7 @@ namespace VallaTor
         /// Restores a saved switch. The outer catch swallows any failure, so a missing required key
         /// leaves every later property at its default.
         /// </summary>
-        private SwitchContainerObject(SerializationInfo info, StreamingContext ctxt)
+        private SwitchContainerObject(SerializationInfo info, StreamingContext ctxt) : this()
         {
             try
             {
