@@ -64,11 +64,10 @@ namespace VallaTor
             // get device context (DC) of the control
             Graphics dc1 = control.CreateGraphics();
 
-            Size m = control.Size;
+            Size m = control.ClientSize;
 
-            // The bitmap takes the full control size, while the copy below uses the client
-            // rectangle, so on a bordered control the right and bottom edges past the client area
-            // stay blank.
+            // The bitmap takes the client size, the rectangle the copy below uses, so a bordered
+            // control leaves no blank edges at the right and bottom.
             memImage = new Bitmap(m.Width, m.Height, dc1);
 
             // get DC for bitmap 

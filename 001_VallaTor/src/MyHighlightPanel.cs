@@ -180,6 +180,7 @@ namespace VallaTor
                 e.Graphics.DrawLine(pen1, new Point(0, 0), new Point(this.Width, 0));
             else
                 e.Graphics.DrawLine(pen1, new Point(0, 0), new Point(0, this.Height));
+            pen1.Dispose();
         }
 
 

@@ -218,8 +218,9 @@ namespace VallaTor
         /// </summary>
         public void InitList()
         {
-            // Servers that were already in the list are dropped without being disconnected or
-            // unhooked.
+            // Servers that were already in the list are disconnected, unhooked and disposed
+            // before they are dropped.
+            DisconnectAllServers();
             list.Clear();
 
             // This server keeps ServerInfo's defaults for Name and pipe. If that name matches a

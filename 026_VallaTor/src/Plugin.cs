@@ -270,6 +270,8 @@ namespace VallaTor
             }
             catch (Exception e)
             {
+                // No earlier control is left behind for the caller to add or copy onto.
+                PluginObject = null;
                 System.Windows.Forms.MessageBox.Show(e.Message + " Unable to create ContainerObject");
             }
         }

@@ -75,9 +75,13 @@ namespace VallaTor
             }
 
             // Unhooking the grid and timer handlers lets neither raise events into this control
-            // after disposal.
+            // after disposal; the timer is stopped and let go.
             ToolBoxPropertyGrid.PropertyValueChanged -= new PropertyValueChangedEventHandler(ToolBoxPropertyGrid_PropertyValueChanged);
-            if (timer != null) timer.Tick -= new System.EventHandler(this.timer_Tick);
+            if (timer != null)
+            {
+                timer.Tick -= new System.EventHandler(this.timer_Tick);
+                timer.Dispose();
+            }
 
             // Dropping subscribers means no host handler outlives this control.
             PropertyChangedHandler = null;
