@@ -104,6 +104,14 @@ namespace VallaTor.Tests
                 WaitFor(() => Sent().Length > sent + 1);
                 Assert.Equal(Pad("d01102010100111ff40301ffffffffffff"), Sent()[sent + 1]);
 
+                // The part carried over repeats the batch's first command: the second still runs.
+                Write(raw, relay + "1,0|" + relay + "2,0|" + relay + "1,0");
+                WaitFor(() => Sent().Length > sent + 2 && !(bool)Field(f.Server, "_busy5"));
+                Assert.Equal(Pad("d01102010100191ff40100ffffffff1ff40200ffffffffffff"), Sent()[sent + 2]);
+                Write(raw, "|");
+                WaitFor(() => Sent().Length > sent + 3);
+                sent += 2;
+
                 // A command without ',' (ClearFilters without its x) ends the batch; what came before it goes.
                 Write(raw, relay + "4,1|Server:ClearFilters|" + relay + "4,0|");
                 WaitFor(() => Sent().Length > sent + 2);
@@ -112,6 +120,12 @@ namespace VallaTor.Tests
                 WaitFor(() => Sent().Length > sent + 3);
                 Assert.Equal(new[] { Pad("d01102010100111ff40401ffffffffffff"), Pad("d01102010100111ff40300ffffffffffff") }, Sent().Skip(sent + 2));
             }
+        }
+
+        [Fact]
+        public void ServerOfNoKnownInterfaceTypeIsDisposed()
+        {
+            new ELTEVELServer(new EventLog(), (USBInterfaceTypes)3, IntPtr.Zero).Dispose();
         }
 
         private List<Client> Clients => ((USBServer)Field(f.Server, "pipeserver")).Clients.ToList();

@@ -36,6 +36,11 @@ namespace VallaTor.Tests
                 ca.SendMsg("GetData:Main Module,Switched VBATT Relay#1");
                 WaitFor(() => Text(b).Contains("Data:Main Module,Switched VBATT Relay#1,0|"));
                 Assert.DoesNotContain("Relay#1", Text(a));
+
+                // The first packet of a frame whose length (73) runs past it: the records it holds.
+                Reply("d01102010200491ffb0301ffffffff");
+                ca.SendMsg("Data:Main Module,Switched VBATT Relay#3,1");
+                WaitFor(() => Text(a).Contains("Data:Main Module,Switched VBATT Relay#3,1|"));
             }
         }
 

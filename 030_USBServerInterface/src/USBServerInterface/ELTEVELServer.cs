@@ -37,6 +37,7 @@ namespace USBServerInterface
         int timer_cnt = 0;
         int retry_cnt = 0;
         StringBuilder sb = new StringBuilder();
+        private object _busyLock = new object();
         string sb1 = "";
         /// <summary>
         /// Static, so all instances share the loaded plugins.
@@ -134,9 +135,9 @@ namespace USBServerInterface
                     pipeserver.MessageReceived -= new USBServer.MessageReceivedHandler(pipeserver_MessageReceived);
                     pipeserver.ClientListChanged -= new EventHandler(pipeserver_ClientListChanged);
                 }
-                usb.USBMessageReceived -= new USBMessageReceivedHandler(usb_USBMessageReceived);
-                timer.Elapsed -= new System.Timers.ElapsedEventHandler(timer_Elapsed);
-                multipacket_timer.Elapsed -= new System.Timers.ElapsedEventHandler(multipacket_timer_Elapsed);
+                if (usb != null) usb.USBMessageReceived -= new USBMessageReceivedHandler(usb_USBMessageReceived);
+                if (timer != null) timer.Elapsed -= new System.Timers.ElapsedEventHandler(timer_Elapsed);
+                if (multipacket_timer != null) multipacket_timer.Elapsed -= new System.Timers.ElapsedEventHandler(multipacket_timer_Elapsed);
                 if (timer != null) timer.Dispose();
                 if (queTimer != null) queTimer.Dispose();
                 if (multipacket_timer != null) multipacket_timer.Dispose();
@@ -228,8 +229,9 @@ namespace USBServerInterface
                     // Bytes 5 and 6 hold the total frame length (high, low), with the same 7-byte
                     // header and 2-byte trailer that SendCommandToUSB builds, so the payload runs
                     // from byte 7 to the length minus 2. Example: 0x00,0x19 gives length 25 and
-                    // payload bytes 7 to 22, which is 16 bytes.
-                    for (k = 7; k < response[6] + (response[5] * 256) - 2; )
+                    // payload bytes 7 to 22, which is 16 bytes. A length beyond the bytes received
+                    // ends the payload at the last byte received.
+                    for (k = 7; k < response[6] + (response[5] * 256) - 2 && k < response.Length; )
                     {
                         CommandStructure data = new CommandStructure();
                         // A frame whose first byte is 212 is cut into 40-byte records, and any
@@ -372,40 +374,46 @@ namespace USBServerInterface
             try
             {
                 
-                // Text is appended before the busy check, so input that arrives while a batch is
-                // being processed stays in sb and is handled with the next message.
-                sb.Append(message);
-
-                if (_busy5)
-                    return;
-                _busy5 = true;
-
-                if (sb.ToString().EndsWith("|"))
-                    end = true;
-                else
-                    end = false;
-
-                // Commands are separated by '|'. When the buffer does not end in '|', the last
-                // element is a partial command that is carried over in sb and blanked from this
-                // batch. Example: "A:b,1|C:d" runs "A:b,1" and keeps "C:d".
-                string[] que = sb.ToString().Split('|');
-
-                if (!end && que.Length == 1)
+                string[] que;
+                // Held from the append to the new sb, so text another client's thread appends
+                // meanwhile is not lost.
+                lock (_busyLock)
                 {
-                    _busy5 = false;
-                    return;
+                    // Text is appended before the busy check, so input that arrives while a batch
+                    // is being processed stays in sb and is handled with the next message.
+                    sb.Append(message);
+
+                    if (_busy5)
+                        return;
+                    _busy5 = true;
+
+                    if (sb.ToString().EndsWith("|"))
+                        end = true;
+                    else
+                        end = false;
+
+                    // Commands are separated by '|'. When the buffer does not end in '|', the
+                    // last element is a partial command that is carried over in sb and blanked
+                    // from this batch. Example: "A:b,1|C:d" runs "A:b,1" and keeps "C:d".
+                    que = sb.ToString().Split('|');
+
+                    if (!end && que.Length == 1)
+                    {
+                        _busy5 = false;
+                        return;
+                    }
+
+
+                    sb = new StringBuilder();
+                    if (!end)
+                        sb.Append(que[que.Length - 1]);
                 }
 
 
-                sb = new StringBuilder();
-                if (!end)
-                    sb.Append(que[que.Length - 1]);
-
-
-                // Identical commands within one batch are run only once.
-                que = que.Distinct().ToArray();
                 if (!end)
                     que[que.Length - 1] = "";
+                // Identical commands within one batch are run only once.
+                que = que.Distinct().ToArray();
 
 
                 
@@ -821,9 +829,12 @@ namespace USBServerInterface
         private void multipacket_timer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             
-            if (_busy2)
-                return;
-            _busy2 = true;
+            lock (_busyLock)
+            {
+                if (_busy2)
+                    return;
+                _busy2 = true;
+            }
 
             try
             {
@@ -947,144 +958,150 @@ namespace USBServerInterface
             if (isBusy)
                 return;
             isBusy = true;
-            lock (_packetListData)
+            try
             {
-                if (_packetListData.Count > 0)
+                lock (_packetListData)
                 {
+                    if (_packetListData.Count > 0)
+                    {
+                        lock (_packetListToTransmitData)
+                        {
+                            foreach (CommandStructure dtBase in _packetListData)
+                            {
+                                _packetListToTransmitData.Add(dtBase);
+                            }
+                        }
+                        _packetListData.Clear();
+                    }
+                }
+                // Only one entry is Sent at a time. An ACK marks it Polled and starts the next Queued
+                // one.
+                if (_ack_packet && _xmitDataPacketInProcess)
+                {
+                    _ack_packet = false;
                     lock (_packetListToTransmitData)
                     {
-                        foreach (CommandStructure dtBase in _packetListData)
+                        foreach (CommandStructure poll_dt in _packetListToTransmitData)
                         {
-                            _packetListToTransmitData.Add(dtBase);
+                            if (poll_dt.Status == DataPacketStatus.Sent)
+                            {
+                                poll_dt.Status = DataPacketStatus.Polled;
+                                break;
+                            }
                         }
                     }
-                    _packetListData.Clear();
-                }
-            }
-            // Only one entry is Sent at a time. An ACK marks it Polled and starts the next Queued
-            // one.
-            if (_ack_packet && _xmitDataPacketInProcess)
-            {
-                _ack_packet = false;
-                lock (_packetListToTransmitData)
-                {
-                    foreach (CommandStructure poll_dt in _packetListToTransmitData)
-                    {
-                        if (poll_dt.Status == DataPacketStatus.Sent)
-                        {
-                            poll_dt.Status = DataPacketStatus.Polled;
-                            break;
-                        }
-                    }
-                }
 
-                lock (_packetListToTransmitData)
-                {
-                    foreach (CommandStructure dt in _packetListToTransmitData)
+                    lock (_packetListToTransmitData)
                     {
-                        if (dt.Status == DataPacketStatus.Queued)
-                        {
-                            retry_cnt = 0;
-                            timer_cnt = 0;
-                            
-                            dt.Status = DataPacketStatus.Sent;
-                            usb.SendPacketDataToUSB(dt.CommandPackets, (0));
-                            _packetSendStatus = "Sending";
-                            break;
-                        }
-
-                    }
-                }
-            }
-            else if (!_xmitDataPacketInProcess)
-            {
-
-                lock (_packetListToTransmitData)
-                {
-                    if (_packetListToTransmitData.Count > 0)
-                    {
-                        _xmitDataPacketInProcess = true;
-                        _ack_packet = false;
                         foreach (CommandStructure dt in _packetListToTransmitData)
                         {
                             if (dt.Status == DataPacketStatus.Queued)
                             {
                                 retry_cnt = 0;
                                 timer_cnt = 0;
+                            
                                 dt.Status = DataPacketStatus.Sent;
-                                _packetSendStatus = "Sending";
                                 usb.SendPacketDataToUSB(dt.CommandPackets, (0));
-
+                                _packetSendStatus = "Sending";
                                 break;
                             }
+
                         }
                     }
-
                 }
-            }
-            else if (!_ack_packet && _xmitDataPacketInProcess)
-            {
-                usb.ReadFromBulkEndpoint(20);
-                timer_cnt++;
-                // More than 50 ticks of 100 ms, about 5 s without an ACK, before the Sent entry is
-                // resent.
-                if (timer_cnt > 50)
+                else if (!_xmitDataPacketInProcess)
                 {
+
                     lock (_packetListToTransmitData)
                     {
-                        foreach (CommandStructure dt in _packetListToTransmitData)
+                        if (_packetListToTransmitData.Count > 0)
                         {
-                            if (dt.Status == DataPacketStatus.Sent)
+                            _xmitDataPacketInProcess = true;
+                            _ack_packet = false;
+                            foreach (CommandStructure dt in _packetListToTransmitData)
                             {
-                                timer_cnt = 0;
-                                dt.Status = DataPacketStatus.Sent;
-                                _packetSendStatus = "Sending";
-                                usb.SendPacketDataToUSB(dt.CommandPackets, (0));
+                                if (dt.Status == DataPacketStatus.Queued)
+                                {
+                                    retry_cnt = 0;
+                                    timer_cnt = 0;
+                                    dt.Status = DataPacketStatus.Sent;
+                                    _packetSendStatus = "Sending";
+                                    usb.SendPacketDataToUSB(dt.CommandPackets, (0));
 
-                                break;
+                                    break;
+                                }
                             }
                         }
-                        retry_cnt++;
+
                     }
                 }
-
-                // retry_cnt reaches 3 on the third resend, and the whole list is dropped on that
-                // same tick without waiting for its ACK.
-                if (retry_cnt > 2)
+                else if (!_ack_packet && _xmitDataPacketInProcess)
                 {
-                    _packetSendStatus = "";
-                    _packetListToTransmitData.Clear();
-                    _xmitDataPacketInProcess = false;
-                }
-            }
-            
-            lock (_packetListToTransmitData)
-            {
-                finished = false;
-                if (_packetListToTransmitData.Count != 0 || _packetListData.Count == 0)
-                {
-
-
-                    // After the last ACK nothing is Sent or Queued, so the list is cleared here
-                    // and _xmitDataPacketInProcess goes back to false. Nothing queued at all
-                    // counts as done too, so a QueEmpty request is answered.
-                    foreach (CommandStructure dtBase in _packetListToTransmitData)
+                    usb.ReadFromBulkEndpoint(20);
+                    timer_cnt++;
+                    // More than 50 ticks of 100 ms, about 5 s without an ACK, before the Sent entry is
+                    // resent.
+                    if (timer_cnt > 50)
                     {
-                        if (dtBase.Status == DataPacketStatus.Sent || dtBase.Status == DataPacketStatus.Queued)
+                        lock (_packetListToTransmitData)
                         {
-                            finished = true;
-                            break;
+                            foreach (CommandStructure dt in _packetListToTransmitData)
+                            {
+                                if (dt.Status == DataPacketStatus.Sent)
+                                {
+                                    timer_cnt = 0;
+                                    dt.Status = DataPacketStatus.Sent;
+                                    _packetSendStatus = "Sending";
+                                    usb.SendPacketDataToUSB(dt.CommandPackets, (0));
+
+                                    break;
+                                }
+                            }
+                            retry_cnt++;
                         }
                     }
-                    if (!finished)
+
+                    // retry_cnt reaches 3 on the third resend, and the whole list is dropped on that
+                    // same tick without waiting for its ACK.
+                    if (retry_cnt > 2)
                     {
                         _packetSendStatus = "";
                         _packetListToTransmitData.Clear();
                         _xmitDataPacketInProcess = false;
                     }
                 }
+            
+                lock (_packetListToTransmitData)
+                {
+                    finished = false;
+                    if (_packetListToTransmitData.Count != 0 || _packetListData.Count == 0)
+                    {
+
+
+                        // After the last ACK nothing is Sent or Queued, so the list is cleared here
+                        // and _xmitDataPacketInProcess goes back to false. Nothing queued at all
+                        // counts as done too, so a QueEmpty request is answered.
+                        foreach (CommandStructure dtBase in _packetListToTransmitData)
+                        {
+                            if (dtBase.Status == DataPacketStatus.Sent || dtBase.Status == DataPacketStatus.Queued)
+                            {
+                                finished = true;
+                                break;
+                            }
+                        }
+                        if (!finished)
+                        {
+                            _packetSendStatus = "";
+                            _packetListToTransmitData.Clear();
+                            _xmitDataPacketInProcess = false;
+                        }
+                    }
+                }
             }
-            isBusy = false;
+            finally
+            {
+                isBusy = false;
+            }
         }
     }
 }
