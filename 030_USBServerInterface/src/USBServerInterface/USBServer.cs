@@ -226,6 +226,7 @@ namespace USBServerInterface
         {
             try
             {
+                enabled = true;
                 listenThread = new Thread(ListenForClients);
                 listenThread.IsBackground = true;
                 listenThread.Start();
@@ -251,6 +252,8 @@ namespace USBServerInterface
                     client.stream.Close();
                 }
                 Clients = new ClientList();
+                Clients.ClientListChanged += new EventHandler(Clients_ClientListChanged);
+                Running = false;
             }
             catch (Exception ex)
             {
@@ -377,6 +380,8 @@ namespace USBServerInterface
                 if (OpenClient == 0)
                 {
                     Debug.Print("Could Not connect Client");
+                    pipe.Close();
+                    Running = false;
                     return;
                 }
                 Debug.Print("Client Connected!");
@@ -405,6 +410,7 @@ namespace USBServerInterface
                 }
                 catch (Exception ex)
                 {
+                    pipe.Close();
                     _eventLog.WriteEntry("Error: ListenForClients: " + ex.Message);
                 }
             }

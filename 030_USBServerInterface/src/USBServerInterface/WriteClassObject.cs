@@ -19,8 +19,15 @@ namespace USBServerInterface
         {
             ASCIIEncoding encoder = new ASCIIEncoding();
             byte[] outdata = encoder.GetBytes(_data.Data);
-            _data.Client.stream.Write(outdata, 0, outdata.Length);
-            _data.Client.stream.Flush(); 
+            try
+            {
+                _data.Client.stream.Write(outdata, 0, outdata.Length);
+                _data.Client.stream.Flush(); 
+            }
+            catch
+            {
+                // The client has gone; its reader takes it out of the list.
+            }
         }
 
         public void Start()
