@@ -960,143 +960,143 @@ namespace USBServerInterface
             isBusy = true;
             try
             {
-                lock (_packetListData)
+            lock (_packetListData)
+            {
+                if (_packetListData.Count > 0)
                 {
-                    if (_packetListData.Count > 0)
+                    lock (_packetListToTransmitData)
                     {
-                        lock (_packetListToTransmitData)
+                        foreach (CommandStructure dtBase in _packetListData)
                         {
-                            foreach (CommandStructure dtBase in _packetListData)
-                            {
-                                _packetListToTransmitData.Add(dtBase);
-                            }
+                            _packetListToTransmitData.Add(dtBase);
                         }
-                        _packetListData.Clear();
+                    }
+                    _packetListData.Clear();
+                }
+            }
+            // Only one entry is Sent at a time. An ACK marks it Polled and starts the next Queued
+            // one.
+            if (_ack_packet && _xmitDataPacketInProcess)
+            {
+                _ack_packet = false;
+                lock (_packetListToTransmitData)
+                {
+                    foreach (CommandStructure poll_dt in _packetListToTransmitData)
+                    {
+                        if (poll_dt.Status == DataPacketStatus.Sent)
+                        {
+                            poll_dt.Status = DataPacketStatus.Polled;
+                            break;
+                        }
                     }
                 }
-                // Only one entry is Sent at a time. An ACK marks it Polled and starts the next Queued
-                // one.
-                if (_ack_packet && _xmitDataPacketInProcess)
-                {
-                    _ack_packet = false;
-                    lock (_packetListToTransmitData)
-                    {
-                        foreach (CommandStructure poll_dt in _packetListToTransmitData)
-                        {
-                            if (poll_dt.Status == DataPacketStatus.Sent)
-                            {
-                                poll_dt.Status = DataPacketStatus.Polled;
-                                break;
-                            }
-                        }
-                    }
 
-                    lock (_packetListToTransmitData)
+                lock (_packetListToTransmitData)
+                {
+                    foreach (CommandStructure dt in _packetListToTransmitData)
                     {
+                        if (dt.Status == DataPacketStatus.Queued)
+                        {
+                            retry_cnt = 0;
+                            timer_cnt = 0;
+                            
+                            dt.Status = DataPacketStatus.Sent;
+                            usb.SendPacketDataToUSB(dt.CommandPackets, (0));
+                            _packetSendStatus = "Sending";
+                            break;
+                        }
+
+                    }
+                }
+            }
+            else if (!_xmitDataPacketInProcess)
+            {
+
+                lock (_packetListToTransmitData)
+                {
+                    if (_packetListToTransmitData.Count > 0)
+                    {
+                        _xmitDataPacketInProcess = true;
+                        _ack_packet = false;
                         foreach (CommandStructure dt in _packetListToTransmitData)
                         {
                             if (dt.Status == DataPacketStatus.Queued)
                             {
                                 retry_cnt = 0;
                                 timer_cnt = 0;
-                            
                                 dt.Status = DataPacketStatus.Sent;
-                                usb.SendPacketDataToUSB(dt.CommandPackets, (0));
                                 _packetSendStatus = "Sending";
+                                usb.SendPacketDataToUSB(dt.CommandPackets, (0));
+
                                 break;
                             }
-
                         }
                     }
-                }
-                else if (!_xmitDataPacketInProcess)
-                {
 
+                }
+            }
+            else if (!_ack_packet && _xmitDataPacketInProcess)
+            {
+                usb.ReadFromBulkEndpoint(20);
+                timer_cnt++;
+                // More than 50 ticks of 100 ms, about 5 s without an ACK, before the Sent entry is
+                // resent.
+                if (timer_cnt > 50)
+                {
                     lock (_packetListToTransmitData)
                     {
-                        if (_packetListToTransmitData.Count > 0)
+                        foreach (CommandStructure dt in _packetListToTransmitData)
                         {
-                            _xmitDataPacketInProcess = true;
-                            _ack_packet = false;
-                            foreach (CommandStructure dt in _packetListToTransmitData)
+                            if (dt.Status == DataPacketStatus.Sent)
                             {
-                                if (dt.Status == DataPacketStatus.Queued)
-                                {
-                                    retry_cnt = 0;
-                                    timer_cnt = 0;
-                                    dt.Status = DataPacketStatus.Sent;
-                                    _packetSendStatus = "Sending";
-                                    usb.SendPacketDataToUSB(dt.CommandPackets, (0));
+                                timer_cnt = 0;
+                                dt.Status = DataPacketStatus.Sent;
+                                _packetSendStatus = "Sending";
+                                usb.SendPacketDataToUSB(dt.CommandPackets, (0));
 
-                                    break;
-                                }
+                                break;
                             }
                         }
-
+                        retry_cnt++;
                     }
                 }
-                else if (!_ack_packet && _xmitDataPacketInProcess)
-                {
-                    usb.ReadFromBulkEndpoint(20);
-                    timer_cnt++;
-                    // More than 50 ticks of 100 ms, about 5 s without an ACK, before the Sent entry is
-                    // resent.
-                    if (timer_cnt > 50)
-                    {
-                        lock (_packetListToTransmitData)
-                        {
-                            foreach (CommandStructure dt in _packetListToTransmitData)
-                            {
-                                if (dt.Status == DataPacketStatus.Sent)
-                                {
-                                    timer_cnt = 0;
-                                    dt.Status = DataPacketStatus.Sent;
-                                    _packetSendStatus = "Sending";
-                                    usb.SendPacketDataToUSB(dt.CommandPackets, (0));
 
-                                    break;
-                                }
-                            }
-                            retry_cnt++;
+                // retry_cnt reaches 3 on the third resend, and the whole list is dropped on that
+                // same tick without waiting for its ACK.
+                if (retry_cnt > 2)
+                {
+                    _packetSendStatus = "";
+                    _packetListToTransmitData.Clear();
+                    _xmitDataPacketInProcess = false;
+                }
+            }
+            
+            lock (_packetListToTransmitData)
+            {
+                finished = false;
+                if (_packetListToTransmitData.Count != 0 || _packetListData.Count == 0)
+                {
+
+
+                    // After the last ACK nothing is Sent or Queued, so the list is cleared here
+                    // and _xmitDataPacketInProcess goes back to false. Nothing queued at all
+                    // counts as done too, so a QueEmpty request is answered.
+                    foreach (CommandStructure dtBase in _packetListToTransmitData)
+                    {
+                        if (dtBase.Status == DataPacketStatus.Sent || dtBase.Status == DataPacketStatus.Queued)
+                        {
+                            finished = true;
+                            break;
                         }
                     }
-
-                    // retry_cnt reaches 3 on the third resend, and the whole list is dropped on that
-                    // same tick without waiting for its ACK.
-                    if (retry_cnt > 2)
+                    if (!finished)
                     {
                         _packetSendStatus = "";
                         _packetListToTransmitData.Clear();
                         _xmitDataPacketInProcess = false;
                     }
                 }
-            
-                lock (_packetListToTransmitData)
-                {
-                    finished = false;
-                    if (_packetListToTransmitData.Count != 0 || _packetListData.Count == 0)
-                    {
-
-
-                        // After the last ACK nothing is Sent or Queued, so the list is cleared here
-                        // and _xmitDataPacketInProcess goes back to false. Nothing queued at all
-                        // counts as done too, so a QueEmpty request is answered.
-                        foreach (CommandStructure dtBase in _packetListToTransmitData)
-                        {
-                            if (dtBase.Status == DataPacketStatus.Sent || dtBase.Status == DataPacketStatus.Queued)
-                            {
-                                finished = true;
-                                break;
-                            }
-                        }
-                        if (!finished)
-                        {
-                            _packetSendStatus = "";
-                            _packetListToTransmitData.Clear();
-                            _xmitDataPacketInProcess = false;
-                        }
-                    }
-                }
+            }
             }
             finally
             {
