@@ -37,6 +37,7 @@ namespace USBServerInterface
         int timer_cnt = 0;
         int retry_cnt = 0;
         StringBuilder sb = new StringBuilder();
+        private object _busyLock = new object();
         string sb1 = "";
         /// <summary>
         /// Static, so all instances share the loaded plugins.
@@ -134,9 +135,9 @@ namespace USBServerInterface
                     pipeserver.MessageReceived -= new USBServer.MessageReceivedHandler(pipeserver_MessageReceived);
                     pipeserver.ClientListChanged -= new EventHandler(pipeserver_ClientListChanged);
                 }
-                usb.USBMessageReceived -= new USBMessageReceivedHandler(usb_USBMessageReceived);
-                timer.Elapsed -= new System.Timers.ElapsedEventHandler(timer_Elapsed);
-                multipacket_timer.Elapsed -= new System.Timers.ElapsedEventHandler(multipacket_timer_Elapsed);
+                if (usb != null) usb.USBMessageReceived -= new USBMessageReceivedHandler(usb_USBMessageReceived);
+                if (timer != null) timer.Elapsed -= new System.Timers.ElapsedEventHandler(timer_Elapsed);
+                if (multipacket_timer != null) multipacket_timer.Elapsed -= new System.Timers.ElapsedEventHandler(multipacket_timer_Elapsed);
                 if (timer != null) timer.Dispose();
                 if (queTimer != null) queTimer.Dispose();
                 if (multipacket_timer != null) multipacket_timer.Dispose();
@@ -228,8 +229,9 @@ namespace USBServerInterface
                     // Bytes 5 and 6 hold the total frame length (high, low), with the same 7-byte
                     // header and 2-byte trailer that SendCommandToUSB builds, so the payload runs
                     // from byte 7 to the length minus 2. Example: 0x00,0x19 gives length 25 and
-                    // payload bytes 7 to 22, which is 16 bytes.
-                    for (k = 7; k < response[6] + (response[5] * 256) - 2; )
+                    // payload bytes 7 to 22, which is 16 bytes. A length beyond the bytes received
+                    // ends the payload at the last byte received.
+                    for (k = 7; k < response[6] + (response[5] * 256) - 2 && k < response.Length; )
                     {
                         CommandStructure data = new CommandStructure();
                         // A frame whose first byte is 212 is cut into 40-byte records, and any
@@ -372,40 +374,46 @@ namespace USBServerInterface
             try
             {
                 
-                // Text is appended before the busy check, so input that arrives while a batch is
-                // being processed stays in sb and is handled with the next message.
-                sb.Append(message);
-
-                if (_busy5)
-                    return;
-                _busy5 = true;
-
-                if (sb.ToString().EndsWith("|"))
-                    end = true;
-                else
-                    end = false;
-
-                // Commands are separated by '|'. When the buffer does not end in '|', the last
-                // element is a partial command that is carried over in sb and blanked from this
-                // batch. Example: "A:b,1|C:d" runs "A:b,1" and keeps "C:d".
-                string[] que = sb.ToString().Split('|');
-
-                if (!end && que.Length == 1)
+                string[] que;
+                // Held from the append to the new sb, so text another client's thread appends
+                // meanwhile is not lost.
+                lock (_busyLock)
                 {
-                    _busy5 = false;
-                    return;
+                    // Text is appended before the busy check, so input that arrives while a batch
+                    // is being processed stays in sb and is handled with the next message.
+                    sb.Append(message);
+
+                    if (_busy5)
+                        return;
+                    _busy5 = true;
+
+                    if (sb.ToString().EndsWith("|"))
+                        end = true;
+                    else
+                        end = false;
+
+                    // Commands are separated by '|'. When the buffer does not end in '|', the
+                    // last element is a partial command that is carried over in sb and blanked
+                    // from this batch. Example: "A:b,1|C:d" runs "A:b,1" and keeps "C:d".
+                    que = sb.ToString().Split('|');
+
+                    if (!end && que.Length == 1)
+                    {
+                        _busy5 = false;
+                        return;
+                    }
+
+
+                    sb = new StringBuilder();
+                    if (!end)
+                        sb.Append(que[que.Length - 1]);
                 }
 
 
-                sb = new StringBuilder();
-                if (!end)
-                    sb.Append(que[que.Length - 1]);
-
-
-                // Identical commands within one batch are run only once.
-                que = que.Distinct().ToArray();
                 if (!end)
                     que[que.Length - 1] = "";
+                // Identical commands within one batch are run only once.
+                que = que.Distinct().ToArray();
 
 
                 
@@ -821,9 +829,12 @@ namespace USBServerInterface
         private void multipacket_timer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             
-            if (_busy2)
-                return;
-            _busy2 = true;
+            lock (_busyLock)
+            {
+                if (_busy2)
+                    return;
+                _busy2 = true;
+            }
 
             try
             {
@@ -947,6 +958,8 @@ namespace USBServerInterface
             if (isBusy)
                 return;
             isBusy = true;
+            try
+            {
             lock (_packetListData)
             {
                 if (_packetListData.Count > 0)
@@ -1084,7 +1097,11 @@ namespace USBServerInterface
                     }
                 }
             }
-            isBusy = false;
+            }
+            finally
+            {
+                isBusy = false;
+            }
         }
     }
 }
