@@ -8,6 +8,7 @@ using System.Threading;
 using System.Windows.Forms;
 using VallaTor.Types;
 using Xunit;
+using static VallaTor.Tests.Polling;
 
 namespace VallaTor.Tests
 {
@@ -51,13 +52,6 @@ namespace VallaTor.Tests
         private static void Press(Control tool, string name)
         {
             ((Button)tool.Controls.Find(name, true).Single()).PerformClick();
-        }
-
-        private static void WaitFor(Func<bool> done)
-        {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!done() && watch.ElapsedMilliseconds < 5000) { Application.DoEvents(); Thread.Sleep(20); }
-            Assert.True(done());
         }
 
         [Fact]

@@ -8,6 +8,7 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
+using static VallaTor.Tests.Polling;
 
 namespace VallaTor.Tests
 {
@@ -38,15 +39,23 @@ namespace VallaTor.Tests
             control.IONumber = (HardwareData)new HardwareDataConverter().ConvertFrom(channel);
             return control;
         }
+    }
 
-        protected static void WaitFor(Func<bool> condition)
+    /// <summary>
+    /// Polls until the condition holds, pumping the test thread's window messages, and fails when
+    /// it still does not hold after ms milliseconds.
+    /// </summary>
+    internal static class Polling
+    {
+        internal static void WaitFor(Func<bool> condition, int ms = 5000)
         {
-            for (int i = 0; i < 500 && !condition(); i++)
+            System.Diagnostics.Stopwatch sw = System.Diagnostics.Stopwatch.StartNew();
+            while (!condition() && sw.ElapsedMilliseconds < ms)
             {
                 Application.DoEvents();
                 Thread.Sleep(10);
             }
-            Assert.True(condition());
+            Assert.True(condition(), "timed out");
         }
     }
 

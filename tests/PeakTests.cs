@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Threading;
 using USBServerInterface;
 using Xunit;
+using static VallaTor.Tests.Polling;
 
 namespace VallaTor.Tests
 {
@@ -297,14 +298,5 @@ namespace VallaTor.Tests
 
         private static string Text(List<string> inbox) { lock (inbox) return string.Concat(inbox); }
 
-        private static void WaitFor(Func<bool> condition)
-        {
-            Stopwatch sw = Stopwatch.StartNew();
-            while (!condition())
-            {
-                Assert.True(sw.ElapsedMilliseconds < 5000, "timed out");
-                Thread.Sleep(20);
-            }
-        }
     }
 }

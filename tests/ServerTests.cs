@@ -9,6 +9,7 @@ using System.Text;
 using System.Threading;
 using USBServerInterface;
 using Xunit;
+using static VallaTor.Tests.Polling;
 
 namespace VallaTor.Tests
 {
@@ -172,16 +173,6 @@ namespace VallaTor.Tests
             while (read < length)
                 read += s.Read(buffer, read, length - read);
             return Encoding.ASCII.GetString(buffer);
-        }
-
-        private static void WaitFor(Func<bool> condition, int ms = 5000)
-        {
-            Stopwatch sw = Stopwatch.StartNew();
-            while (!condition())
-            {
-                Assert.True(sw.ElapsedMilliseconds < ms, "timed out");
-                Thread.Sleep(20);
-            }
         }
     }
 }

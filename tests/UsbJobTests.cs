@@ -7,6 +7,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using USBServerInterface;
 using Xunit;
+using static VallaTor.Tests.Polling;
 
 namespace VallaTor.Tests
 {
