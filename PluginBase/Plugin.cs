@@ -236,7 +236,7 @@ namespace VallaTor
         /// IControlSettings and IPluginContainerObject, and it must be a Control to be added to a
         /// layout. Failures are shown, not thrown.
         /// </summary>
-        private void CreateContainerObject(string Name)
+        private void CreateContainerObject(string controlName)
         {
             try
             {
@@ -245,7 +245,7 @@ namespace VallaTor
                     PluginObject = o;
 
                     IControlSettings controlSettings = (IControlSettings)PluginObject;
-                    controlSettings.ControlName = Name;
+                    controlSettings.ControlName = controlName;
                     controlSettings.Value = 0;
 
                     IPluginContainerObject containerObject = (IPluginContainerObject)PluginObject;
