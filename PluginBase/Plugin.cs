@@ -84,13 +84,13 @@ namespace VallaTor
                         System.Windows.Forms.Control tempControl = (System.Windows.Forms.Control)PluginObject;
                         UserLayoutPanel layout = (UserLayoutPanel)tempControl.Parent;
 
-                        int intLastControl = layout.Controls.Count;
+                        int controlCount = layout.Controls.Count;
 
-                        if (intLastControl > 1)
+                        if (controlCount > 1)
                         {
                             // Count - 2 skips the last child in the layout and takes the one
                             // before it.
-                            System.Windows.Forms.Control lastControl = layout.Controls[intLastControl - 2];
+                            System.Windows.Forms.Control lastControl = layout.Controls[controlCount - 2];
 
                             // Width is rounded down to whole grid steps. With GridXSpacing 10,
                             // width 47 and X 100, the result is 40, and the new X is 100 + 40 + 10
