@@ -181,8 +181,7 @@ namespace VallaTor
 
 
                     // The master is disposed, so callers must not use MasterCopy after this call.
-                    System.Windows.Forms.Control dispose = (System.Windows.Forms.Control)MasterCopy;
-                    dispose.Dispose();
+                    ((System.Windows.Forms.Control)MasterCopy).Dispose();
                 }
             }
             catch (Exception e)
@@ -240,10 +239,8 @@ namespace VallaTor
         {
             try
             {
-                object o = Activator.CreateInstance(ObjectType, new object[] { });
+                PluginObject = Activator.CreateInstance(ObjectType);
                 {
-                    PluginObject = o;
-
                     IControlSettings controlSettings = (IControlSettings)PluginObject;
                     controlSettings.ControlName = controlName;
                     controlSettings.Value = 0;
