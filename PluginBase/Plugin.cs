@@ -300,15 +300,15 @@ namespace VallaTor
         {
             try
             {
-                IPluginContainerObject xsender = (IPluginContainerObject)sender;
+                IPluginContainerObject containerObject = (IPluginContainerObject)sender;
 
-                xsender.OnFocus -= ob_OnFocus;
-                xsender.PopupEvent -= ob_PopupEvent;
-                xsender.DisposeRequest -= ob_DisposeRequest;
-                xsender.ButtonPressed -= ob_ButtonPressed;
-                xsender.ButtonReleased -= ob_ButtonReleased;
-                xsender.PropertyChanged -= ob_PropertyChanged;
-                xsender.KeyUp -= ob_KeyUp;
+                containerObject.OnFocus -= ob_OnFocus;
+                containerObject.PopupEvent -= ob_PopupEvent;
+                containerObject.DisposeRequest -= ob_DisposeRequest;
+                containerObject.ButtonPressed -= ob_ButtonPressed;
+                containerObject.ButtonReleased -= ob_ButtonReleased;
+                containerObject.PropertyChanged -= ob_PropertyChanged;
+                containerObject.KeyUp -= ob_KeyUp;
             }
             catch (Exception ex)
             {
