@@ -117,10 +117,10 @@ namespace VallaTor
             if (ToolBoxPropertyGrid.SelectedObject == null) return;
             // The cast throws InvalidCastException if anything other than a MyUserControl was
             // assigned to TargetObject.
-            MyUserControl mp = (MyUserControl)ToolBoxPropertyGrid.SelectedObject;
+            MyUserControl control = (MyUserControl)ToolBoxPropertyGrid.SelectedObject;
             // Clearing the selection once the element reports MyDisposing keeps the grid from
             // reading or editing a control that is going away.
-            if (mp.MyDisposing) ToolBoxPropertyGrid.SelectedObject = null;
+            if (control.MyDisposing) ToolBoxPropertyGrid.SelectedObject = null;
         }
 
         public void DisposeComponent()
