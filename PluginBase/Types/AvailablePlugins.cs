@@ -34,21 +34,21 @@ namespace VallaTor.Types
         /// </summary>
         public AvailablePlugin Find(string pluginNameOrPath)
         {
-            AvailablePlugin instance = null;
+            AvailablePlugin found = null;
 
-            foreach (AvailablePlugin tmpPlugin in List)
+            foreach (AvailablePlugin plugin in List)
             {
                 // Every entry's Instance and its Name must be non-null for the search to pass over
                 // it.
-                if ((tmpPlugin.Instance.Name.Equals(pluginNameOrPath)) ||
-                    (tmpPlugin.AssemblyPath.Equals(pluginNameOrPath)))
+                if ((plugin.Instance.Name.Equals(pluginNameOrPath)) ||
+                    (plugin.AssemblyPath.Equals(pluginNameOrPath)))
                 {
-                    instance = tmpPlugin;
+                    found = plugin;
                     break;
                 }
             }
 
-            return instance;
+            return found;
         }
     }
 }
