@@ -216,9 +216,9 @@ namespace VallaTor
                     }
                 }
 
-                UltraTileComponent tempComponent = (UltraTileComponent)workingTile;
+                UltraTileComponent tile = (UltraTileComponent)workingTile;
                 UserLayoutPanel flow;
-                flow = (UserLayoutPanel)tempComponent.Control;
+                flow = (UserLayoutPanel)tile.Control;
 
                 // The new control is named "Name" here, while AddNewObject uses "DefaultName".
                 CreateContainerObject("Name");
@@ -370,12 +370,12 @@ namespace VallaTor
         /// </summary>
         public void AddNewObject(object workingTile)
         {
-            UltraTileComponent tempComponent = (UltraTileComponent)workingTile;
+            UltraTileComponent tile = (UltraTileComponent)workingTile;
 
             CreateContainerObject("DefaultName");
 
             UserLayoutPanel flow;
-            flow = (UserLayoutPanel)tempComponent.Control;
+            flow = (UserLayoutPanel)tile.Control;
 
 
             AddComponentToFlowLayout(flow, (System.Windows.Forms.Control)PluginObject);
