@@ -84,13 +84,13 @@ namespace VallaTor
                         System.Windows.Forms.Control tempControl = (System.Windows.Forms.Control)PluginObject;
                         UserLayoutPanel layout = (UserLayoutPanel)tempControl.Parent;
 
-                        int intLastControl = layout.Controls.Count;
+                        int controlCount = layout.Controls.Count;
 
-                        if (intLastControl > 1)
+                        if (controlCount > 1)
                         {
                             // Count - 2 skips the last child in the layout and takes the one
                             // before it.
-                            System.Windows.Forms.Control lastControl = layout.Controls[intLastControl - 2];
+                            System.Windows.Forms.Control lastControl = layout.Controls[controlCount - 2];
 
                             // Width is rounded down to whole grid steps. With GridXSpacing 10,
                             // width 47 and X 100, the result is 40, and the new X is 100 + 40 + 10
@@ -181,8 +181,7 @@ namespace VallaTor
 
 
                     // The master is disposed, so callers must not use MasterCopy after this call.
-                    System.Windows.Forms.Control dispose = (System.Windows.Forms.Control)MasterCopy;
-                    dispose.Dispose();
+                    ((System.Windows.Forms.Control)MasterCopy).Dispose();
                 }
             }
             catch (Exception e)
@@ -217,9 +216,9 @@ namespace VallaTor
                     }
                 }
 
-                UltraTileComponent tempComponent = (UltraTileComponent)workingTile;
+                UltraTileComponent tile = (UltraTileComponent)workingTile;
                 UserLayoutPanel flow;
-                flow = (UserLayoutPanel)tempComponent.Control;
+                flow = (UserLayoutPanel)tile.Control;
 
                 // The new control is named "Name" here, while AddNewObject uses "DefaultName".
                 CreateContainerObject("Name");
@@ -236,16 +235,14 @@ namespace VallaTor
         /// IControlSettings and IPluginContainerObject, and it must be a Control to be added to a
         /// layout. Failures are shown, not thrown.
         /// </summary>
-        private void CreateContainerObject(string Name)
+        private void CreateContainerObject(string controlName)
         {
             try
             {
-                object o = Activator.CreateInstance(ObjectType, new object[] { });
+                PluginObject = Activator.CreateInstance(ObjectType);
                 {
-                    PluginObject = o;
-
                     IControlSettings controlSettings = (IControlSettings)PluginObject;
-                    controlSettings.ControlName = Name;
+                    controlSettings.ControlName = controlName;
                     controlSettings.Value = 0;
 
                     IPluginContainerObject containerObject = (IPluginContainerObject)PluginObject;
@@ -303,15 +300,15 @@ namespace VallaTor
         {
             try
             {
-                IPluginContainerObject xsender = (IPluginContainerObject)sender;
+                IPluginContainerObject containerObject = (IPluginContainerObject)sender;
 
-                xsender.OnFocus -= ob_OnFocus;
-                xsender.PopupEvent -= ob_PopupEvent;
-                xsender.DisposeRequest -= ob_DisposeRequest;
-                xsender.ButtonPressed -= ob_ButtonPressed;
-                xsender.ButtonReleased -= ob_ButtonReleased;
-                xsender.PropertyChanged -= ob_PropertyChanged;
-                xsender.KeyUp -= ob_KeyUp;
+                containerObject.OnFocus -= ob_OnFocus;
+                containerObject.PopupEvent -= ob_PopupEvent;
+                containerObject.DisposeRequest -= ob_DisposeRequest;
+                containerObject.ButtonPressed -= ob_ButtonPressed;
+                containerObject.ButtonReleased -= ob_ButtonReleased;
+                containerObject.PropertyChanged -= ob_PropertyChanged;
+                containerObject.KeyUp -= ob_KeyUp;
             }
             catch (Exception ex)
             {
@@ -373,12 +370,12 @@ namespace VallaTor
         /// </summary>
         public void AddNewObject(object workingTile)
         {
-            UltraTileComponent tempComponent = (UltraTileComponent)workingTile;
+            UltraTileComponent tile = (UltraTileComponent)workingTile;
 
             CreateContainerObject("DefaultName");
 
             UserLayoutPanel flow;
-            flow = (UserLayoutPanel)tempComponent.Control;
+            flow = (UserLayoutPanel)tile.Control;
 
 
             AddComponentToFlowLayout(flow, (System.Windows.Forms.Control)PluginObject);
