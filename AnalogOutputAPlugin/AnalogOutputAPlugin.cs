@@ -103,14 +103,14 @@ namespace VallaTor
 
                     thisEntry = new CommandStructure();
                     thisEntry.Data = new Int16[8];
-                    thisEntry.Data[0] = Convert.ToInt16(0x10); //Reply
-                    thisEntry.Data[1] = Convert.ToInt16(0xf8); //DE
+                    thisEntry.Data[0] = Command.ELTEVEL_CATEGORY; //Reply
+                    thisEntry.Data[1] = Command.SET_DAC_COMMAND; //DE
                     thisEntry.Data[2] = Convert.ToInt16(channelNum); //Channel number
-                    thisEntry.Data[3] = Convert.ToInt16(1);//Number of bytes walue
+                    thisEntry.Data[3] = 1;//Number of bytes walue
                     thisEntry.Data[4] = higherByte; //Higher byte
                     thisEntry.Data[5] = lowerByte; //Lower byte
-                    thisEntry.Data[6] = Convert.ToInt16(0xff); //blank for packing routine
-                    thisEntry.Data[7] = Convert.ToInt16(0xff); //blank for packing routine
+                    thisEntry.Data[6] = 0xff; //blank for packing routine
+                    thisEntry.Data[7] = 0xff; //blank for packing routine
                     instructions.Add(thisEntry);
 
                     return instructions;
@@ -122,14 +122,14 @@ namespace VallaTor
                 {
                     thisEntry = new CommandStructure();
                     thisEntry.Data = new Int16[8];
-                    thisEntry.Data[0] = Convert.ToInt16(0x10); //Reply
-                    thisEntry.Data[1] = Convert.ToInt16(0xfc); //DE
+                    thisEntry.Data[0] = Command.ELTEVEL_CATEGORY; //Reply
+                    thisEntry.Data[1] = Command.REQUEST_DAC_COMMAND; //DE
                     thisEntry.Data[2] = Convert.ToInt16(channelNum); //Channel number
-                    thisEntry.Data[3] = Convert.ToInt16(0xFF);//Padded
-                    thisEntry.Data[4] = Convert.ToInt16(0xff); //Padded
-                    thisEntry.Data[5] = Convert.ToInt16(0xff); //Padded
-                    thisEntry.Data[6] = Convert.ToInt16(0xff); //Padded
-                    thisEntry.Data[7] = Convert.ToInt16(0xff); //Padded
+                    thisEntry.Data[3] = 0xFF;//Padded
+                    thisEntry.Data[4] = 0xff; //Padded
+                    thisEntry.Data[5] = 0xff; //Padded
+                    thisEntry.Data[6] = 0xff; //Padded
+                    thisEntry.Data[7] = 0xff; //Padded
 
                     instructions.Add(thisEntry);
 
@@ -146,8 +146,8 @@ namespace VallaTor
                     // Firmware packets are built by CreateFirmwarePackets, using the same 0x10
                     // lead byte, command 0xd0, 17 and the module's Filename set in the
                     // constructor.
-                    return firmwarePackets.ProcessMsg(cmd,Convert.ToInt16(0x10), Convert.ToInt16(0xd0),
-                                                        Convert.ToInt16(17), Filename);
+                    return firmwarePackets.ProcessMsg(cmd,Command.ELTEVEL_CATEGORY, Command.ELTEVEL_PROTOCOL_ID,
+                                                        17, Filename);
                 }
                 //=======================================================================
                 // Process Get Info event
@@ -160,16 +160,16 @@ namespace VallaTor
                     {
                         thisEntry = new CommandStructure();
                         thisEntry.Data = new Int16[8];
-                        thisEntry.Data[0] = Convert.ToInt16(0x10); //Reply
-                        thisEntry.Data[1] = Convert.ToInt16(0xf2); //INF
+                        thisEntry.Data[0] = Command.ELTEVEL_CATEGORY; //Reply
+                        thisEntry.Data[1] = Command.REQUEST_VERSION_COMMAND; //INF
                         // The channel byte is the fixed value 3 here and in the reset packet,
                         // matching Identifier, rather than the parsed channelNum.
-                        thisEntry.Data[2] = Convert.ToInt16(3); //Input channel number
-                        thisEntry.Data[3] = Convert.ToInt16(0xff); //blank for packing routine
-                        thisEntry.Data[4] = Convert.ToInt16(0xff); //blank for packing routine
-                        thisEntry.Data[5] = Convert.ToInt16(0xff); //blank for packing routine
-                        thisEntry.Data[6] = Convert.ToInt16(0xff); //blank for packing routine
-                        thisEntry.Data[7] = Convert.ToInt16(0xff); //blank for packing routine
+                        thisEntry.Data[2] = Command.REQUEST_VERSION_DAC; //Input channel number
+                        thisEntry.Data[3] = 0xff; //blank for packing routine
+                        thisEntry.Data[4] = 0xff; //blank for packing routine
+                        thisEntry.Data[5] = 0xff; //blank for packing routine
+                        thisEntry.Data[6] = 0xff; //blank for packing routine
+                        thisEntry.Data[7] = 0xff; //blank for packing routine
                         instructions.Add(thisEntry);
 
                         return instructions;
@@ -184,14 +184,14 @@ namespace VallaTor
                     {
                         thisEntry = new CommandStructure();
                         thisEntry.Data = new Int16[8];
-                        thisEntry.Data[0] = Convert.ToInt16(0x10); //Reply
-                        thisEntry.Data[1] = Convert.ToInt16(0xf1); //CTL
-                        thisEntry.Data[2] = Convert.ToInt16(3); //Input channel number
-                        thisEntry.Data[3] = Convert.ToInt16(0xff); //blank for packing routine
-                        thisEntry.Data[4] = Convert.ToInt16(0xff); //blank for packing routine
-                        thisEntry.Data[5] = Convert.ToInt16(0xff); //blank for packing routine
-                        thisEntry.Data[6] = Convert.ToInt16(0xff); //blank for packing routine
-                        thisEntry.Data[7] = Convert.ToInt16(0xff); //blank for packing routine
+                        thisEntry.Data[0] = Command.ELTEVEL_CATEGORY; //Reply
+                        thisEntry.Data[1] = Command.RESET_COMMAND; //CTL
+                        thisEntry.Data[2] = 3; //Input channel number
+                        thisEntry.Data[3] = 0xff; //blank for packing routine
+                        thisEntry.Data[4] = 0xff; //blank for packing routine
+                        thisEntry.Data[5] = 0xff; //blank for packing routine
+                        thisEntry.Data[6] = 0xff; //blank for packing routine
+                        thisEntry.Data[7] = 0xff; //blank for packing routine
                         instructions.Add(thisEntry);
 
                         return instructions;
