@@ -66,14 +66,14 @@ namespace VallaTor
                     // Every packet starts with 0x11, 0xEF, then a function code in Data[2]
                     // (LoopControl 0, PercentLoad 1, Gain 2, Start 3, Reset 4) and the joint
                     // number in Data[3]; unused slots are padded with 0xFF.
-                    tempCommand.Data[0] = Convert.ToInt16(0x11);
-                    tempCommand.Data[1] = Convert.ToInt16(0xEF);
-                    tempCommand.Data[2] = Convert.ToInt16(0x02);
+                    tempCommand.Data[0] = Command.WAVEMAKER_CATEGORY;
+                    tempCommand.Data[1] = Command.WAVEMAKER_LOOP_COMMAND;
+                    tempCommand.Data[2] = Command.WAVEMAKER_GAIN;
                     tempCommand.Data[3] = jointNumberShort;
                     tempCommand.Data[4] = MSByte;
                     tempCommand.Data[5] = LSByte;
-                    tempCommand.Data[6] = Convert.ToInt16(0xFF);
-                    tempCommand.Data[7] = Convert.ToInt16(0xFF);
+                    tempCommand.Data[6] = 0xFF;
+                    tempCommand.Data[7] = 0xFF;
 
                     commands.Add(tempCommand);
                     return commands;
@@ -82,17 +82,17 @@ namespace VallaTor
                 else if (cmds[1] == "PercentLoad"){
                     tempCommand = new CommandStructure();
                     tempCommand.Data = new short[8];
-                    tempCommand.Data[0] = Convert.ToInt16(0x11);
-                    tempCommand.Data[1] = Convert.ToInt16(0xEF);
-                    tempCommand.Data[2] = Convert.ToInt16(0x01);
+                    tempCommand.Data[0] = Command.WAVEMAKER_CATEGORY;
+                    tempCommand.Data[1] = Command.WAVEMAKER_LOOP_COMMAND;
+                    tempCommand.Data[2] = Command.WAVEMAKER_PERCENT_LOAD;
                     tempCommand.Data[3] = jointNumberShort;
                     // The value goes straight into the packet unscaled; text that is not a number
                     // throws FormatException, and anything outside the short range throws
                     // OverflowException.
                     tempCommand.Data[4] = Convert.ToInt16(cmds[2]);
-                    tempCommand.Data[5] = Convert.ToInt16(0xFF);
-                    tempCommand.Data[6] = Convert.ToInt16(0xFF);
-                    tempCommand.Data[7] = Convert.ToInt16(0xFF);
+                    tempCommand.Data[5] = 0xFF;
+                    tempCommand.Data[6] = 0xFF;
+                    tempCommand.Data[7] = 0xFF;
 
                     commands.Add(tempCommand);
                     return commands;
@@ -101,15 +101,15 @@ namespace VallaTor
                 {
                     tempCommand = new CommandStructure();
                     tempCommand.Data = new short[8];
-                    tempCommand.Data[0] = Convert.ToInt16(0x11);
-                    tempCommand.Data[1] = Convert.ToInt16(0xEF);
-                    tempCommand.Data[2] = Convert.ToInt16(0x00);
+                    tempCommand.Data[0] = Command.WAVEMAKER_CATEGORY;
+                    tempCommand.Data[1] = Command.WAVEMAKER_LOOP_COMMAND;
+                    tempCommand.Data[2] = Command.WAVEMAKER_OPEN_CLOSED_LOOP;
                     tempCommand.Data[3] = jointNumberShort;
                     tempCommand.Data[4] = Convert.ToInt16(cmds[2]);
                     // Unlike the other packets, this one pads Data[5] with 0x00 rather than 0xFF.
-                    tempCommand.Data[5] = Convert.ToInt16(0x00);
-                    tempCommand.Data[6] = Convert.ToInt16(0xFF);
-                    tempCommand.Data[7] = Convert.ToInt16(0xFF);
+                    tempCommand.Data[5] = 0x00;
+                    tempCommand.Data[6] = 0xFF;
+                    tempCommand.Data[7] = 0xFF;
 
                     commands.Add(tempCommand);
                     return commands;
@@ -120,14 +120,14 @@ namespace VallaTor
                     if (cmds[2] == "1"){
                         tempCommand = new CommandStructure();
                         tempCommand.Data = new short[8];
-                        tempCommand.Data[0] = Convert.ToInt16(0x11);
-                        tempCommand.Data[1] = Convert.ToInt16(0xEF);
-                        tempCommand.Data[2] = Convert.ToInt16(0x03);
+                        tempCommand.Data[0] = Command.WAVEMAKER_CATEGORY;
+                        tempCommand.Data[1] = Command.WAVEMAKER_LOOP_COMMAND;
+                        tempCommand.Data[2] = Command.WAVEMAKER_START_ENGINE;
                         tempCommand.Data[3] = jointNumberShort;
-                        tempCommand.Data[4] = Convert.ToInt16(0x00);
-                        tempCommand.Data[5] = Convert.ToInt16(0xFF);
-                        tempCommand.Data[6] = Convert.ToInt16(0xFF);
-                        tempCommand.Data[7] = Convert.ToInt16(0xFF);
+                        tempCommand.Data[4] = 0x00;
+                        tempCommand.Data[5] = 0xFF;
+                        tempCommand.Data[6] = 0xFF;
+                        tempCommand.Data[7] = 0xFF;
 
                         commands.Add(tempCommand);
                         return commands;
@@ -137,14 +137,14 @@ namespace VallaTor
                 {
                     tempCommand = new CommandStructure();
                     tempCommand.Data = new short[8];
-                    tempCommand.Data[0] = Convert.ToInt16(0x11);
-                    tempCommand.Data[1] = Convert.ToInt16(0xEF);
-                    tempCommand.Data[2] = Convert.ToInt16(0x04);
+                    tempCommand.Data[0] = Command.WAVEMAKER_CATEGORY;
+                    tempCommand.Data[1] = Command.WAVEMAKER_LOOP_COMMAND;
+                    tempCommand.Data[2] = Command.WAVEMAKER_RESET_MODEL;
                     tempCommand.Data[3] = jointNumberShort;
-                    tempCommand.Data[4] = Convert.ToInt16(0x00);
-                    tempCommand.Data[5] = Convert.ToInt16(0xFF);
-                    tempCommand.Data[6] = Convert.ToInt16(0xFF);
-                    tempCommand.Data[7] = Convert.ToInt16(0xFF);
+                    tempCommand.Data[4] = 0x00;
+                    tempCommand.Data[5] = 0xFF;
+                    tempCommand.Data[6] = 0xFF;
+                    tempCommand.Data[7] = 0xFF;
 
                     commands.Add(tempCommand);
                     return commands;
