@@ -164,15 +164,15 @@ namespace VallaTor
                 {
                     cs = new CommandStructure();
                     cs.Data = new short[8];
-                    cs.Data[0] = Convert.ToInt16(0x10);
-                    cs.Data[1] = Convert.ToInt16(0xF3);
+                    cs.Data[0] = Command.ELTEVEL_CATEGORY;
+                    cs.Data[1] = Command.REQUEST_ALL_LOADS_STATUS;
                     cs.Data[2] = Offset;
                     // The unused bytes are padded with 0xFF.
-                    cs.Data[3] = Convert.ToInt16(0xFF);
-                    cs.Data[4] = Convert.ToInt16(0xFF);
-                    cs.Data[5] = Convert.ToInt16(0xFF);
-                    cs.Data[6] = Convert.ToInt16(0xFF);
-                    cs.Data[7] = Convert.ToInt16(0xFF);
+                    cs.Data[3] = 0xFF;
+                    cs.Data[4] = 0xFF;
+                    cs.Data[5] = 0xFF;
+                    cs.Data[6] = 0xFF;
+                    cs.Data[7] = 0xFF;
 
                     commandCollection.Add(cs);
                     return commandCollection;
@@ -183,7 +183,7 @@ namespace VallaTor
                     CreateFirmwarePackets FW = new CreateFirmwarePackets();
                     // Packet building is delegated, with header 0x10,0xD0 and the module's image
                     // file name.
-                    return FW.ProcessMsg(cmd, Convert.ToInt16(0x10), Convert.ToInt16(0xD0), Convert.ToInt16(17), this.Filename);
+                    return FW.ProcessMsg(cmd, Command.ELTEVEL_CATEGORY, Command.ELTEVEL_PROTOCOL_ID, 17, this.Filename);
                 }
 
                 if (cmd[0] == "GetInfo")
@@ -192,14 +192,14 @@ namespace VallaTor
                     {
                         cs = new CommandStructure();
                         cs.Data = new short[8];
-                        cs.Data[0] = Convert.ToInt16(0x10);
-                        cs.Data[1] = Convert.ToInt16(0xF2);
-                        cs.Data[2] = Convert.ToInt16(0x04);
-                        cs.Data[3] = Convert.ToInt16(0xFF);
-                        cs.Data[4] = Convert.ToInt16(0xFF);
-                        cs.Data[5] = Convert.ToInt16(0xFF);
-                        cs.Data[6] = Convert.ToInt16(0xFF);
-                        cs.Data[7] = Convert.ToInt16(0xFF);
+                        cs.Data[0] = Command.ELTEVEL_CATEGORY;
+                        cs.Data[1] = Command.REQUEST_VERSION_COMMAND;
+                        cs.Data[2] = Command.REQUEST_VERSION_LOADS;
+                        cs.Data[3] = 0xFF;
+                        cs.Data[4] = 0xFF;
+                        cs.Data[5] = 0xFF;
+                        cs.Data[6] = 0xFF;
+                        cs.Data[7] = 0xFF;
                         commandCollection.Add(cs);
                         return commandCollection;
                     }
@@ -210,14 +210,14 @@ namespace VallaTor
                     {
                         cs = new CommandStructure();
                         cs.Data = new short[8];
-                        cs.Data[0] = Convert.ToInt16(0x10);
-                        cs.Data[1] = Convert.ToInt16(0xF1);
-                        cs.Data[2] = Convert.ToInt16(0x04);
-                        cs.Data[3] = Convert.ToInt16(0xFF);
-                        cs.Data[4] = Convert.ToInt16(0xFF);
-                        cs.Data[5] = Convert.ToInt16(0xFF);
-                        cs.Data[6] = Convert.ToInt16(0xFF);
-                        cs.Data[7] = Convert.ToInt16(0xFF);
+                        cs.Data[0] = Command.ELTEVEL_CATEGORY;
+                        cs.Data[1] = Command.RESET_COMMAND;
+                        cs.Data[2] = 0x04;
+                        cs.Data[3] = 0xFF;
+                        cs.Data[4] = 0xFF;
+                        cs.Data[5] = 0xFF;
+                        cs.Data[6] = 0xFF;
+                        cs.Data[7] = 0xFF;
                         commandCollection.Add(cs);
                         return commandCollection;
                     }              
