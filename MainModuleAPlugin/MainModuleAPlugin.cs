@@ -116,14 +116,14 @@ namespace VallaTor
                     objCmd = new CommandStructure();
 
                     objCmd.Data = new System.Int16[8];
-                    objCmd.Data[0] = Convert.ToInt16(16);
-                    objCmd.Data[1] = Convert.ToInt16(242);
-                    objCmd.Data[2] = Convert.ToInt16(0);
-                    objCmd.Data[3] = Convert.ToInt16(255);
-                    objCmd.Data[4] = Convert.ToInt16(255);
-                    objCmd.Data[5] = Convert.ToInt16(255);
-                    objCmd.Data[6] = Convert.ToInt16(255);
-                    objCmd.Data[7] = Convert.ToInt16(255);
+                    objCmd.Data[0] = Command.ELTEVEL_CATEGORY;
+                    objCmd.Data[1] = Command.REQUEST_VERSION_COMMAND;
+                    objCmd.Data[2] = Command.REQUEST_VERSION_ALL;
+                    objCmd.Data[3] = 255;
+                    objCmd.Data[4] = 255;
+                    objCmd.Data[5] = 255;
+                    objCmd.Data[6] = 255;
+                    objCmd.Data[7] = 255;
                     listCmd.Add(objCmd);
                     return listCmd;
                 }
@@ -135,14 +135,14 @@ namespace VallaTor
                     objCmd = new CommandStructure();
 
                     objCmd.Data = new System.Int16[8];
-                    objCmd.Data[0] = Convert.ToInt16(16);
-                    objCmd.Data[1] = Convert.ToInt16(241);
-                    objCmd.Data[2] = Convert.ToInt16(0);
-                    objCmd.Data[3] = Convert.ToInt16(255);
-                    objCmd.Data[4] = Convert.ToInt16(255);
-                    objCmd.Data[5] = Convert.ToInt16(255);
-                    objCmd.Data[6] = Convert.ToInt16(255);
-                    objCmd.Data[7] = Convert.ToInt16(255);
+                    objCmd.Data[0] = Command.ELTEVEL_CATEGORY;
+                    objCmd.Data[1] = Command.RESET_COMMAND;
+                    objCmd.Data[2] = 0;
+                    objCmd.Data[3] = 255;
+                    objCmd.Data[4] = 255;
+                    objCmd.Data[5] = 255;
+                    objCmd.Data[6] = 255;
+                    objCmd.Data[7] = 255;
                     listCmd.Add(objCmd);
                     return listCmd;
                 }
@@ -151,15 +151,15 @@ namespace VallaTor
                     objCmd = new CommandStructure();
 
                     objCmd.Data = new System.Int16[8];
-                    objCmd.Data[0] = Convert.ToInt16(16);
-                    objCmd.Data[1] = Convert.ToInt16(241);
+                    objCmd.Data[0] = Command.ELTEVEL_CATEGORY;
+                    objCmd.Data[1] = Command.RESET_COMMAND;
                     // Byte 2 chooses the reset scope: 0 for ResetAll, 1 for Reset.
-                    objCmd.Data[2] = Convert.ToInt16(1);
-                    objCmd.Data[3] = Convert.ToInt16(255);
-                    objCmd.Data[4] = Convert.ToInt16(255);
-                    objCmd.Data[5] = Convert.ToInt16(255);
-                    objCmd.Data[6] = Convert.ToInt16(255);
-                    objCmd.Data[7] = Convert.ToInt16(255);
+                    objCmd.Data[2] = 1;
+                    objCmd.Data[3] = 255;
+                    objCmd.Data[4] = 255;
+                    objCmd.Data[5] = 255;
+                    objCmd.Data[6] = 255;
+                    objCmd.Data[7] = 255;
                     listCmd.Add(objCmd);
                     return listCmd;
                 }
@@ -192,16 +192,16 @@ namespace VallaTor
                 objCmd = new CommandStructure();
 
                 objCmd.Data = new System.Int16[8];
-                objCmd.Data[0] = Convert.ToInt16(31);
+                objCmd.Data[0] = Command.MAIN_MODULE_CATEGORY;
                 // 244 is the set-relay command; 251 below reads the relay state, and its reply is
                 // decoded by the 31/251 branch of DecodeUSBMsg.
-                objCmd.Data[1] = Convert.ToInt16(244);
+                objCmd.Data[1] = Command.SET_SWITCH_COMMAND;
                 objCmd.Data[2] = Convert.ToInt16(bChannel);
                 objCmd.Data[3] = Convert.ToInt16(data);
-                objCmd.Data[4] = Convert.ToInt16(255);
-                objCmd.Data[5] = Convert.ToInt16(255);
-                objCmd.Data[6] = Convert.ToInt16(255);
-                objCmd.Data[7] = Convert.ToInt16(255);
+                objCmd.Data[4] = 255;
+                objCmd.Data[5] = 255;
+                objCmd.Data[6] = 255;
+                objCmd.Data[7] = 255;
                 listCmd.Add(objCmd);
                 return listCmd;
             }
@@ -222,14 +222,14 @@ namespace VallaTor
                 objCmd = new CommandStructure();
 
                 objCmd.Data = new System.Int16[8];
-                objCmd.Data[0] = Convert.ToInt16(31);
-                objCmd.Data[1] = Convert.ToInt16(251);
+                objCmd.Data[0] = Command.MAIN_MODULE_CATEGORY;
+                objCmd.Data[1] = Command.REQUEST_SINGLE_SWITCH_STATUS;
                 objCmd.Data[2] = Convert.ToInt16(bChannel);
-                objCmd.Data[3] = Convert.ToInt16(255);
-                objCmd.Data[4] = Convert.ToInt16(255);
-                objCmd.Data[5] = Convert.ToInt16(255);
-                objCmd.Data[6] = Convert.ToInt16(255);
-                objCmd.Data[7] = Convert.ToInt16(255);
+                objCmd.Data[3] = 255;
+                objCmd.Data[4] = 255;
+                objCmd.Data[5] = 255;
+                objCmd.Data[6] = 255;
+                objCmd.Data[7] = 255;
                 listCmd.Add(objCmd);
                 return listCmd;
             }
@@ -238,7 +238,7 @@ namespace VallaTor
             {
                 CreateFirmwarePackets fw = new CreateFirmwarePackets();
                 // Firmware packets are built from the file named in the constructor, "MA0.bin".
-                return fw.ProcessMsg(cmd, Convert.ToInt16(16), Convert.ToInt16(208), Convert.ToInt16(17), Filename);
+                return fw.ProcessMsg(cmd, Command.ELTEVEL_CATEGORY, Command.ELTEVEL_PROTOCOL_ID, 17, Filename);
             }
 
             // Unknown commands, and GetInfo or Control with an unknown action, return null rather
