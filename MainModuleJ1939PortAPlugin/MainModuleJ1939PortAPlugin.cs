@@ -44,9 +44,9 @@ namespace VallaTor
 
                 c = new CommandStructure();
                 c.ChannelConfig = new short[16];
-                c.ChannelConfig[0] = Convert.ToInt16(16);
-                c.ChannelConfig[1] = Convert.ToInt16(249);
-                c.ChannelConfig[2] = Convert.ToInt16(0);
+                c.ChannelConfig[0] = Command.ELTEVEL_CATEGORY;
+                c.ChannelConfig[1] = Command.CAN_DATALINK_CMD;
+                c.ChannelConfig[2] = Command.ADD_PGN_TO_LIST;
                 // Written most significant byte first on a little-endian host. For example, PGN
                 // 65226 (0xFECA) becomes 0, 0, 254, 202.
                 c.ChannelConfig[3] = Convert.ToInt16(by[3]); //PGN
@@ -62,11 +62,11 @@ namespace VallaTor
                 c.ChannelConfig[9] = Convert.ToInt16(temp[3]);
                 c.ChannelConfig[10] = Convert.ToInt16(temp[4]);
                 // Slots with no content are filled with 255, so the frame always has 16 values.
-                c.ChannelConfig[11] = Convert.ToInt16(255);
-                c.ChannelConfig[12] = Convert.ToInt16(255);
-                c.ChannelConfig[13] = Convert.ToInt16(255);
-                c.ChannelConfig[14] = Convert.ToInt16(255);
-                c.ChannelConfig[15] = Convert.ToInt16(255);
+                c.ChannelConfig[11] = 255;
+                c.ChannelConfig[12] = 255;
+                c.ChannelConfig[13] = 255;
+                c.ChannelConfig[14] = 255;
+                c.ChannelConfig[15] = 255;
                 c.Type = CommandType.Setup;
                 cmds.Add(c);
                 return cmds;
@@ -76,11 +76,11 @@ namespace VallaTor
                 byte[] byPGN = BitConverter.GetBytes(Convert.ToUInt64(temp[1])); //PGN
                 c = new CommandStructure();
                 c.ChannelConfig = new short[16];
-                c.ChannelConfig[0] = Convert.ToInt16(16);
-                c.ChannelConfig[1] = Convert.ToInt16(249);
+                c.ChannelConfig[0] = Command.ELTEVEL_CATEGORY;
+                c.ChannelConfig[1] = Command.CAN_DATALINK_CMD;
                 // Slot 2 selects the operation: 0 is receive setup, 2 is message data, 3 is a list
                 // action chosen by slot 3, and 4 is bus speed.
-                c.ChannelConfig[2] = Convert.ToInt16(2);
+                c.ChannelConfig[2] = Command.UPDATE_CAN_DATA;
                 c.ChannelConfig[3] = Convert.ToInt16(byPGN[3]); //PGN
                 c.ChannelConfig[4] = Convert.ToInt16(byPGN[2]); //PGN
                 c.ChannelConfig[5] = Convert.ToInt16(byPGN[1]); //PGN
@@ -93,7 +93,7 @@ namespace VallaTor
                 c.ChannelConfig[12] = Convert.ToInt16(temp[7]);
                 c.ChannelConfig[13] = Convert.ToInt16(temp[8]);
                 c.ChannelConfig[14] = Convert.ToInt16(temp[9]);
-                c.ChannelConfig[15] = Convert.ToInt16(255);
+                c.ChannelConfig[15] = 255;
                 c.Type = CommandType.Setup;
                 cmds.Add(c);
                 return cmds;
@@ -104,14 +104,14 @@ namespace VallaTor
                 // This branch fills Data instead of ChannelConfig and leaves Type unset, unlike
                 // the setup branches.
                 c.Data = new short[8];
-                c.Data[0] = Convert.ToInt16(16);
-                c.Data[1] = Convert.ToInt16(249);
-                c.Data[2] = Convert.ToInt16(3);
-                c.Data[3] = Convert.ToInt16(1);
-                c.Data[4] = Convert.ToInt16(255);
-                c.Data[5] = Convert.ToInt16(255);
-                c.Data[6] = Convert.ToInt16(255);
-                c.Data[7] = Convert.ToInt16(255);
+                c.Data[0] = Command.ELTEVEL_CATEGORY;
+                c.Data[1] = Command.CAN_DATALINK_CMD;
+                c.Data[2] = Command.BROADCAST_CMD;
+                c.Data[3] = Command.CLEAR_LIST;
+                c.Data[4] = 255;
+                c.Data[5] = 255;
+                c.Data[6] = 255;
+                c.Data[7] = 255;
                 cmds.Add(c);
                 return cmds;
             }
@@ -119,14 +119,14 @@ namespace VallaTor
             {
                 c = new CommandStructure();
                 c.Data = new short[8];
-                c.Data[0] = Convert.ToInt16(16);
-                c.Data[1] = Convert.ToInt16(249);
-                c.Data[2] = Convert.ToInt16(3);
-                c.Data[3] = Convert.ToInt16(2);
-                c.Data[4] = Convert.ToInt16(255);
-                c.Data[5] = Convert.ToInt16(255);
-                c.Data[6] = Convert.ToInt16(255);
-                c.Data[7] = Convert.ToInt16(255);
+                c.Data[0] = Command.ELTEVEL_CATEGORY;
+                c.Data[1] = Command.CAN_DATALINK_CMD;
+                c.Data[2] = Command.BROADCAST_CMD;
+                c.Data[3] = Command.START_BROADCAST;
+                c.Data[4] = 255;
+                c.Data[5] = 255;
+                c.Data[6] = 255;
+                c.Data[7] = 255;
                 cmds.Add(c);
                 return cmds;
             }
@@ -146,9 +146,9 @@ namespace VallaTor
                     tempWork = BitConverter.GetBytes(Convert.ToUInt32(250000));
                 
 
-                c.ChannelConfig[0] = Convert.ToInt16(16);
-                c.ChannelConfig[1] = Convert.ToInt16(249);                
-                c.ChannelConfig[2] = Convert.ToInt16(4);//SetBaudRate command
+                c.ChannelConfig[0] = Command.ELTEVEL_CATEGORY;
+                c.ChannelConfig[1] = Command.CAN_DATALINK_CMD;                
+                c.ChannelConfig[2] = Command.SET_BAUD_RATE;//SetBaudRate command
 
                 // BitConverter gives least significant byte first on little-endian hosts, so
                 // reading index 3 down to 0 sends the rate most significant byte first. For
@@ -157,15 +157,15 @@ namespace VallaTor
                 c.ChannelConfig[4] = Convert.ToInt16(tempWork[2]);
                 c.ChannelConfig[5] = Convert.ToInt16(tempWork[1]);
                 c.ChannelConfig[6] = Convert.ToInt16(tempWork[0]);
-                c.ChannelConfig[7] = Convert.ToInt16(255);
-                c.ChannelConfig[8] = Convert.ToInt16(255);
-                c.ChannelConfig[9] = Convert.ToInt16(255);
-                c.ChannelConfig[10] = Convert.ToInt16(255);
-                c.ChannelConfig[11] = Convert.ToInt16(255);
-                c.ChannelConfig[12] = Convert.ToInt16(255);
-                c.ChannelConfig[13] = Convert.ToInt16(255);
-                c.ChannelConfig[14] = Convert.ToInt16(255);
-                c.ChannelConfig[15] = Convert.ToInt16(255);
+                c.ChannelConfig[7] = 255;
+                c.ChannelConfig[8] = 255;
+                c.ChannelConfig[9] = 255;
+                c.ChannelConfig[10] = 255;
+                c.ChannelConfig[11] = 255;
+                c.ChannelConfig[12] = 255;
+                c.ChannelConfig[13] = 255;
+                c.ChannelConfig[14] = 255;
+                c.ChannelConfig[15] = 255;
                 c.Type = CommandType.Setup;
                 cmds.Add(c);
                 return cmds;
