@@ -75,27 +75,27 @@ namespace VallaTor
             //construct commands
             if (cmd[0] == "Data")
             {
-                short condition = Convert.ToInt16(0);
+                short condition = 0;
 
                 // Any positive third field turns the relay on (1); zero or negative turns it off
                 // (0). A missing third field throws and gives null.
                 if (Convert.ToInt16(words[2]) > 0)
                 {
-                    condition = Convert.ToInt16(1);
+                    condition = 1;
                 }
 
                 CommandStructure temp = new CommandStructure();
                 temp.Data = new short[8];
 
-                temp.Data[0] = Convert.ToInt16(0x10);
-                temp.Data[1] = Convert.ToInt16(0xF4);
+                temp.Data[0] = Command.ELTEVEL_CATEGORY;
+                temp.Data[1] = Command.SET_SWITCH_COMMAND;
                 temp.Data[2] = Convert.ToInt16(ch);
                 temp.Data[3] = Convert.ToInt16(condition);
                 // Unused trailing bytes of every command are padded with 0xFF.
-                temp.Data[4] = Convert.ToInt16(0xFF);
-                temp.Data[5] = Convert.ToInt16(0xFF);
-                temp.Data[6] = Convert.ToInt16(0xFF);
-                temp.Data[7] = Convert.ToInt16(0xFF);
+                temp.Data[4] = 0xFF;
+                temp.Data[5] = 0xFF;
+                temp.Data[6] = 0xFF;
+                temp.Data[7] = 0xFF;
 
                 commands.Add(temp);
 
@@ -107,15 +107,15 @@ namespace VallaTor
                 CommandStructure temp = new CommandStructure();
                 temp.Data = new short[8];
 
-                temp.Data[0] = Convert.ToInt16(0x10);
+                temp.Data[0] = Command.ELTEVEL_CATEGORY;
                 // 0xFB matches the reply code DecodeUSBMsg turns into "Data:SwitchModule" text.
-                temp.Data[1] = Convert.ToInt16(0xFB);
+                temp.Data[1] = Command.REQUEST_SINGLE_SWITCH_STATUS;
                 temp.Data[2] = Convert.ToInt16(ch);
-                temp.Data[3] = Convert.ToInt16(0xFF);
-                temp.Data[4] = Convert.ToInt16(0xFF);
-                temp.Data[5] = Convert.ToInt16(0xFF);
-                temp.Data[6] = Convert.ToInt16(0xFF);
-                temp.Data[7] = Convert.ToInt16(0xFF);
+                temp.Data[3] = 0xFF;
+                temp.Data[4] = 0xFF;
+                temp.Data[5] = 0xFF;
+                temp.Data[6] = 0xFF;
+                temp.Data[7] = 0xFF;
 
 
                        commands.Add(temp);
@@ -126,7 +126,7 @@ namespace VallaTor
                 CreateFirmwarePackets pkt = new CreateFirmwarePackets();
                 // Firmware packets use 0x10 and 0xD0 with 0x11, and read the file named by
                 // Filename.
-                return pkt.ProcessMsg(cmd, Convert.ToInt16(0x10), Convert.ToInt16(0xD0), Convert.ToInt16(0x11), this.Filename);
+                return pkt.ProcessMsg(cmd, Command.ELTEVEL_CATEGORY, Command.ELTEVEL_PROTOCOL_ID, 0x11, this.Filename);
             }
             else if (cmd[0] == "GetInfo")
             {
@@ -137,15 +137,15 @@ namespace VallaTor
                     CommandStructure temp = new CommandStructure();
                     temp.Data = new short[8];
 
-                    temp.Data[0] = Convert.ToInt16(0x10);
-                    temp.Data[1] = Convert.ToInt16(0xF2);
+                    temp.Data[0] = Command.ELTEVEL_CATEGORY;
+                    temp.Data[1] = Command.REQUEST_VERSION_COMMAND;
                     // Byte 2 holds 0x02 here, the same as Identifier, instead of a channel.
-                    temp.Data[2] = Convert.ToInt16(0x02);
-                    temp.Data[3] = Convert.ToInt16(0xFF);
-                    temp.Data[4] = Convert.ToInt16(0xFF);
-                    temp.Data[5] = Convert.ToInt16(0xFF);
-                    temp.Data[6] = Convert.ToInt16(0xFF);
-                    temp.Data[7] = Convert.ToInt16(0xFF);
+                    temp.Data[2] = Command.REQUEST_VERSION_SWITCH;
+                    temp.Data[3] = 0xFF;
+                    temp.Data[4] = 0xFF;
+                    temp.Data[5] = 0xFF;
+                    temp.Data[6] = 0xFF;
+                    temp.Data[7] = 0xFF;
 
                   commands.Add(temp);
                     return (commands);
@@ -158,14 +158,14 @@ namespace VallaTor
                     CommandStructure temp = new CommandStructure();
                     temp.Data = new short[8];
 
-                    temp.Data[0] = Convert.ToInt16(0x10);
-                    temp.Data[1] = Convert.ToInt16(0xF1);
-                    temp.Data[2] = Convert.ToInt16(0x02);
-                    temp.Data[3] = Convert.ToInt16(0xFF);
-                    temp.Data[4] = Convert.ToInt16(0xFF);
-                    temp.Data[5] = Convert.ToInt16(0xFF);
-                    temp.Data[6] = Convert.ToInt16(0xFF);
-                    temp.Data[7] = Convert.ToInt16(0xFF);
+                    temp.Data[0] = Command.ELTEVEL_CATEGORY;
+                    temp.Data[1] = Command.RESET_COMMAND;
+                    temp.Data[2] = 0x02;
+                    temp.Data[3] = 0xFF;
+                    temp.Data[4] = 0xFF;
+                    temp.Data[5] = 0xFF;
+                    temp.Data[6] = 0xFF;
+                    temp.Data[7] = 0xFF;
 
 
                       commands.Add(temp);
