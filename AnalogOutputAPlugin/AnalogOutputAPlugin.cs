@@ -71,13 +71,12 @@ namespace VallaTor
             // caught and turned into a null result instead of an exception.
             try
             {
-                String textToParse = cmd[1];
                 String[] textSplit, nameSplit;
                 CommandStructure thisEntry;
                 Int16 higherByte, lowerByte;
                 Byte channelNum;
 
-                textSplit = textToParse.Split(',');
+                textSplit = cmd[1].Split(',');
                 nameSplit = textSplit[1].Split('#');
                 // This check comes after textSplit[1] is already split, so a missing second field
                 // throws and is caught below rather than reaching this return.
@@ -105,7 +104,7 @@ namespace VallaTor
                     thisEntry.Data = new Int16[8];
                     thisEntry.Data[0] = Command.ELTEVEL_CATEGORY; //Reply
                     thisEntry.Data[1] = Command.SET_DAC_COMMAND; //DE
-                    thisEntry.Data[2] = Convert.ToInt16(channelNum); //Channel number
+                    thisEntry.Data[2] = channelNum; //Channel number
                     thisEntry.Data[3] = 1;//Number of bytes walue
                     thisEntry.Data[4] = higherByte; //Higher byte
                     thisEntry.Data[5] = lowerByte; //Lower byte
@@ -124,7 +123,7 @@ namespace VallaTor
                     thisEntry.Data = new Int16[8];
                     thisEntry.Data[0] = Command.ELTEVEL_CATEGORY; //Reply
                     thisEntry.Data[1] = Command.REQUEST_DAC_COMMAND; //DE
-                    thisEntry.Data[2] = Convert.ToInt16(channelNum); //Channel number
+                    thisEntry.Data[2] = channelNum; //Channel number
                     thisEntry.Data[3] = 0xFF;//Padded
                     thisEntry.Data[4] = 0xff; //Padded
                     thisEntry.Data[5] = 0xff; //Padded
