@@ -41,7 +41,6 @@ namespace VallaTor
             List<CommandStructure> commands = new List<CommandStructure>();
             CommandStructure tempCommand;
             short jointNumberShort = 0;
-            string cmdString;
             string[] cmds;
             short MSByte, LSByte;
 
@@ -49,8 +48,7 @@ namespace VallaTor
             // Expects cmd[0] to be the command kind and cmd[1] a comma-separated list whose second
             // field is the channel name and third the value; fewer fields throw
             // IndexOutOfRangeException.
-            cmdString = cmd[1];
-            cmds = cmdString.Split(',');
+            cmds = cmd[1].Split(',');
 
             if (cmd[0] == "Data"){
                 //Closed Loop Control is joint 1
