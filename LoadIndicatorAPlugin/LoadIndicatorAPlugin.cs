@@ -25,9 +25,8 @@ namespace VallaTor
 
         public override string DecodeUSBMsg(CommandStructure cmd)
         {
-            string msgtemp;
+            string reply;
             StringBuilder msgTemp;
-            string ChData;
 
             // A version reply is 0x10,0xF2 with byte 3 between 0x40 and 0x4F; any other 0xF2 reply
             // falls through to the data check and then to null.
@@ -36,12 +35,12 @@ namespace VallaTor
                 // Byte 2 is a channel offset in steps of 36, so 0 gives module #1 and 36 gives #2.
                 // Bytes 4 and 5 are read high byte first, so 0x01,0x02 becomes 258. Bytes 6 and 7
                 // are joined as "major.minor".
-                msgtemp = "Version:ResistiveLoad#" + Convert.ToString((cmd.USBData[2] / 0x24) + 1) + "," + Convert.ToString(cmd.USBData[3])
+                reply = "Version:ResistiveLoad#" + Convert.ToString((cmd.USBData[2] / 0x24) + 1) + "," + Convert.ToString(cmd.USBData[3])
                 + "," + Convert.ToString((cmd.USBData[4] * 0x100) + (cmd.USBData[5]))
                 + "," + Convert.ToString(cmd.USBData[6])
                 + "." + Convert.ToString(cmd.USBData[7]);
 
-                return msgtemp + "|";
+                return reply + "|";
             }
             else
             if ((cmd.USBData[0] == 0x10) && (cmd.USBData[1] == 0xF3))
@@ -51,7 +50,7 @@ namespace VallaTor
 
                  // The raw bytes are passed on unchanged: byte 2 is the channel offset and bytes 3
                  // to 7 are the state bitmaps that ConvertDataMuxData expands.
-                 msgtemp = this.Name + "," +
+                 reply = this.Name + "," +
                 Convert.ToString(cmd.USBData[2]) + "," +
                 Convert.ToString(cmd.USBData[3]) + "," +
                 Convert.ToString(cmd.USBData[4]) + "," +
@@ -59,8 +58,7 @@ namespace VallaTor
                 Convert.ToString(cmd.USBData[6]) + "," +
                 Convert.ToString(cmd.USBData[7]);
 
-                 ChData = msgtemp;
-                msgTemp.Append(ChData);
+                msgTemp.Append(reply);
                 msgTemp.Append("|");
                 return msgTemp.ToString();
             }
@@ -78,12 +76,12 @@ namespace VallaTor
         {
             int X = 0;
             StringBuilder TempString = new StringBuilder();
-            string[] msg1 = data.Split(',');
-            if (msg1.Length < 2)
+            string[] fields = data.Split(',');
+            if (fields.Length < 2)
                 return "";
             // K is the first channel number in this block: offset 0 gives channel 1 and offset 36
             // gives channel 37.
-            int K = System.Convert.ToInt16(msg1[1]) + 1;
+            int K = System.Convert.ToInt16(fields[1]) + 1;
             // X is the last channel number in this block, so the count stops after 36 channels: 1
             // to 36 or 37 to 72. Offsets not listed here leave X at 0.
             if (K == 1)
@@ -113,9 +111,8 @@ namespace VallaTor
                 for (int j = 0; j < 8; j++)
                 {
                     // Bits are read lowest first, so bit 0 of field 2 is channel K.
-                    int x = (Convert.ToInt32(msg1[i]) >> j) & 1;
-                    string t = "Resistive Load,Resistive Load#" + Convert.ToString(K) + "," + Convert.ToString(x) + ";";
-                    TempString.Append(t);
+                    int x = (Convert.ToInt32(fields[i]) >> j) & 1;
+                    TempString.Append("Resistive Load,Resistive Load#" + Convert.ToString(K) + "," + Convert.ToString(x) + ";");
                     K++;
                     if (K > (X))
                         break;
@@ -138,16 +135,16 @@ namespace VallaTor
 
                 short Offset = 0;
 
-                string[] cmd1 = cmd[1].Split(',');
-                string[] temp1 = cmd1[1].Split('#');
+                string[] fields = cmd[1].Split(',');
+                string[] nameParts = fields[1].Split('#');
 
-                if (cmd1[1] == "")
+                if (fields[1] == "")
                     return null;
 
                 byte ch = 0;
                 // Without a '#', the channel stays 0, which maps to offset 0.
-                if (temp1.Length > 1)
-                    ch = Convert.ToByte(temp1[1]);
+                if (nameParts.Length > 1)
+                    ch = Convert.ToByte(nameParts[1]);
 
                 // Channels up to 36 use offset 0 and channels 37 to 72 use offset 36; channels
                 // above 72 keep offset 0.
@@ -188,7 +185,7 @@ namespace VallaTor
 
                 if (cmd[0] == "GetInfo")
                 {
-                    if (cmd1[1] == "GetAllVersionData")
+                    if (fields[1] == "GetAllVersionData")
                     {
                         cs = new CommandStructure();
                         cs.Data = new short[8];
@@ -206,7 +203,7 @@ namespace VallaTor
                 }
                 else if (cmd[0] == "Control")
                 {
-                    if (cmd1[1] == "Reset")
+                    if (fields[1] == "Reset")
                     {
                         cs = new CommandStructure();
                         cs.Data = new short[8];
