@@ -105,13 +105,13 @@ namespace VallaTor
             byte bChannel = 0;
 
             // Requests arrive as {command, "x,target,value"}; the field at index 1 picks the
-            // action. A missing comma makes strTemp[1] throw IndexOutOfRangeException.
-            String[] strTemp = cmd[1].Split(',');
+            // action. A missing comma makes fields[1] throw IndexOutOfRangeException.
+            String[] fields = cmd[1].Split(',');
 
             // Get Current Version Information
             if (cmd[0] == "GetInfo")
             {
-                if (strTemp[1] == "GetAllVersionData")
+                if (fields[1] == "GetAllVersionData")
                 {
                     objCmd = new CommandStructure();
 
@@ -130,7 +130,7 @@ namespace VallaTor
             }
             else if (cmd[0] == "Control")
             {
-                if (strTemp[1] == "ResetAll")
+                if (fields[1] == "ResetAll")
                 {
                     objCmd = new CommandStructure();
 
@@ -146,7 +146,7 @@ namespace VallaTor
                     listCmd.Add(objCmd);
                     return listCmd;
                 }
-                else if (strTemp[1] == "Reset")
+                else if (fields[1] == "Reset")
                 {
                     objCmd = new CommandStructure();
 
@@ -167,11 +167,11 @@ namespace VallaTor
             // Handle Channel Values
             else if (cmd[0] == "Data")
             {
-                // strTemp - "ChannelData, Channel, Data"
-                strData = strTemp[1].Split('#');
+                // fields - "ChannelData, Channel, Data"
+                strData = fields[1].Split('#');
                 // A name without "#" leaves strData with one element, so strData[1] throws before
                 // the emptiness test can return null.
-                if ((strTemp[1] == "") || (strData[1] == ""))
+                if ((fields[1] == "") || (strData[1] == ""))
                     return null;
 
                 // "VBATT Relay#n" always maps to channel 0 whatever n is; other names take the
@@ -179,14 +179,14 @@ namespace VallaTor
                 if (strData[0] == "VBATT Relay")
                     bChannel = 0;
                 else
-                    bChannel = Convert.ToByte(Convert.ToByte(strData[1]));
+                    bChannel = Convert.ToByte(strData[1]);
 
-                byte data = Convert.ToByte(0);
+                byte data = 0;
                 // Any positive value switches the relay on (1); zero or negative switches it off
                 // (0). A non-numeric or out-of-range value throws.
-                if (Convert.ToInt16(strTemp[2]) > 0)
+                if (Convert.ToInt16(fields[2]) > 0)
                 {
-                    data = Convert.ToByte(1);
+                    data = 1;
                 }
 
                 objCmd = new CommandStructure();
@@ -196,8 +196,8 @@ namespace VallaTor
                 // 244 is the set-relay command; 251 below reads the relay state, and its reply is
                 // decoded by the 31/251 branch of DecodeUSBMsg.
                 objCmd.Data[1] = Command.SET_SWITCH_COMMAND;
-                objCmd.Data[2] = Convert.ToInt16(bChannel);
-                objCmd.Data[3] = Convert.ToInt16(data);
+                objCmd.Data[2] = bChannel;
+                objCmd.Data[3] = data;
                 objCmd.Data[4] = 255;
                 objCmd.Data[5] = 255;
                 objCmd.Data[6] = 255;
@@ -209,22 +209,22 @@ namespace VallaTor
                 // Get Data
             else if (cmd[0] == "GetData")
             {
-                // strTemp - "ChannelData, Channel, Data"
-                strData = strTemp[1].Split('#');
-                if ((strTemp[1] == "") || (strData[1] == ""))
+                // fields - "ChannelData, Channel, Data"
+                strData = fields[1].Split('#');
+                if ((fields[1] == "") || (strData[1] == ""))
                     return null;
 
                 if (strData[0] == "VBATT Relay")
                     bChannel = 0;
                 else
-                    bChannel = Convert.ToByte(Convert.ToByte(strData[1]));
+                    bChannel = Convert.ToByte(strData[1]);
 
                 objCmd = new CommandStructure();
 
                 objCmd.Data = new System.Int16[8];
                 objCmd.Data[0] = Command.MAIN_MODULE_CATEGORY;
                 objCmd.Data[1] = Command.REQUEST_SINGLE_SWITCH_STATUS;
-                objCmd.Data[2] = Convert.ToInt16(bChannel);
+                objCmd.Data[2] = bChannel;
                 objCmd.Data[3] = 255;
                 objCmd.Data[4] = 255;
                 objCmd.Data[5] = 255;
