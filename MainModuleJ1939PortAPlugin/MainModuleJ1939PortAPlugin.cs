@@ -26,21 +26,19 @@ namespace VallaTor
         public override List<CommandStructure> CreateCommands(string[] cmd)
         {
             List<CommandStructure> cmds = new List<CommandStructure>();
-            CommandStructure c = new CommandStructure();
-            string workstring;
+            CommandStructure c;
 
             // cmd[1] is read before the command name is checked, so every command, even ClearList,
             // needs at least two elements. The comma list also needs enough fields for the indexes
             // each branch reads, or an IndexOutOfRangeException follows. Field 0 is never read.
-            workstring = cmd[1];
-            string[] temp = workstring.Split(',');
+            string[] temp = cmd[1].Split(',');
 
             if (cmd[0] == "CANConfig")
             {
                 // Only the low four bytes of this 64-bit value are sent, so a PGN above 0xFFFFFFFF
                 // loses its upper bytes without an error.
-                byte[] by = BitConverter.GetBytes(Convert.ToUInt64(temp[1])); //PGN
-                byte[] by2 = BitConverter.GetBytes(Convert.ToUInt64(temp[2])); //Destination Address
+                byte[] pgnBytes = BitConverter.GetBytes(Convert.ToUInt64(temp[1])); //PGN
+                byte[] addressBytes = BitConverter.GetBytes(Convert.ToUInt64(temp[2])); //Destination Address
 
                 c = new CommandStructure();
                 c.ChannelConfig = new short[16];
@@ -49,14 +47,14 @@ namespace VallaTor
                 c.ChannelConfig[2] = Command.ADD_PGN_TO_LIST;
                 // Written most significant byte first on a little-endian host. For example, PGN
                 // 65226 (0xFECA) becomes 0, 0, 254, 202.
-                c.ChannelConfig[3] = Convert.ToInt16(by[3]); //PGN
-                c.ChannelConfig[4] = Convert.ToInt16(by[2]); //PGN
-                c.ChannelConfig[5] = Convert.ToInt16(by[1]); //PGN
-                c.ChannelConfig[6] = Convert.ToInt16(by[0]); //PGN
+                c.ChannelConfig[3] = pgnBytes[3]; //PGN
+                c.ChannelConfig[4] = pgnBytes[2]; //PGN
+                c.ChannelConfig[5] = pgnBytes[1]; //PGN
+                c.ChannelConfig[6] = pgnBytes[0]; //PGN
                 // Only the low two bytes of the address are kept, and the higher bytes are
                 // dropped.
-                c.ChannelConfig[7] = Convert.ToInt16(by2[1]); //Destination Address
-                c.ChannelConfig[8] = Convert.ToInt16(by2[0]); //Destination Address
+                c.ChannelConfig[7] = addressBytes[1]; //Destination Address
+                c.ChannelConfig[8] = addressBytes[0]; //Destination Address
                 // Convert.ToInt16 throws on text that is not a number or falls outside the short
                 // range. It never checks that the value fits a 0-255 byte.
                 c.ChannelConfig[9] = Convert.ToInt16(temp[3]);
@@ -73,7 +71,7 @@ namespace VallaTor
             }
             else if (cmd[0] == "Data")
             {
-                byte[] byPGN = BitConverter.GetBytes(Convert.ToUInt64(temp[1])); //PGN
+                byte[] pgnBytes = BitConverter.GetBytes(Convert.ToUInt64(temp[1])); //PGN
                 c = new CommandStructure();
                 c.ChannelConfig = new short[16];
                 c.ChannelConfig[0] = Command.ELTEVEL_CATEGORY;
@@ -81,10 +79,10 @@ namespace VallaTor
                 // Slot 2 selects the operation: 0 is receive setup, 2 is message data, 3 is a list
                 // action chosen by slot 3, and 4 is bus speed.
                 c.ChannelConfig[2] = Command.UPDATE_CAN_DATA;
-                c.ChannelConfig[3] = Convert.ToInt16(byPGN[3]); //PGN
-                c.ChannelConfig[4] = Convert.ToInt16(byPGN[2]); //PGN
-                c.ChannelConfig[5] = Convert.ToInt16(byPGN[1]); //PGN
-                c.ChannelConfig[6] = Convert.ToInt16(byPGN[0]); //PGN
+                c.ChannelConfig[3] = pgnBytes[3]; //PGN
+                c.ChannelConfig[4] = pgnBytes[2]; //PGN
+                c.ChannelConfig[5] = pgnBytes[1]; //PGN
+                c.ChannelConfig[6] = pgnBytes[0]; //PGN
                 c.ChannelConfig[7] = Convert.ToInt16(temp[2]);
                 c.ChannelConfig[8] = Convert.ToInt16(temp[3]);
                 c.ChannelConfig[9] = Convert.ToInt16(temp[4]);
@@ -136,14 +134,14 @@ namespace VallaTor
                 c = new CommandStructure();
                 c.ChannelConfig = new short[16];
 
-                byte[] tempWork;
+                byte[] rateBytes;
                 // This match is case-sensitive, and any value other than exactly "500k" falls back
                 // to 250000.
                 if (temp[1] == "500k")
-                    tempWork = BitConverter.GetBytes(Convert.ToUInt32(500000));
+                    rateBytes = BitConverter.GetBytes(500000u);
 
                 else
-                    tempWork = BitConverter.GetBytes(Convert.ToUInt32(250000));
+                    rateBytes = BitConverter.GetBytes(250000u);
                 
 
                 c.ChannelConfig[0] = Command.ELTEVEL_CATEGORY;
@@ -153,10 +151,10 @@ namespace VallaTor
                 // BitConverter gives least significant byte first on little-endian hosts, so
                 // reading index 3 down to 0 sends the rate most significant byte first. For
                 // example, 250000 (0x0003D090) goes out as 0, 3, 208, 144.
-                c.ChannelConfig[3] = Convert.ToInt16(tempWork[3]);
-                c.ChannelConfig[4] = Convert.ToInt16(tempWork[2]);
-                c.ChannelConfig[5] = Convert.ToInt16(tempWork[1]);
-                c.ChannelConfig[6] = Convert.ToInt16(tempWork[0]);
+                c.ChannelConfig[3] = rateBytes[3];
+                c.ChannelConfig[4] = rateBytes[2];
+                c.ChannelConfig[5] = rateBytes[1];
+                c.ChannelConfig[6] = rateBytes[0];
                 c.ChannelConfig[7] = 255;
                 c.ChannelConfig[8] = 255;
                 c.ChannelConfig[9] = 255;
