@@ -56,11 +56,10 @@ namespace VallaTor
             {
             List<CommandStructure> commands = new List<CommandStructure>();
 
-            string tempstring = cmd[1];
             // cmd[1] must hold at least two comma-separated fields, as in "SwitchModule,Switch#5"; with
             // one field words[1] throws and the catch returns null.
-            string[] words = tempstring.Split(',');        //Check to see if a channel was passed or an array
-            string[] words2 = words[1].Split('#');
+            string[] words = cmd[1].Split(',');        //Check to see if a channel was passed or an array
+            string[] nameParts = words[1].Split('#');
             if (words[1] == "")
                 return null;
 
@@ -68,8 +67,8 @@ namespace VallaTor
 
             // Without a "#" part the channel stays 0. A number outside 0 to 255 or a non-number
             // throws and the method returns null.
-            if (words2.Length > 1)
-                ch = Convert.ToByte(words2[1]);
+            if (nameParts.Length > 1)
+                ch = Convert.ToByte(nameParts[1]);
 
 
             //construct commands
@@ -89,8 +88,8 @@ namespace VallaTor
 
                 temp.Data[0] = Command.ELTEVEL_CATEGORY;
                 temp.Data[1] = Command.SET_SWITCH_COMMAND;
-                temp.Data[2] = Convert.ToInt16(ch);
-                temp.Data[3] = Convert.ToInt16(condition);
+                temp.Data[2] = ch;
+                temp.Data[3] = condition;
                 // Unused trailing bytes of every command are padded with 0xFF.
                 temp.Data[4] = 0xFF;
                 temp.Data[5] = 0xFF;
@@ -110,7 +109,7 @@ namespace VallaTor
                 temp.Data[0] = Command.ELTEVEL_CATEGORY;
                 // 0xFB matches the reply code DecodeUSBMsg turns into "Data:SwitchModule" text.
                 temp.Data[1] = Command.REQUEST_SINGLE_SWITCH_STATUS;
-                temp.Data[2] = Convert.ToInt16(ch);
+                temp.Data[2] = ch;
                 temp.Data[3] = 0xFF;
                 temp.Data[4] = 0xFF;
                 temp.Data[5] = 0xFF;
