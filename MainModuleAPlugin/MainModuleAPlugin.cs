@@ -105,61 +105,61 @@ namespace VallaTor
             byte bChannel = 0;
 
             // Requests arrive as {command, "x,target,value"}; the field at index 1 picks the
-            // action. A missing comma makes strTemp[1] throw IndexOutOfRangeException.
-            String[] strTemp = cmd[1].Split(',');
+            // action. A missing comma makes fields[1] throw IndexOutOfRangeException.
+            String[] fields = cmd[1].Split(',');
 
             // Get Current Version Information
             if (cmd[0] == "GetInfo")
             {
-                if (strTemp[1] == "GetAllVersionData")
+                if (fields[1] == "GetAllVersionData")
                 {
                     objCmd = new CommandStructure();
 
                     objCmd.Data = new System.Int16[8];
-                    objCmd.Data[0] = Convert.ToInt16(16);
-                    objCmd.Data[1] = Convert.ToInt16(242);
-                    objCmd.Data[2] = Convert.ToInt16(0);
-                    objCmd.Data[3] = Convert.ToInt16(255);
-                    objCmd.Data[4] = Convert.ToInt16(255);
-                    objCmd.Data[5] = Convert.ToInt16(255);
-                    objCmd.Data[6] = Convert.ToInt16(255);
-                    objCmd.Data[7] = Convert.ToInt16(255);
+                    objCmd.Data[0] = Command.ELTEVEL_CATEGORY;
+                    objCmd.Data[1] = Command.REQUEST_VERSION_COMMAND;
+                    objCmd.Data[2] = Command.REQUEST_VERSION_ALL;
+                    objCmd.Data[3] = 255;
+                    objCmd.Data[4] = 255;
+                    objCmd.Data[5] = 255;
+                    objCmd.Data[6] = 255;
+                    objCmd.Data[7] = 255;
                     listCmd.Add(objCmd);
                     return listCmd;
                 }
             }
             else if (cmd[0] == "Control")
             {
-                if (strTemp[1] == "ResetAll")
+                if (fields[1] == "ResetAll")
                 {
                     objCmd = new CommandStructure();
 
                     objCmd.Data = new System.Int16[8];
-                    objCmd.Data[0] = Convert.ToInt16(16);
-                    objCmd.Data[1] = Convert.ToInt16(241);
-                    objCmd.Data[2] = Convert.ToInt16(0);
-                    objCmd.Data[3] = Convert.ToInt16(255);
-                    objCmd.Data[4] = Convert.ToInt16(255);
-                    objCmd.Data[5] = Convert.ToInt16(255);
-                    objCmd.Data[6] = Convert.ToInt16(255);
-                    objCmd.Data[7] = Convert.ToInt16(255);
+                    objCmd.Data[0] = Command.ELTEVEL_CATEGORY;
+                    objCmd.Data[1] = Command.RESET_COMMAND;
+                    objCmd.Data[2] = 0;
+                    objCmd.Data[3] = 255;
+                    objCmd.Data[4] = 255;
+                    objCmd.Data[5] = 255;
+                    objCmd.Data[6] = 255;
+                    objCmd.Data[7] = 255;
                     listCmd.Add(objCmd);
                     return listCmd;
                 }
-                else if (strTemp[1] == "Reset")
+                else if (fields[1] == "Reset")
                 {
                     objCmd = new CommandStructure();
 
                     objCmd.Data = new System.Int16[8];
-                    objCmd.Data[0] = Convert.ToInt16(16);
-                    objCmd.Data[1] = Convert.ToInt16(241);
+                    objCmd.Data[0] = Command.ELTEVEL_CATEGORY;
+                    objCmd.Data[1] = Command.RESET_COMMAND;
                     // Byte 2 chooses the reset scope: 0 for ResetAll, 1 for Reset.
-                    objCmd.Data[2] = Convert.ToInt16(1);
-                    objCmd.Data[3] = Convert.ToInt16(255);
-                    objCmd.Data[4] = Convert.ToInt16(255);
-                    objCmd.Data[5] = Convert.ToInt16(255);
-                    objCmd.Data[6] = Convert.ToInt16(255);
-                    objCmd.Data[7] = Convert.ToInt16(255);
+                    objCmd.Data[2] = 1;
+                    objCmd.Data[3] = 255;
+                    objCmd.Data[4] = 255;
+                    objCmd.Data[5] = 255;
+                    objCmd.Data[6] = 255;
+                    objCmd.Data[7] = 255;
                     listCmd.Add(objCmd);
                     return listCmd;
                 }
@@ -167,11 +167,11 @@ namespace VallaTor
             // Handle Channel Values
             else if (cmd[0] == "Data")
             {
-                // strTemp - "ChannelData, Channel, Data"
-                strData = strTemp[1].Split('#');
+                // fields - "ChannelData, Channel, Data"
+                strData = fields[1].Split('#');
                 // A name without "#" leaves strData with one element, so strData[1] throws before
                 // the emptiness test can return null.
-                if ((strTemp[1] == "") || (strData[1] == ""))
+                if ((fields[1] == "") || (strData[1] == ""))
                     return null;
 
                 // "VBATT Relay#n" always maps to channel 0 whatever n is; other names take the
@@ -179,29 +179,29 @@ namespace VallaTor
                 if (strData[0] == "VBATT Relay")
                     bChannel = 0;
                 else
-                    bChannel = Convert.ToByte(Convert.ToByte(strData[1]));
+                    bChannel = Convert.ToByte(strData[1]);
 
-                byte data = Convert.ToByte(0);
+                byte data = 0;
                 // Any positive value switches the relay on (1); zero or negative switches it off
                 // (0). A non-numeric or out-of-range value throws.
-                if (Convert.ToInt16(strTemp[2]) > 0)
+                if (Convert.ToInt16(fields[2]) > 0)
                 {
-                    data = Convert.ToByte(1);
+                    data = 1;
                 }
 
                 objCmd = new CommandStructure();
 
                 objCmd.Data = new System.Int16[8];
-                objCmd.Data[0] = Convert.ToInt16(31);
+                objCmd.Data[0] = Command.MAIN_MODULE_CATEGORY;
                 // 244 is the set-relay command; 251 below reads the relay state, and its reply is
                 // decoded by the 31/251 branch of DecodeUSBMsg.
-                objCmd.Data[1] = Convert.ToInt16(244);
-                objCmd.Data[2] = Convert.ToInt16(bChannel);
-                objCmd.Data[3] = Convert.ToInt16(data);
-                objCmd.Data[4] = Convert.ToInt16(255);
-                objCmd.Data[5] = Convert.ToInt16(255);
-                objCmd.Data[6] = Convert.ToInt16(255);
-                objCmd.Data[7] = Convert.ToInt16(255);
+                objCmd.Data[1] = Command.SET_SWITCH_COMMAND;
+                objCmd.Data[2] = bChannel;
+                objCmd.Data[3] = data;
+                objCmd.Data[4] = 255;
+                objCmd.Data[5] = 255;
+                objCmd.Data[6] = 255;
+                objCmd.Data[7] = 255;
                 listCmd.Add(objCmd);
                 return listCmd;
             }
@@ -209,27 +209,27 @@ namespace VallaTor
                 // Get Data
             else if (cmd[0] == "GetData")
             {
-                // strTemp - "ChannelData, Channel, Data"
-                strData = strTemp[1].Split('#');
-                if ((strTemp[1] == "") || (strData[1] == ""))
+                // fields - "ChannelData, Channel, Data"
+                strData = fields[1].Split('#');
+                if ((fields[1] == "") || (strData[1] == ""))
                     return null;
 
                 if (strData[0] == "VBATT Relay")
                     bChannel = 0;
                 else
-                    bChannel = Convert.ToByte(Convert.ToByte(strData[1]));
+                    bChannel = Convert.ToByte(strData[1]);
 
                 objCmd = new CommandStructure();
 
                 objCmd.Data = new System.Int16[8];
-                objCmd.Data[0] = Convert.ToInt16(31);
-                objCmd.Data[1] = Convert.ToInt16(251);
-                objCmd.Data[2] = Convert.ToInt16(bChannel);
-                objCmd.Data[3] = Convert.ToInt16(255);
-                objCmd.Data[4] = Convert.ToInt16(255);
-                objCmd.Data[5] = Convert.ToInt16(255);
-                objCmd.Data[6] = Convert.ToInt16(255);
-                objCmd.Data[7] = Convert.ToInt16(255);
+                objCmd.Data[0] = Command.MAIN_MODULE_CATEGORY;
+                objCmd.Data[1] = Command.REQUEST_SINGLE_SWITCH_STATUS;
+                objCmd.Data[2] = bChannel;
+                objCmd.Data[3] = 255;
+                objCmd.Data[4] = 255;
+                objCmd.Data[5] = 255;
+                objCmd.Data[6] = 255;
+                objCmd.Data[7] = 255;
                 listCmd.Add(objCmd);
                 return listCmd;
             }
@@ -238,7 +238,7 @@ namespace VallaTor
             {
                 CreateFirmwarePackets fw = new CreateFirmwarePackets();
                 // Firmware packets are built from the file named in the constructor, "MA0.bin".
-                return fw.ProcessMsg(cmd, Convert.ToInt16(16), Convert.ToInt16(208), Convert.ToInt16(17), Filename);
+                return fw.ProcessMsg(cmd, Command.ELTEVEL_CATEGORY, Command.ELTEVEL_PROTOCOL_ID, 17, Filename);
             }
 
             // Unknown commands, and GetInfo or Control with an unknown action, return null rather
