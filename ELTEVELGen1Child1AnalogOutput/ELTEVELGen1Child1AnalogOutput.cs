@@ -56,8 +56,8 @@ namespace VallaTor
                     CmdData.Type = CommandType.SEND_USB_CMD;
                     // Only bytes 0 through 15 are set; bytes 16 to 23 keep their default of zero.
                     CmdData.USBData = new int[0x18];
-                    CmdData.USBData[0] = Convert.ToInt16(unchecked((sbyte)(0x12)));
-                    CmdData.USBData[1] = Convert.ToInt16(0xF8);
+                    CmdData.USBData[0] = 0x12;
+                    CmdData.USBData[1] = 0xF8;
                     CmdData.USBData[2] = 0x18;
                     CmdData.USBData[3] = 0xEF;
                     CmdData.USBData[4] = 0xF3;

@@ -89,8 +89,8 @@ namespace VallaTor
                     command.Type = CommandType.TYPE_USB_UNICAST;
                     // Only indices 0-15 are filled, and the rest of the 24 entries stay 0.
                     command.USBData = new int[24];
-                    command.USBData[0] = Convert.ToInt16(18); //command length 
-                    command.USBData[1] = Convert.ToInt16(244);
+                    command.USBData[0] = 18; //command length 
+                    command.USBData[1] = 244;
                     command.USBData[2] = 0x18;    //USB_SetSwitch_Begin
                     command.USBData[3] = 0xEF;    //USB_FROM_PC
                     command.USBData[4] = 0xF3;    //Multi Switch
@@ -141,8 +141,8 @@ namespace VallaTor
                         CommandStructure command = new CommandStructure();
                         command.Type = CommandType.TYPE_USB_UNICAST;
                         command.USBData = new int[24];
-                        command.USBData[0] = Convert.ToInt16(18); //command length 
-                        command.USBData[1] = Convert.ToInt16(244);
+                        command.USBData[0] = 18; //command length 
+                        command.USBData[1] = 244;
                         command.USBData[2] = 0x18;    //USB_SetSwitch_Begin
                         command.USBData[3] = 0xEF;    //USB_FROM_PC
                         command.USBData[4] = 0xF3;    //Multi Switch

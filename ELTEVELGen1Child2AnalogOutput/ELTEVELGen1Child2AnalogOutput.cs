@@ -54,8 +54,8 @@ namespace VallaTor {
                         // The packet is 24 entries long. Only entries 0 to 15 are set here, and
                         // the rest stay 0.
                         Buffer.USBData = new int[24];
-                        Buffer.USBData[0] = Convert.ToInt16(18); 
-                        Buffer.USBData[1] = Convert.ToInt16(0xF8); 
+                        Buffer.USBData[0] = 18; 
+                        Buffer.USBData[1] = 0xF8; 
                         Buffer.USBData[2] = 24; 
                         Buffer.USBData[3] = 239; 
                         Buffer.USBData[4] = 244; 

@@ -99,8 +99,8 @@ namespace VallaTor
                         // Each packet is 24 ints. Only indices 0 to 15 are set here, and the rest
                         // stay 0.
                         newcmd.USBData = new int[24];
-                        newcmd.USBData[0] = Convert.ToInt16(0x12);//Report ID
-                        newcmd.USBData[1] = Convert.ToInt16(241);
+                        newcmd.USBData[0] = 0x12;//Report ID
+                        newcmd.USBData[1] = 241;
                         newcmd.USBData[2] = 0x18; //# of Bytes
                         newcmd.USBData[3] = 0xEF;//Key
                         newcmd.USBData[4] = 244;//Key
@@ -130,8 +130,8 @@ namespace VallaTor
                         CommandStructure newcmd = new CommandStructure();
                         newcmd.Type = CommandType.WriteCommand;
                         newcmd.USBData = new int[24];
-                        newcmd.USBData[0] = Convert.ToInt16(0x12);//Report ID
-                        newcmd.USBData[1] = Convert.ToInt16(241);
+                        newcmd.USBData[0] = 0x12;//Report ID
+                        newcmd.USBData[1] = 241;
                         newcmd.USBData[2] = 0x18; //# of Bytes
                         newcmd.USBData[3] = 0xEF;//Key
                         newcmd.USBData[4] = 244;//Key
@@ -156,8 +156,8 @@ namespace VallaTor
                         CommandStructure newcmd = new CommandStructure();
                         newcmd.Type = CommandType.WriteCommand;
                         newcmd.USBData = new int[24];
-                        newcmd.USBData[0] = Convert.ToInt16(0x12);//Report ID
-                        newcmd.USBData[1] = Convert.ToInt16(241);
+                        newcmd.USBData[0] = 0x12;//Report ID
+                        newcmd.USBData[1] = 241;
                         newcmd.USBData[2] = 0x18; //# of Bytes
                         newcmd.USBData[3] = 0xEF;//Key
                         newcmd.USBData[4] = 244;//Key

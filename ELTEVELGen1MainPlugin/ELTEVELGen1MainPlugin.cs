@@ -105,8 +105,8 @@ namespace VallaTor
 
                         // Entries are int but carry byte values; entries 16 to 23 stay zero from
                         // array creation.
-                        c.USBData[0] = Convert.ToInt16(0x12);
-                        c.USBData[1] = Convert.ToInt16(0xF1);
+                        c.USBData[0] = 0x12;
+                        c.USBData[1] = 0xF1;
                         // The length field states the full 24-entry buffer.
                         c.USBData[2] = 24; // data bytes
                         c.USBData[3] = 0xEF;
@@ -139,8 +139,8 @@ namespace VallaTor
                         c.USBData = new int[24]; // data for this message
 
                         // send reset byte - need to keep the NetPack header
-                        c.USBData[0] = Convert.ToInt16(0x12);
-                        c.USBData[1] = Convert.ToInt16(0xF1);
+                        c.USBData[0] = 0x12;
+                        c.USBData[1] = 0xF1;
                         c.USBData[2] = 24; // data bytes
                         c.USBData[3] = 0xEF;
                         c.USBData[4] = 0xF2;
@@ -169,8 +169,8 @@ namespace VallaTor
                         c.USBData = new int[24]; // data for this message
 
                         // send reset byte - need to keep the NetPack header
-                        c.USBData[0] = Convert.ToInt16(0x12);
-                        c.USBData[1] = Convert.ToInt16(0xF1);
+                        c.USBData[0] = 0x12;
+                        c.USBData[1] = 0xF1;
                         c.USBData[2] = 24; // data bytes
                         c.USBData[3] = 0xEF;
                         c.USBData[4] = 0xF2;

@@ -83,10 +83,8 @@ namespace VallaTor
                         Tx_Msg.Type = CommandType.Info_Command;
                         // The buffer is 24 entries, but only 0 to 15 are set. The rest stay zero.
                         Tx_Msg.USBData = new int[24];
-                        // Convert.ToInt16 does not change the value, so byte 0 is 0x12 like the
-                        // plain literals below it.
-                        Tx_Msg.USBData[0] = Convert.ToInt16(0x12);
-                        Tx_Msg.USBData[1] = Convert.ToInt16(0xf1);
+                        Tx_Msg.USBData[0] = 0x12;
+                        Tx_Msg.USBData[1] = 0xf1;
                         Tx_Msg.USBData[2] = 0x18;
                         Tx_Msg.USBData[3] = 0xef;
                         Tx_Msg.USBData[4] = 0xf5;
@@ -117,8 +115,8 @@ namespace VallaTor
 
                         Tx_Msg.Type = CommandType.Info_Command;
                         Tx_Msg.USBData = new int[24];
-                        Tx_Msg.USBData[0] = Convert.ToInt16(0x12);
-                        Tx_Msg.USBData[1] = Convert.ToInt16(0xf1);
+                        Tx_Msg.USBData[0] = 0x12;
+                        Tx_Msg.USBData[1] = 0xf1;
                         Tx_Msg.USBData[2] = 0x18;
                         Tx_Msg.USBData[3] = 0xef;
                         Tx_Msg.USBData[4] = 0xf5;
@@ -146,8 +144,8 @@ namespace VallaTor
 
                         Tx_Msg.Type = CommandType.Info_Command;
                         Tx_Msg.USBData = new int[24];
-                        Tx_Msg.USBData[0] = Convert.ToInt16(0x12);
-                        Tx_Msg.USBData[1] = Convert.ToInt16(0xf1);
+                        Tx_Msg.USBData[0] = 0x12;
+                        Tx_Msg.USBData[1] = 0xf1;
                         Tx_Msg.USBData[2] = 0x18;
                         Tx_Msg.USBData[3] = 0xef;
                         Tx_Msg.USBData[4] = 0xf5;
