@@ -10,7 +10,7 @@ namespace VallaTor
             Name = "Parent Main (ELTEVELGen1)";
             Description = "ELTEVEL Gen1 Parent Main module";
             Version = "1.0.0";
-            PluginDetails = (object)this;
+            PluginDetails = this;
 
             ModuleName = "Parent Main (ELTEVELGen1)";
             Identifier = "8";
@@ -53,8 +53,7 @@ namespace VallaTor
                 }
                 else if (cmd.USBData[8] == 0x04)
                 {
-                    string msg = "PowerUp:Parent Main (ELTEVELGen1)";
-                    return msg + "|";
+                    return "PowerUp:Parent Main (ELTEVELGen1)" + "|";
                 }
             }
             
@@ -71,10 +70,9 @@ namespace VallaTor
             try
             {
                 // *** into the correct message format
-                string mnpl2 = cmd[1];
                 // Index 1 of the comma-split second argument holds the request name, so cmd[1]
                 // must have at least two comma fields.
-                string[] formatmsg = mnpl2.Split(new char[] { ',' });
+                string[] formatmsg = cmd[1].Split(new char[] { ',' });
 
                 // Data and GetData requests only describe inputs from the module, so no packet is
                 // built.
