@@ -29,7 +29,6 @@ namespace VallaTor
 
         public override string DecodeUSBMsg(CommandStructure cmd)
         {
-            string Msg1;
             //Handle Messages
             if ((cmd.USBData[0] == 0x12) &&
             (cmd.USBData[2] == 0x18) && (cmd.USBData[3] == 0xEF) && (cmd.USBData[4] == 0xF1) &&
@@ -44,14 +43,12 @@ namespace VallaTor
                     // Bytes 10 and 11 are printed as decimal major and minor. For example, 2 and
                     // 15 give "2.15". Text fields are comma-separated and each message ends with
                     // '|'.
-                    Msg1 = "Version:Child 2 Main (ELTEVELGen1),N/A,Child2," +
+                    return "Version:Child 2 Main (ELTEVELGen1),N/A,Child2," +
                     Convert.ToString(cmd.USBData[10]) + "." + Convert.ToString(cmd.USBData[11]) + "|";
-                    return Msg1;
                 }
                 else if ((cmd.USBData[8] == (0x04)))
                 {
-                    Msg1 = "PowerUp:Child 2 Main (ELTEVELGen1)" + "|";
-                    return Msg1;
+                    return "PowerUp:Child 2 Main (ELTEVELGen1)" + "|";
                 }
             }
             // Null covers both a header mismatch and a matching header with any command code other
@@ -67,8 +64,7 @@ namespace VallaTor
                 // Both cmd[1] and cmdmsg[1] are indexed without a length check. A missing element
                 // throws, and the catch below turns that into null, so short input yields null
                 // rather than an exception.
-                string tmp = cmd[1];
-                string[] cmdmsg = tmp.Split(',');
+                string[] cmdmsg = cmd[1].Split(',');
 
 
                 //Parse Commands
