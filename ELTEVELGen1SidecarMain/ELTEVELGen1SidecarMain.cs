@@ -37,10 +37,9 @@ namespace VallaTor
                 if (cmd.USBData[8] == 6)
                 {
                     // Version response
-                    string sendmsg = "Version:Sidecar Main (ELTEVELGen1),N/A,Sidecar," + Convert.ToString(cmd.USBData[10]) + "." + Convert.ToString(cmd.USBData[11]) + "|";
+                    return "Version:Sidecar Main (ELTEVELGen1),N/A,Sidecar," + Convert.ToString(cmd.USBData[10]) + "." + Convert.ToString(cmd.USBData[11]) + "|";
                     // The two bytes become major.minor in decimal, so 2 and 10 give
                     // "Version:Sidecar Main (ELTEVELGen1),N/A,Sidecar,2.10|".
-                    return sendmsg;
                 }
             }
             // Null means the message is not a version reply from this module.
@@ -54,11 +53,10 @@ namespace VallaTor
             {
                 // cmd[1] is read before cmd[0] is tested, so fewer than two entries throws and
                 // returns null, even for "Data".
-                string cmd1 = cmd[1];
                 CommandStructure Tx_Msg;
                 // The second field must hold a comma, because the action name is taken from
-                // cmd_ci[1].
-                string[] cmd_ci = cmd1.Split(',');
+                // cmdParams[1].
+                string[] cmdParams = cmd[1].Split(',');
 
                 if (cmd[0] == "Data")
                 {
@@ -76,7 +74,7 @@ namespace VallaTor
                 }
                 else if (cmd[0] == "GetInfoNoWait")
                 {
-                    if (cmd_ci[1] == "GetAllVersionData")
+                    if (cmdParams[1] == "GetAllVersionData")
                     {
                         Tx_Msg = new CommandStructure();
 
@@ -109,7 +107,7 @@ namespace VallaTor
                 }
                 else if (cmd[0] == "Control")
                 {
-                    if (cmd_ci[1] == "Reset")
+                    if (cmdParams[1] == "Reset")
                     {
                         Tx_Msg = new CommandStructure();
 
@@ -138,7 +136,7 @@ namespace VallaTor
 
                         return MsgToSend;
                     }
-                    else if (cmd_ci[1] == "HardReset")
+                    else if (cmdParams[1] == "HardReset")
                     {
                         Tx_Msg = new CommandStructure();
 
