@@ -23,7 +23,7 @@ namespace VallaTor
 
         public override List<CommandStructure> CreateCommands(string[] cmd)
         {
-            List<CommandStructure> _commands = new List<CommandStructure>();
+            List<CommandStructure> commands = new List<CommandStructure>();
 
             try
             {
@@ -50,8 +50,8 @@ namespace VallaTor
                     // The level is split into a high byte (quotient by 256) and a low byte (masked
                     // to 255); for 1000 that gives 3 and 232. A level outside the Int16 range
                     // throws and the catch returns null.
-                    short DataValChar = Convert.ToInt16(Convert.ToInt32(cmdParams[2]) / 256);
-                    short DataValChar2 = Convert.ToInt16(Convert.ToInt32(cmdParams[2]) & 255);
+                    short levelHigh = Convert.ToInt16(Convert.ToInt32(cmdParams[2]) / 256);
+                    short levelLow = Convert.ToInt16(Convert.ToInt32(cmdParams[2]) & 255);
                     CommandStructure CmdData = new CommandStructure();
                     CmdData.Type = CommandType.SEND_USB_CMD;
                     // Only bytes 0 through 15 are set; bytes 16 to 23 keep their default of zero.
@@ -66,14 +66,14 @@ namespace VallaTor
                     CmdData.USBData[7] = 0x2;
                     CmdData.USBData[8] = 0x2;
                     CmdData.USBData[9] = ch;
-                    CmdData.USBData[10] = DataValChar;
-                    CmdData.USBData[11] = DataValChar2;
+                    CmdData.USBData[10] = levelHigh;
+                    CmdData.USBData[11] = levelLow;
                     CmdData.USBData[12] = 0x1;
                     CmdData.USBData[13] = 0x0;
                     CmdData.USBData[14] = 0x0;
                     CmdData.USBData[15] = 0x0;
-                    _commands.Add(CmdData);
-                    return _commands;
+                    commands.Add(CmdData);
+                    return commands;
                 }
 
                 // Every command other than Data returns null, whichever branch it takes.
