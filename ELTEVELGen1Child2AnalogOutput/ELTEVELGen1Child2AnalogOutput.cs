@@ -33,21 +33,21 @@ namespace VallaTor {
             try{
                 // cmd[1] is a comma list: field 1 is the channel name with "#" and a channel
                 // number, and field 2 is the value.
-                String[] rawStream = cmd[1].Split(',');
-                String[] channelInfo = rawStream[1].Split('#');
+                String[] cmdParams = cmd[1].Split(',');
+                String[] channelInfo = cmdParams[1].Split('#');
                 // An empty channel field means there is nothing to send, so no packet is built.
-                if (rawStream[1]=="") return null;
+                if (cmdParams[1]=="") return null;
   
-                Byte  address = 0;
+                Byte  channel = 0;
                 // Without a "#" part the channel number stays 0. Convert.ToByte throws above 255,
                 // and that reaches the catch.
-                if (channelInfo.Length > 1) address = Convert.ToByte(channelInfo[1]);//channel number!
+                if (channelInfo.Length > 1) channel = Convert.ToByte(channelInfo[1]);//channel number!
                 
                 if (cmd[0] == "Data") {// number of entries per device
                     //Need to provide formatted stream for a specific module for the ELTEVELGen1 Format
                     //Split 12 bit data into high and low bytes
-                    Int16 temp16_1 = Convert.ToInt16(Convert.ToInt32(rawStream[2]) / 256);
-                    Int16 temp16_2 = Convert.ToInt16(Convert.ToInt32(rawStream[2]) & (0xFF));
+                    Int16 levelHigh = Convert.ToInt16(Convert.ToInt32(cmdParams[2]) / 256);
+                    Int16 levelLow = Convert.ToInt16(Convert.ToInt32(cmdParams[2]) & (0xFF));
                     
                     CommandStructure Buffer = new CommandStructure();
                         Buffer.Type = CommandType.WRITE;
@@ -65,9 +65,9 @@ namespace VallaTor {
                         Buffer.USBData[8] = 2; 
                         // The channel number and the two value bytes sit at fixed offsets 9, 10
                         // and 11 after the header bytes.
-                        Buffer.USBData[9] = address;
-                        Buffer.USBData[10] = temp16_1;
-                        Buffer.USBData[11] = temp16_2;
+                        Buffer.USBData[9] = channel;
+                        Buffer.USBData[10] = levelHigh;
+                        Buffer.USBData[11] = levelLow;
                         Buffer.USBData[12] = 1;
                         Buffer.USBData[13] = 0;
                         Buffer.USBData[14] = 0;
@@ -83,11 +83,11 @@ namespace VallaTor {
                     return null;//doesn't yet support downloading
                     
                 } else if (cmd[0] == "GetInfo") {
-                    if (rawStream[1] == "GetAllVersionData") {
+                    if (cmdParams[1] == "GetAllVersionData") {
                         return null;//VERSION INFO not yet implemented
                     }
                 } else if (cmd[0] == "Control"){
-                    if (rawStream[1]=="Reset"){
+                    if (cmdParams[1]=="Reset"){
 	                    return null;//RESET not yet implemented
                     };
                 }
