@@ -39,16 +39,16 @@ namespace VallaTor
                 // (such as "Switch#5") or a sub-command, and whose third field is the on/off
                 // value.
                 string[] commandinfo = cmd[1].Split(',');
-                string[] id = commandinfo[1].Split('#'); // in this case is the switch's number
+                string[] channelInfo = commandinfo[1].Split('#'); // in this case is the switch's number
                 bool sw;
                 // This is checked before any parsing, so an empty channel field returns null and
                 // leaves the state unchanged.
                 if (commandinfo[1] == "") return null;
-                byte swnumber = (byte)(0);
+                byte swnumber = 0;
                 // Without a '#', swnumber stays 0. Numbers above 32 also change no bit, but a
                 // packet is still built.
-                if(id.Length > 1)
-                    swnumber = Convert.ToByte(id[1]);
+                if(channelInfo.Length > 1)
+                    swnumber = Convert.ToByte(channelInfo[1]);
 
                 if (cmd[0] == "Data")
                 {
@@ -170,7 +170,7 @@ namespace VallaTor
                 // This covers unknown verbs and unmatched GetInfo or Control sub-commands.
                 return null;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Index, format and overflow errors all end here. They give the same null as
                 // unsupported commands, and any bit already changed stays changed.
