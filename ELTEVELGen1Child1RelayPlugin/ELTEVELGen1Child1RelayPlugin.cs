@@ -9,10 +9,10 @@ namespace VallaTor
         /// These four bytes hold the state of all 32 switches between calls. Each Data command
         /// changes one bit and then sends all four bytes.
         /// </summary>
-        byte sw2 = 0;
-        byte sw3 = 0;
-        byte sw4 = 0;
-        byte sw5 = 0;
+        byte switches25To32 = 0;
+        byte switches17To24 = 0;
+        byte switches9To16 = 0;
+        byte switches1To8 = 0;
        
         public ELTEVELGen1Child1RelayPlugin()
         {
@@ -53,8 +53,9 @@ namespace VallaTor
                 if (cmd[0] == "Data")
                 {
                     byte sw_val = 1;
-                    // Switch numbers 1-8 go to sw5 (byte 12), 9-16 to sw4, 17-24 to sw3 and 25-32
-                    // to sw2 (byte 9). For example, switch 10 sets bit 1 (0x02) of sw4.
+                    // Switch numbers 1-8 go to switches1To8 (byte 12) and so on up to 25-32 in
+                    // switches25To32 (byte 9). For example, switch 10 sets bit 1 (0x02) of
+                    // switches9To16.
                     if (swnumber <= 8)
                     {
                         // With swnumber 0 (no '#' in the channel), the shift count is -1, and the
@@ -64,25 +65,25 @@ namespace VallaTor
                         // Any value of 1 or more turns the switch on. A non-numeric value throws,
                         // which leads to a null result.
                         sw = Convert.ToInt16(commandinfo[2]) >= 1 ? true : false;
-                        if (sw) sw5 |= (byte)(sw_val); else sw5 = ((byte)(sw5 & ~(sw_val)));
+                        if (sw) switches1To8 |= sw_val; else switches1To8 = ((byte)(switches1To8 & ~(sw_val)));
                     }
                     else if (swnumber > 8 && swnumber <= 16)
                     {
                         sw_val = (byte)(sw_val << ((swnumber - 9)));
                         sw = Convert.ToInt16(commandinfo[2]) >= 1 ? true : false;
-                        if (sw) sw4 |= (byte)(sw_val); else sw4 = ((byte)(sw4 & ~(sw_val)));
+                        if (sw) switches9To16 |= sw_val; else switches9To16 = ((byte)(switches9To16 & ~(sw_val)));
                     }
                     else if (swnumber > 16 && swnumber <= 24)
                     {
                         sw_val = (byte)(sw_val << ((swnumber - 17)));
                         sw = Convert.ToInt16(commandinfo[2]) >= 1 ? true : false;
-                        if (sw) sw3 |= (byte)(sw_val); else sw3 = ((byte)(sw3 & ~(sw_val)));
+                        if (sw) switches17To24 |= sw_val; else switches17To24 = ((byte)(switches17To24 & ~(sw_val)));
                     }
                     else if (swnumber > 24 && swnumber <= 32)
                     {
                         sw_val = (byte)(sw_val << ((swnumber - 25)));
                         sw = Convert.ToInt16(commandinfo[2]) >= 1 ? true : false;
-                        if (sw) sw2 |= (byte)(sw_val); else sw2 = ((byte)(sw2 & ~(sw_val)));
+                        if (sw) switches25To32 |= sw_val; else switches25To32 = ((byte)(switches25To32 & ~(sw_val)));
                     }
 
                     CommandStructure command = new CommandStructure();
@@ -100,10 +101,10 @@ namespace VallaTor
                     command.USBData[8] = 1;    //ON
 
                     // The bytes are sent highest bank first, so switches 25-32 come before 1-8.
-                    command.USBData[9] = sw2;
-                    command.USBData[10] = sw3;
-                    command.USBData[11] = sw4;
-                    command.USBData[12] = sw5;
+                    command.USBData[9] = switches25To32;
+                    command.USBData[10] = switches17To24;
+                    command.USBData[11] = switches9To16;
+                    command.USBData[12] = switches1To8;
 
                     command.USBData[13] = 0x00;
                     command.USBData[14] = 0x00;
@@ -134,10 +135,10 @@ namespace VallaTor
                     {
                         // The stored state is cleared before the packet is built. That way the
                         // device gets all zeros, and later Data commands start from all off.
-                        sw2 = 0;
-                        sw3 = 0;
-                        sw4 = 0;
-                        sw5 = 0;
+                        switches25To32 = 0;
+                        switches17To24 = 0;
+                        switches9To16 = 0;
+                        switches1To8 = 0;
                         CommandStructure command = new CommandStructure();
                         command.Type = CommandType.TYPE_USB_UNICAST;
                         command.USBData = new int[24];
@@ -151,10 +152,10 @@ namespace VallaTor
                         command.USBData[7] = 2;    //Test
                         command.USBData[8] = 1;    //ON
 
-                        command.USBData[9] = sw2;
-                        command.USBData[10] = sw3;
-                        command.USBData[11] = sw4;
-                        command.USBData[12] = sw5;
+                        command.USBData[9] = switches25To32;
+                        command.USBData[10] = switches17To24;
+                        command.USBData[11] = switches9To16;
+                        command.USBData[12] = switches1To8;
 
                         command.USBData[13] = 0x00;
                         command.USBData[14] = 0x00;
