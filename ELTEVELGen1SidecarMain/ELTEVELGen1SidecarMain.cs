@@ -37,10 +37,9 @@ namespace VallaTor
                 if (cmd.USBData[8] == 6)
                 {
                     // Version response
-                    string sendmsg = "Version:Sidecar Main (ELTEVELGen1),N/A,Sidecar," + Convert.ToString(cmd.USBData[10]) + "." + Convert.ToString(cmd.USBData[11]) + "|";
+                    return "Version:Sidecar Main (ELTEVELGen1),N/A,Sidecar," + Convert.ToString(cmd.USBData[10]) + "." + Convert.ToString(cmd.USBData[11]) + "|";
                     // The two bytes become major.minor in decimal, so 2 and 10 give
                     // "Version:Sidecar Main (ELTEVELGen1),N/A,Sidecar,2.10|".
-                    return sendmsg;
                 }
             }
             // Null means the message is not a version reply from this module.
@@ -54,11 +53,10 @@ namespace VallaTor
             {
                 // cmd[1] is read before cmd[0] is tested, so fewer than two entries throws and
                 // returns null, even for "Data".
-                string cmd1 = cmd[1];
                 CommandStructure Tx_Msg;
                 // The second field must hold a comma, because the action name is taken from
-                // cmd_ci[1].
-                string[] cmd_ci = cmd1.Split(',');
+                // cmdParams[1].
+                string[] cmdParams = cmd[1].Split(',');
 
                 if (cmd[0] == "Data")
                 {
@@ -76,17 +74,15 @@ namespace VallaTor
                 }
                 else if (cmd[0] == "GetInfoNoWait")
                 {
-                    if (cmd_ci[1] == "GetAllVersionData")
+                    if (cmdParams[1] == "GetAllVersionData")
                     {
                         Tx_Msg = new CommandStructure();
 
                         Tx_Msg.Type = CommandType.Info_Command;
                         // The buffer is 24 entries, but only 0 to 15 are set. The rest stay zero.
                         Tx_Msg.USBData = new int[24];
-                        // Convert.ToInt16 does not change the value, so byte 0 is 0x12 like the
-                        // plain literals below it.
-                        Tx_Msg.USBData[0] = Convert.ToInt16(0x12);
-                        Tx_Msg.USBData[1] = Convert.ToInt16(0xf1);
+                        Tx_Msg.USBData[0] = 0x12;
+                        Tx_Msg.USBData[1] = 0xf1;
                         Tx_Msg.USBData[2] = 0x18;
                         Tx_Msg.USBData[3] = 0xef;
                         Tx_Msg.USBData[4] = 0xf5;
@@ -111,14 +107,14 @@ namespace VallaTor
                 }
                 else if (cmd[0] == "Control")
                 {
-                    if (cmd_ci[1] == "Reset")
+                    if (cmdParams[1] == "Reset")
                     {
                         Tx_Msg = new CommandStructure();
 
                         Tx_Msg.Type = CommandType.Info_Command;
                         Tx_Msg.USBData = new int[24];
-                        Tx_Msg.USBData[0] = Convert.ToInt16(0x12);
-                        Tx_Msg.USBData[1] = Convert.ToInt16(0xf1);
+                        Tx_Msg.USBData[0] = 0x12;
+                        Tx_Msg.USBData[1] = 0xf1;
                         Tx_Msg.USBData[2] = 0x18;
                         Tx_Msg.USBData[3] = 0xef;
                         Tx_Msg.USBData[4] = 0xf5;
@@ -140,14 +136,14 @@ namespace VallaTor
 
                         return MsgToSend;
                     }
-                    else if (cmd_ci[1] == "HardReset")
+                    else if (cmdParams[1] == "HardReset")
                     {
                         Tx_Msg = new CommandStructure();
 
                         Tx_Msg.Type = CommandType.Info_Command;
                         Tx_Msg.USBData = new int[24];
-                        Tx_Msg.USBData[0] = Convert.ToInt16(0x12);
-                        Tx_Msg.USBData[1] = Convert.ToInt16(0xf1);
+                        Tx_Msg.USBData[0] = 0x12;
+                        Tx_Msg.USBData[1] = 0xf1;
                         Tx_Msg.USBData[2] = 0x18;
                         Tx_Msg.USBData[3] = 0xef;
                         Tx_Msg.USBData[4] = 0xf5;
