@@ -34,7 +34,7 @@ namespace VallaTor
             }
         }
 
-        private bool _check = false;
+        private bool _isNumeric = false;
         /// <summary>
         /// Returns true or false depending on number or not
         /// </summary>
@@ -42,7 +42,7 @@ namespace VallaTor
         {
             get
             {
-                return _check;
+                return _isNumeric;
             }
         }
 
@@ -52,11 +52,11 @@ namespace VallaTor
         /// <param name="e"></param>
         public CheckForNumber(KeyEventArgs e)
         {
-            int myindex = 0;
+            int keypadOffset = 0;
 
             // allow digits (top row or keypad), backspace and the keypad minus key.
             // the shift key marks the key stroke as handled.
-            if (((int)e.KeyCode < 48 || (int)e.KeyCode > 57) && ((int)e.KeyCode < 96 || (int)e.KeyCode > 105)
+            if ((e.KeyCode < Keys.D0 || e.KeyCode > Keys.D9) && (e.KeyCode < Keys.NumPad0 || e.KeyCode > Keys.NumPad9)
                 && e.KeyCode != Keys.Back && e.KeyCode != Keys.Subtract)
             {
                 _Number = null;
@@ -72,9 +72,9 @@ namespace VallaTor
 
             // Keypad digits are shifted down by 48 to the matching character, for example key
             // value 101 minus 48 gives 53, the character 5.
-            if ((int)e.KeyCode >= 96 && (int)e.KeyCode <= 105)
+            if (e.KeyCode >= Keys.NumPad0 && e.KeyCode <= Keys.NumPad9)
             {
-                myindex = 48;
+                keypadOffset = Keys.NumPad0 - Keys.D0;
             }
 
             if (e.KeyCode == Keys.Subtract)
@@ -85,7 +85,7 @@ namespace VallaTor
             {
                 // Only an accepted key appends its character; a rejected key leaves strNumber
                 // null. Only keypad minus gives "-".
-                _Number = _Number + (char)(e.KeyValue - myindex);
+                _Number = _Number + (char)(e.KeyValue - keypadOffset);
             }
         }
 
@@ -97,7 +97,7 @@ namespace VallaTor
         {
             // Any style with invariant culture accepts forms such as "1,234.5", "(5)" or currency
             // symbols; on failure dblNumber is set to 0 and IsNumeric is false.
-            _check = double.TryParse(stringToTest, NumberStyles.Any, NumberFormatInfo.InvariantInfo, out this._dblNumber);
+            _isNumeric = double.TryParse(stringToTest, NumberStyles.Any, NumberFormatInfo.InvariantInfo, out this._dblNumber);
         }
     }
 }
