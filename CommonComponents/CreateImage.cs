@@ -62,30 +62,30 @@ namespace VallaTor
         private Bitmap CreateNewImage(Control control, ref Bitmap memImage, bool fit)
         {
             // get device context (DC) of the control
-            Graphics dc1 = control.CreateGraphics();
+            Graphics controlGraphics = control.CreateGraphics();
 
-            Size m = control.ClientSize;
+            Size size = control.ClientSize;
 
             // The bitmap takes the client size, the rectangle the copy below uses, so a bordered
             // control leaves no blank edges at the right and bottom.
-            memImage = new Bitmap(m.Width, m.Height, dc1);
+            memImage = new Bitmap(size.Width, size.Height, controlGraphics);
 
             // get DC for bitmap 
-            Graphics dc2 = Graphics.FromImage(memImage);
+            Graphics bitmapGraphics = Graphics.FromImage(memImage);
 
             // GDI handles are taken from both Graphics objects so BitBlt can copy between them;
             // each must be released before its Graphics is disposed.
-            IntPtr pSrcHdc = dc1.GetHdc();
-            IntPtr pDstHdc = dc2.GetHdc();
+            IntPtr pSrcHdc = controlGraphics.GetHdc();
+            IntPtr pDstHdc = bitmapGraphics.GetHdc();
             // Copies from the control's current on-screen pixels, so anything covering the control
             // at that moment ends up in the picture.
             BitBlt(pDstHdc, 0, 0, control.ClientRectangle.Width, control.ClientRectangle.Height, pSrcHdc, 0, 0, SRCCOPY);
-            dc1.ReleaseHdc(pSrcHdc);
+            controlGraphics.ReleaseHdc(pSrcHdc);
             pSrcHdc = IntPtr.Zero;
-            dc1.Dispose();
-            dc2.ReleaseHdc(pDstHdc);
+            controlGraphics.Dispose();
+            bitmapGraphics.ReleaseHdc(pDstHdc);
             pDstHdc = IntPtr.Zero;
-            dc2.Dispose();
+            bitmapGraphics.Dispose();
 
             return memImage;
         }
