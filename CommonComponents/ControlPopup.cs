@@ -37,19 +37,19 @@ namespace VallaTor
                 // Items[4] is the resize entry only because the constructor adds items in the
                 // order Copy, Paste Special, Delete, Properties, resize, move; reordering those
                 // Add calls breaks this cast and index.
-                ToolStripMenuItem ii = (ToolStripMenuItem)this.Items[4];
+                ToolStripMenuItem item = (ToolStripMenuItem)this.Items[4];
 
                 // The text offers the opposite action: when resizing is allowed the item reads
                 // "Lock Size", otherwise "Allow Resizing".
                 if (value)
                 {
                     _allowResize = ControlPopupText.lockSize;
-                    ii.Text = _allowResize;
+                    item.Text = _allowResize;
                 }
                 else
                 {
                     _allowResize = ControlPopupText.allowResize;
-                    ii.Text = _allowResize;
+                    item.Text = _allowResize;
                 }
             }
         }
@@ -64,19 +64,19 @@ namespace VallaTor
             {
                 // Items[5] is the move entry, relying on the same add order as the resize item at
                 // index 4.
-                ToolStripMenuItem ii = (ToolStripMenuItem)this.Items[5];
+                ToolStripMenuItem item = (ToolStripMenuItem)this.Items[5];
 
                 // When moving is allowed the item offers "Lock Location", otherwise "Allow
                 // Moving".
                 if (value)
                 {
                     _allowMove = ControlPopupText.lockLocation;
-                    ii.Text = _allowMove;
+                    item.Text = _allowMove;
                 }
                 else
                 {
                     _allowMove = ControlPopupText.allowMove;
-                    ii.Text = _allowMove;
+                    item.Text = _allowMove;
                 }
             }
         }
@@ -132,12 +132,12 @@ namespace VallaTor
             item1.Name = "Paste Special";
 
             // attach a common event handler
-            item0.MouseUp += new MouseEventHandler(item1_MouseUp);
-            item2.MouseUp += new MouseEventHandler(item1_MouseUp);
-            item3.MouseUp += new MouseEventHandler(item1_MouseUp);
-            item4.MouseUp += new MouseEventHandler(item1_MouseUp); // allowsize
-            item5.MouseUp += new MouseEventHandler(item1_MouseUp); // allowmove
-            item1.MouseUp += new MouseEventHandler(item1_MouseUp);
+            item0.MouseUp += new MouseEventHandler(Item_MouseUp);
+            item2.MouseUp += new MouseEventHandler(Item_MouseUp);
+            item3.MouseUp += new MouseEventHandler(Item_MouseUp);
+            item4.MouseUp += new MouseEventHandler(Item_MouseUp); // allowsize
+            item5.MouseUp += new MouseEventHandler(Item_MouseUp); // allowmove
+            item1.MouseUp += new MouseEventHandler(Item_MouseUp);
 
             // This add order fixes the indexes used above: 0 Copy, 1 Paste Special, 2 Delete, 3
             // Properties, 4 resize, 5 move.
@@ -158,15 +158,15 @@ namespace VallaTor
         {
             // The owner passed to the constructor must implement IControlPopup, or this cast
             // throws each time the menu opens.
-            IControlPopup ii = (IControlPopup)_Owner;
+            IControlPopup owner = (IControlPopup)_Owner;
             // Setting both properties here refreshes the lock texts from the owner's current state
             // just before the menu shows.
-            AllowComponentMove = ii.AllowMoveUpdate;
-            AllowComponentResize = ii.AllowResizeUpdate;
+            AllowComponentMove = owner.AllowMoveUpdate;
+            AllowComponentResize = owner.AllowResizeUpdate;
 
-            ToolStripMenuItem kk;
+            ToolStripMenuItem pasteSpecialItem;
             // Index 1 is Paste Special, because it is added second even though it is created last.
-            kk = (ToolStripMenuItem)this.Items[1];
+            pasteSpecialItem = (ToolStripMenuItem)this.Items[1];
 
             // determine if there is an object in the clipboard
             try
@@ -179,16 +179,16 @@ namespace VallaTor
                     // The result is not used; this read only has to complete without an exception,
                     // since any failure falls to the catch and disables the item.
                     MyUserControl i = ((MyUserControl)iData.GetData("Serializable"));
-                    kk.Enabled = true;   // enable the paste special menu
+                    pasteSpecialItem.Enabled = true;   // enable the paste special menu
                 }
                 else
-                    kk.Enabled = false;
+                    pasteSpecialItem.Enabled = false;
             }
             catch
             {
                 // Any clipboard or cast failure leaves Paste Special disabled rather than stopping
                 // the menu from opening.
-                kk.Enabled = false;
+                pasteSpecialItem.Enabled = false;
             }
         }
 
@@ -197,7 +197,7 @@ namespace VallaTor
         /// </summary>
         /// <param name="sender">The item that is being selected to take the action indicated in the item</param>
         /// <param name="e">Standard mouse event parameters</param>
-        private void item1_MouseUp(Object sender, MouseEventArgs e)
+        private void Item_MouseUp(Object sender, MouseEventArgs e)
         {
             // This throws if no handler is attached to OnPopupEvent, so the owner must subscribe
             // before the menu is used.

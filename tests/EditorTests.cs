@@ -45,7 +45,7 @@ namespace VallaTor.Tests
 
         private void Choose(MyUserControl control, string item)
         {
-            typeof(ControlPopup).GetMethod("item1_MouseUp", BindingFlags.NonPublic | BindingFlags.Instance)
+            typeof(ControlPopup).GetMethod("Item_MouseUp", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(control.ContextMenuStrip, new object[] { control.ContextMenuStrip.Items[item], new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0) });
         }
 
