@@ -58,7 +58,7 @@ namespace VallaTor
 			this.BorderStyle =BorderStyle.None;
 			this.Padding=new Padding(4,4,4,4);
 			// Fills the parent, so the handles are placed from this panel's own size in
-			// panel1_Resize.
+			// MyHighlightControl_Resize.
 			this.Dock =DockStyle.Fill;
 			this.Name="panel1";
 			// The transparent background lets the selected element show through; only the handles
@@ -67,7 +67,7 @@ namespace VallaTor
 			
 
 
-			this.Resize+=new EventHandler(panel1_Resize);
+			this.Resize+=new EventHandler(MyHighlightControl_Resize);
 			_bottomMiddlePic.Image = CommonComponents.Properties.Resources.resize_box;
 			_bottomMiddlePic.Size = new Size(7,7);
 			_bottomMiddlePic.Cursor = Cursors.SizeNS;
@@ -185,7 +185,7 @@ namespace VallaTor
 
 			// Each removal builds a new delegate. This still detaches the handler because
 			// delegates compare equal by target and method.
-			this.Resize-=new EventHandler(panel1_Resize);
+			this.Resize-=new EventHandler(MyHighlightControl_Resize);
 			_bottomMiddlePic.MouseDown-=new MouseEventHandler(MouseDown_ResizeWidthHeight);
 			_bottomMiddlePic.MouseUp-=new MouseEventHandler(Pic_MouseUp);
 			_bottomMiddlePic.MouseMove-= new MouseEventHandler(NSPic_MouseMove);
@@ -272,8 +272,8 @@ namespace VallaTor
 			// The pointer position is read from Cursor.Position and converted to this panel's
 			// client space, because e.X and e.Y are relative to whichever handle or line was
 			// pressed. This gives subscribers one coordinate space for every handle.
-			Point loc = this.PointToClient(new Point(Cursor.Position.X, Cursor.Position.Y));
-			MouseEventArgs temp =new MouseEventArgs(e.Button, e.Clicks, loc.X,loc.Y, e.Delta);
+			Point loc = this.PointToClient(Cursor.Position);
+			MouseEventArgs args =new MouseEventArgs(e.Button, e.Clicks, loc.X,loc.Y, e.Delta);
 			// Arms drag reporting. The move handlers report only while this flag is true, and it
 			// is cleared on mouse up, enter or leave.
 			resize = true;
@@ -282,20 +282,20 @@ namespace VallaTor
 			// Bottom and right handles, and the right and bottom lines, change only the size, so
 			// the top-left corner stays fixed.
 			_resizeType=ResizeType.WidthHeight;
-			if(_mouseDown!=null)_mouseDown(sender,temp);
+			if(_mouseDown!=null)_mouseDown(sender,args);
 		}
 
 		private void MouseDown_ResizeLocation(object sender, MouseEventArgs e)
 		{
-			Point loc = this.PointToClient(new Point(Cursor.Position.X, Cursor.Position.Y));
-			MouseEventArgs temp =new MouseEventArgs(e.Button, e.Clicks, loc.X,loc.Y, e.Delta);
+			Point loc = this.PointToClient(Cursor.Position);
+			MouseEventArgs args =new MouseEventArgs(e.Button, e.Clicks, loc.X,loc.Y, e.Delta);
 			resize = true;
 			xLoc = loc.X;
 			yLoc = loc.Y;
 			// Top and left handles, and the top and left lines, move the origin. Subscribers read
 			// ResizeRequestType to tell this apart from a width and height change.
 			_resizeType=ResizeType.Location;
-			if(_mouseDown!=null)_mouseDown(sender,temp);
+			if(_mouseDown!=null)_mouseDown(sender,args);
 		}
 
 		private void Highlight_ResizeEvent(object sender, MouseEventArgs e)
@@ -325,9 +325,9 @@ namespace VallaTor
 			{
 				// Corner handles report both axes in panel client coordinates, converted the same
 				// way as on press.
-				Point loc = this.PointToClient(new Point(Cursor.Position.X, Cursor.Position.Y));
-				MouseEventArgs temp =new MouseEventArgs(e.Button, e.Clicks, loc.X,loc.Y, e.Delta);
-				if(_resize!=null)_resize(sender,temp);				
+				Point loc = this.PointToClient(Cursor.Position);
+				MouseEventArgs args =new MouseEventArgs(e.Button, e.Clicks, loc.X,loc.Y, e.Delta);
+				if(_resize!=null)_resize(sender,args);				
 			}
 		}
 
@@ -335,12 +335,12 @@ namespace VallaTor
 		{
 			if(resize == true)
 			{
-				Point loc = this.PointToClient(new Point(Cursor.Position.X, Cursor.Position.Y));
+				Point loc = this.PointToClient(Cursor.Position);
 				// A vertical-only handle reports the X recorded at press time, so the width cannot
 				// drift. For example, press at (40,100) and move to (55,130), and this reports
 				// (40,130).
-				MouseEventArgs temp =new MouseEventArgs(e.Button, e.Clicks, xLoc, loc.Y, e.Delta);
-				if(_resize!=null)_resize(sender,temp);		
+				MouseEventArgs args =new MouseEventArgs(e.Button, e.Clicks, xLoc, loc.Y, e.Delta);
+				if(_resize!=null)_resize(sender,args);		
 			}
 		}
 
@@ -348,11 +348,11 @@ namespace VallaTor
 		{
 			if(resize == true)
 			{
-				Point loc = this.PointToClient(new Point(Cursor.Position.X, Cursor.Position.Y));
+				Point loc = this.PointToClient(Cursor.Position);
 				// A horizontal-only handle keeps the pressed Y. For example, press at (40,100) and
 				// move to (55,130), and this reports (55,100).
-				MouseEventArgs temp =new MouseEventArgs(e.Button, e.Clicks, loc.X, yLoc, e.Delta);
-				if(_resize!=null)_resize(sender,temp);		
+				MouseEventArgs args =new MouseEventArgs(e.Button, e.Clicks, loc.X, yLoc, e.Delta);
+				if(_resize!=null)_resize(sender,args);		
 			}
 		}
 
@@ -361,7 +361,7 @@ namespace VallaTor
 			resize = false;
 		}
 
-		private void panel1_Resize(object sender, EventArgs e)
+		private void MyHighlightControl_Resize(object sender, EventArgs e)
 		{
 			// Handles are 7x7 and are placed flush with the edges. For example, a 100x60 panel
 			// puts the bottom-middle handle at (50-3, 60-7) = (47,53) and the bottom-right handle
