@@ -98,8 +98,8 @@ namespace VallaTor
         }
 
         /// <summary>
-        /// The mouse handlers are not subscribed in the shown code, so they run only if they are
-        /// wired up elsewhere.
+        /// The mouse handlers are not subscribed to the panel's mouse events, so they do not run
+        /// and ResizeEvent and MyHighlightPanelMouseDown are not raised.
         /// </summary>
         private void MyHighlightPanel_MouseMove(object sender, MouseEventArgs e)
         {
@@ -174,13 +174,13 @@ namespace VallaTor
 
             // A dash of 1 and a gap of 1 give alternating one-pixel dots.
             float[] dashValues = { 1, 1, 1, 1 };
-            Pen pen1 = new Pen(System.Drawing.Color.Gray, 1);
-            pen1.DashPattern = dashValues;
+            Pen pen = new Pen(System.Drawing.Color.Gray, 1);
+            pen.DashPattern = dashValues;
             if (_type == PanelType.Horizontal)
-                e.Graphics.DrawLine(pen1, new Point(0, 0), new Point(this.Width, 0));
+                e.Graphics.DrawLine(pen, new Point(0, 0), new Point(this.Width, 0));
             else
-                e.Graphics.DrawLine(pen1, new Point(0, 0), new Point(0, this.Height));
-            pen1.Dispose();
+                e.Graphics.DrawLine(pen, new Point(0, 0), new Point(0, this.Height));
+            pen.Dispose();
         }
 
 
