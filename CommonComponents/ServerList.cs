@@ -169,7 +169,7 @@ namespace VallaTor
                     // sent after it.
                     svr.SendMsg("Server:SetNetName," + svr.NetName);
                     svr.InitServer();
-                    svr.SendMsg("Server:AddFilter," + svr.Handle + ",418377984");
+                    svr.SendMsg("Server:AddFilter," + svr.Handle + "," + Command.PROPRIETARY_PGN_FILTER);
                 }
             }
         }
@@ -189,7 +189,7 @@ namespace VallaTor
 
             svr.SendMsg("Server:SetNetName," + svr.NetName);
             svr.InitServer();
-            svr.SendMsg("Server:AddFilter," + svr.Handle + ",418377984");
+            svr.SendMsg("Server:AddFilter," + svr.Handle + "," + Command.PROPRIETARY_PGN_FILTER);
         }
 
         /// <summary>
@@ -247,16 +247,16 @@ namespace VallaTor
             peakSvr.ServerTypeName = "PeakAdapter";
             AddServer(peakSvr);
 
-            ServerInfo peakSvr1 = new ServerInfo();
-            peakSvr1.MessageReceived += new ServerInfo.MessageReceivedHandler(svr_MessageReceived);
-            peakSvr1.Pipename = @"PeakAdapter_#2";
-            peakSvr1.Name = @"PeakAdapter_#2";
-            peakSvr1.Type = ServerType.Pipe;
-            peakSvr1.ServerTypeName = "PeakAdapter";
+            ServerInfo peakSvr2 = new ServerInfo();
+            peakSvr2.MessageReceived += new ServerInfo.MessageReceivedHandler(svr_MessageReceived);
+            peakSvr2.Pipename = @"PeakAdapter_#2";
+            peakSvr2.Name = @"PeakAdapter_#2";
+            peakSvr2.Type = ServerType.Pipe;
+            peakSvr2.ServerTypeName = "PeakAdapter";
             // Only the second Peak adapter gets a net name. The others send whatever ServerInfo
             // defaults NetName to.
-            peakSvr1.NetName = "test_net";
-            AddServer(peakSvr1);
+            peakSvr2.NetName = "test_net";
+            AddServer(peakSvr2);
         }
 
         /// <summary>
@@ -421,11 +421,11 @@ namespace VallaTor
         /// <summary>
         /// Detects nay duplicates when adding servers.
         /// </summary>
-        private bool DetectDuplicates(string item)
+        private bool DetectDuplicates(string name)
         {
             foreach (ServerInfo svr in list)
             {
-                if (svr.Name == item)
+                if (svr.Name == name)
                 {
                     // A dialog is shown on every duplicate, so callers get a modal box as well as
                     // the false result.
