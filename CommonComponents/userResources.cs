@@ -17,7 +17,7 @@ namespace VallaTor
         private static int _GridYSpacing;
         private static bool _MakeSpacingSame = false;
         private static bool _snapToGrid;
-        private static IBasePresenter _prenter = null;
+        private static IBasePresenter _presenter = null;
 
 
         /// <summary>
@@ -59,8 +59,8 @@ namespace VallaTor
         /// </summary>
         public static IBasePresenter BasePresenter
         {
-            get { return _prenter; }
-            set { _prenter = value; }
+            get { return _presenter; }
+            set { _presenter = value; }
         }
     }
 }
