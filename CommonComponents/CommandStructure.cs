@@ -16,7 +16,8 @@ namespace VallaTor
         public CommandType Type = CommandType.normal;
         public DataPacketStatus Status = DataPacketStatus.None;
         /// <summary>
-        /// A marker field. Nothing in the shown code reads it.
+        /// Set by the USB server once the command is packed into a frame; marked commands are then
+        /// taken off its queue.
         /// </summary>
         public bool FlagForDispose = false;
         public bool WaitForResponse = false;

@@ -486,7 +486,7 @@ namespace VallaTor
     {
         Open = 0,
         Closed = 1,
-        Off = Open, On = Closed // the names 028 gives them
+        Off = Open, On = Closed // the names SwitchPlugin gives them
     }
 
     public enum SwitchTechnology
@@ -516,9 +516,9 @@ namespace VallaTor
         ResetUpdate = 7,
         RequestRec = 8,
         DefaultUpdate = 9,
-        // The names 002 (ControlUpdateType) gives a value set here and a name set.
+        // The names DualDigitalDisplayPlugin (ControlUpdateType) gives a value set and a name set,
         LocalValue = ValueUpdated, ECMValue = ConfigUpdated,
-        // and 028 (Gfunctions.ValueType).
+        // and SwitchPlugin (Gfunctions.ValueType).
         Value = ValueUpdated, Name = ConfigUpdated
     }
 }
