@@ -26,7 +26,7 @@ namespace VallaTor
 		private int xLoc = 0;
 		private int yLoc = 0;
 
-		private bool resize = false;
+		private bool resizing = false;
 
 		private System.ComponentModel.IContainer components = null;
 
@@ -276,7 +276,7 @@ namespace VallaTor
 			MouseEventArgs args =new MouseEventArgs(e.Button, e.Clicks, loc.X,loc.Y, e.Delta);
 			// Arms drag reporting. The move handlers report only while this flag is true, and it
 			// is cleared on mouse up, enter or leave.
-			resize = true;
+			resizing = true;
 			xLoc = loc.X;
 			yLoc = loc.Y;
 			// Bottom and right handles, and the right and bottom lines, change only the size, so
@@ -289,7 +289,7 @@ namespace VallaTor
 		{
 			Point loc = this.PointToClient(Cursor.Position);
 			MouseEventArgs args =new MouseEventArgs(e.Button, e.Clicks, loc.X,loc.Y, e.Delta);
-			resize = true;
+			resizing = true;
 			xLoc = loc.X;
 			yLoc = loc.Y;
 			// Top and left handles, and the top and left lines, move the origin. Subscribers read
@@ -309,19 +309,19 @@ namespace VallaTor
 		{
 			// Entering a handle clears any earlier drag state, so a move that arrives before a
 			// press is not reported.
-			resize = false;
+			resizing = false;
 		}
 
 		private void Pic_MouseLeave(object sender, EventArgs e)
 		{
 			// Once this runs, moves are not reported again until the next press on a handle or
 			// line.
-			resize = false;
+			resizing = false;
 		}
 
 		private void AllPic_MouseMove(object sender, MouseEventArgs e)
 		{
-			if(resize == true)
+			if(resizing == true)
 			{
 				// Corner handles report both axes in panel client coordinates, converted the same
 				// way as on press.
@@ -333,7 +333,7 @@ namespace VallaTor
 
 		private void NSPic_MouseMove(object sender, MouseEventArgs e)
 		{
-			if(resize == true)
+			if(resizing == true)
 			{
 				Point loc = this.PointToClient(Cursor.Position);
 				// A vertical-only handle reports the X recorded at press time, so the width cannot
@@ -346,7 +346,7 @@ namespace VallaTor
 
 		private void WEPic_MouseMove(object sender, MouseEventArgs e)
 		{
-			if(resize == true)
+			if(resizing == true)
 			{
 				Point loc = this.PointToClient(Cursor.Position);
 				// A horizontal-only handle keeps the pressed Y. For example, press at (40,100) and
@@ -358,7 +358,7 @@ namespace VallaTor
 
 		private void Pic_MouseUp(object sender, MouseEventArgs e)
 		{
-			resize = false;
+			resizing = false;
 		}
 
 		private void MyHighlightControl_Resize(object sender, EventArgs e)
