@@ -172,7 +172,6 @@ namespace VallaTor
         #endregion
 
         #region Set/Get Functions
-        #region Get/Set Functions
 
         public List<ServerComponents> Components
         {
@@ -259,7 +258,6 @@ namespace VallaTor
                 _netname = value; 
             }
         }
-		#endregion
         #endregion
 
 
