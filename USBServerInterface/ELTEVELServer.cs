@@ -64,10 +64,10 @@ namespace USBServerInterface
         List<CommandStructure> multipacketList = new List<CommandStructure>();
         private int _multimsgcounter = 0;
         private int timeout = 0;
-        private bool _busy2 = false;
-        private bool _busy3 = false;
-        private bool _busy4 = false;
-        private bool _busy5 = false;
+        private bool _multipacketTimerBusy = false;
+        private bool _queTimerBusy = false;
+        private bool _usbMessageBusy = false;
+        private bool _pipeMessageBusy = false;
         private string _serverResponseCode = "";
         private bool disposed = false;
 
@@ -155,9 +155,9 @@ namespace USBServerInterface
         {
             // Elapsed is raised on thread-pool threads, so a tick that overlaps a running one just
             // returns.
-            if (_busy3)
+            if (_queTimerBusy)
                 return;
-            _busy3 = true;
+            _queTimerBusy = true;
             if (_checkForQueEmpty)
             {
                 if (_packetSendStatus == "")
@@ -187,7 +187,7 @@ namespace USBServerInterface
                     _serverResponseCode = "";
                 }
             }
-            _busy3 = false;
+            _queTimerBusy = false;
         }
 
         private void usb_USBMessageReceived(string message)
@@ -195,17 +195,17 @@ namespace USBServerInterface
             if (message.Length == 0)
                 return;
             // A message that arrives while one is still being parsed is dropped, not queued. Every
-            // exit must clear _busy4, or all later messages are dropped.
-            if (_busy4)
+            // exit must clear _usbMessageBusy, or all later messages are dropped.
+            if (_usbMessageBusy)
                 return;
-            _busy4 = true;
+            _usbMessageBusy = true;
 
             // The message is hex text, two characters per byte.
             int[] response = new int[message.Length / 2];
 
             if(response.Length == 0)
             {
-                _busy4 = false;
+                _usbMessageBusy = false;
                 return;
             }
 
@@ -245,7 +245,7 @@ namespace USBServerInterface
                             // dropped, including records already cut.
                             if (data.USBData.Length == l)
                             {
-                                _busy4 = false;
+                                _usbMessageBusy = false;
                                 return;
                             }
                             if (k >= response.Length)
@@ -309,12 +309,12 @@ namespace USBServerInterface
                         }
                     }
 
-                    _busy4 = false;
+                    _usbMessageBusy = false;
                 }
                 catch (Exception ex)
                 {
                     _eventLog.WriteEntry("Error: usb_USBMessageReceived: " + ex.Message);
-                    _busy4 = false;
+                    _usbMessageBusy = false;
                 }
             
         }
@@ -383,9 +383,9 @@ namespace USBServerInterface
                     // is being processed stays in sb and is handled with the next message.
                     sb.Append(message);
 
-                    if (_busy5)
+                    if (_pipeMessageBusy)
                         return;
-                    _busy5 = true;
+                    _pipeMessageBusy = true;
 
                     if (sb.ToString().EndsWith("|"))
                         end = true;
@@ -399,7 +399,7 @@ namespace USBServerInterface
 
                     if (!end && que.Length == 1)
                     {
-                        _busy5 = false;
+                        _pipeMessageBusy = false;
                         return;
                     }
 
@@ -431,12 +431,12 @@ namespace USBServerInterface
                         PumpMultiPacketMsgToUSB(ret);
                     }
                 }
-                _busy5 = false;
+                _pipeMessageBusy = false;
             }
             catch (Exception ex)
             {
                 _eventLog.WriteEntry("Error: pipeserver_MessageReceived: " + ex.Message);
-                _busy5 = false;
+                _pipeMessageBusy = false;
             }
         }
 
@@ -831,9 +831,9 @@ namespace USBServerInterface
             
             lock (_busyLock)
             {
-                if (_busy2)
+                if (_multipacketTimerBusy)
                     return;
-                _busy2 = true;
+                _multipacketTimerBusy = true;
             }
 
             try
@@ -854,7 +854,7 @@ namespace USBServerInterface
                                 timeout = 0;
                                 _multimsgcounter = 0;
 
-                                _busy2 = false;
+                                _multipacketTimerBusy = false;
                                 return;
                             }
                             CommandStructure dtBase = multipacketList[_multimsgcounter];
@@ -889,7 +889,7 @@ namespace USBServerInterface
                             multipacket_timer.Enabled = false;
                             timeout = 0;
                             _packetSendStatus = "";
-                            _busy2 = false;
+                            _multipacketTimerBusy = false;
                             // After the last entry, the result is reported through queTimer once
                             // _packetSendStatus has stayed empty for four ticks.
                             _serverResponseCode = "FirmwareXferComplete";
@@ -915,7 +915,7 @@ namespace USBServerInterface
                             _xmitDataPacketInProcess = false;
                             timeout = 0;
                             multipacket_timer.Enabled = false;
-                            _busy2 = false;
+                            _multipacketTimerBusy = false;
                             _packetSendStatus = "";
                             return;
                         }
@@ -930,7 +930,7 @@ namespace USBServerInterface
                         }
                     }
                 }
-                _busy2 = false;
+                _multipacketTimerBusy = false;
             }
             catch (Exception ex)
             {
@@ -940,7 +940,7 @@ namespace USBServerInterface
                 _multimsgcounter = 0;
                 timeout = 0;
                 multipacket_timer.Enabled = false;
-                _busy2 = false;
+                _multipacketTimerBusy = false;
                 _packetSendStatus = "";
                 _eventLog.WriteEntry("Error: multipacket_timer_Elapsed: " + ex.Message);
             }

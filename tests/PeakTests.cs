@@ -235,7 +235,7 @@ namespace VallaTor.Tests
         private string Pcan(string property) => f.Host.Get("usb.mPcan." + property);
         private string Filters() => f.Host.Get("usb.mPcan.msgFilter");
         private string Clients => f.Host.Get("pipeserver.Clients");
-        private bool Busy => f.Host.Get("_busy5") == "True";
+        private bool Busy => f.Host.Get("_pipeMessageBusy") == "True";
 
         private string[] Sent()
         {

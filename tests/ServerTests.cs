@@ -107,7 +107,7 @@ namespace VallaTor.Tests
 
                 // The part carried over repeats the batch's first command: the second still runs.
                 Write(raw, relay + "1,0|" + relay + "2,0|" + relay + "1,0");
-                WaitFor(() => Sent().Length > sent + 2 && !(bool)Field(f.Server, "_busy5"));
+                WaitFor(() => Sent().Length > sent + 2 && !(bool)Field(f.Server, "_pipeMessageBusy"));
                 Assert.Equal(Pad("d01102010100191ff40100ffffffff1ff40200ffffffffffff"), Sent()[sent + 2]);
                 Write(raw, "|");
                 WaitFor(() => Sent().Length > sent + 3);
@@ -153,7 +153,7 @@ namespace VallaTor.Tests
             ELTEVELClient c = new ELTEVELClient { ConnectionName = "VallaTor_Test" };
             c.MessageReceived += m => { lock (inbox) inbox.Add(m); };
             c.StartService();
-            WaitFor(() => Clients.Any(k => k.ClientHandle == c.Handle) && !(bool)Field(f.Server, "_busy5"));
+            WaitFor(() => Clients.Any(k => k.ClientHandle == c.Handle) && !(bool)Field(f.Server, "_pipeMessageBusy"));
             return c;
         }
 
