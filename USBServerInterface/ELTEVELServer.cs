@@ -26,19 +26,17 @@ namespace USBServerInterface
         System.Timers.Timer timer;
         System.Timers.Timer queTimer;
         System.Timers.Timer multipacket_timer;
-        string temp = "";
+        string decodeProgress = "";
         short protocolID = 0;
         short destAddr = 0;
         /// <summary>
         /// Set by an ACK_PACKET_DATA reply and cleared by whichever sender consumes it.
         /// </summary>
         private bool _ack_packet = false;
-        private List<CommandStructure> tempData = new List<CommandStructure>();
         int timer_cnt = 0;
         int retry_cnt = 0;
         StringBuilder sb = new StringBuilder();
         private object _busyLock = new object();
-        string sb1 = "";
         /// <summary>
         /// Static, so all instances share the loaded plugins.
         /// </summary>
@@ -58,8 +56,8 @@ namespace USBServerInterface
         private List<CommandStructure> _packetListData = new List<CommandStructure>();
         private List<CommandStructure> _packetListToTransmitData = new List<CommandStructure>();
         private bool _xmitDataPacketInProcess = false;
-        private int _testCounter = 0;
-        List<CommandStructure> ret = new List<CommandStructure>();
+        private int _ackCount = 0;
+        List<CommandStructure> decodedCommands = new List<CommandStructure>();
         private EventLog _eventLog = new EventLog();
         List<CommandStructure> multipacketList = new List<CommandStructure>();
         private int _multimsgcounter = 0;
@@ -285,7 +283,7 @@ namespace USBServerInterface
                                     if (msg.Contains("ACK_PACKET_DATA"))
                                     {
                                         _ack_packet = true;
-                                        _testCounter++;
+                                        _ackCount++;
                                         // Each break stops at the first plugin that decodes the
                                         // record, so plugin order decides which one handles it.
                                         break;
@@ -418,17 +416,17 @@ namespace USBServerInterface
 
                 
                 
-                lock (ret)
+                lock (decodedCommands)
                 {
-                    ret = DecodeMsg(que);
-                    if (ret != null)
+                    decodedCommands = DecodeMsg(que);
+                    if (decodedCommands != null)
                     {
                         
                         // Waits for timer_Elapsed to clear isBusy, so batching does not start
                         // while it is moving or sending packets.
                         while (isBusy)
                             Application.DoEvents();
-                        PumpMultiPacketMsgToUSB(ret);
+                        PumpMultiPacketMsgToUSB(decodedCommands);
                     }
                 }
                 _pipeMessageBusy = false;
@@ -674,15 +672,15 @@ namespace USBServerInterface
 
         private List<CommandStructure> DecodeMsg(string[] que)
         {
-            // temp records how far decoding got, and it is written to the event log on an
-            // exception.
-            temp = "Start";
+            // decodeProgress records how far decoding got, and it is written to the event log on
+            // an exception.
+            decodeProgress = "Start";
             List<CommandStructure> ret = new List<CommandStructure>();
             try
             {
                 foreach (string value in que)
                 {
-                    temp = "foreach";
+                    decodeProgress = "foreach";
                     // The command format is "Module:Name,arg,...". Empty entries, such as the one
                     // after a trailing '|', are skipped.
                     if (value != "" && value.Contains(':'))
@@ -692,11 +690,11 @@ namespace USBServerInterface
                         // not only that command.
                         if (split.Length > 2)
                             break;
-                        temp = "foreach1";
+                        decodeProgress = "foreach1";
                         if (!split[1].Contains(','))
                             break;
                         string[] partsplit = split[1].Split(',');
-                        temp = "foreach2";
+                        decodeProgress = "foreach2";
                         if (split[0] == "Server")
                         {
                             if (partsplit[0] == "Disconnect")
@@ -717,7 +715,7 @@ namespace USBServerInterface
 
                             if (partsplit[0] == "ResponseRequest")
                             {
-                                temp = "foreach3";
+                                decodeProgress = "foreach3";
                                 if (partsplit[1] == "QueEmpty")
                                 {
                                     // Marks the queue busy, so QueEmpty is reported only after a
@@ -763,18 +761,18 @@ namespace USBServerInterface
                                 }
                             }
                         }
-                        temp = "foreach4";
+                        decodeProgress = "foreach4";
                         // Server commands also pass through the plugin search. A plugin is picked
                         // when its ModuleName equals partsplit[0].
                         foreach (AvailablePlugin p in Plugins.AvailablePlugins)
                         {
-                            temp = "foreach5";
+                            decodeProgress = "foreach5";
                             if (p.Instance is IStandardHardware)
                             {
                                 IStandardHardware ap = (IStandardHardware)p.Instance;
                                 if (ap.ModuleName == partsplit[0])
                                 {
-                                    temp = "foreach6";
+                                    decodeProgress = "foreach6";
                                     List<CommandStructure> resList = ap.CreateCommands(split);
                                     if (resList == null)
                                         break;
@@ -804,7 +802,7 @@ namespace USBServerInterface
                 // On an exception the commands decoded so far are still returned and the rest of
                 // the batch is dropped, for example after AddFilter arrives without its third
                 // field.
-                _eventLog.WriteEntry("Error: DecodeMsg: " + ex.Message + " : " + temp);
+                _eventLog.WriteEntry("Error: DecodeMsg: " + ex.Message + " : " + decodeProgress);
                 return ret;
             }
 
