@@ -235,7 +235,7 @@ namespace USBServerInterface
                         // A frame whose first byte is 212 is cut into 40-byte records, and any
                         // other frame into 8-byte records. The last record is filled only as far
                         // as the frame goes.
-                        if (response[0] == 212) z = 40;
+                        if (response[0] == Command.PEAK_ADAPTER_PROTOCOL_ID) z = 40;
                         else z = 8;
                         for (l = 0; l < z; l++)
                         {
@@ -503,7 +503,7 @@ namespace USBServerInterface
                 // Payload per frame is capped at 48 bytes: 7 header + 48 + 2 trailer = 57 of the
                 // 64 slots. Example: four ChannelService entries (64 bytes) go out as three in one
                 // frame (48) and the last one after the loop (16).
-                while (CountBytesInFullDataLoad(data) > (48 - 0))
+                while (CountBytesInFullDataLoad(data) > 48)
                 {
                     sendList = new List<CommandStructure>();
                     ctr = 0;
@@ -518,7 +518,7 @@ namespace USBServerInterface
                                 // keep their order across frames.
                                 if (dt.Type == CommandType.Control)
                                 {
-                                    if (CountBytesInFullDataLoad(sendList) + 8 <= (48 - 0))
+                                    if (CountBytesInFullDataLoad(sendList) + 8 <= 48)
                                     {
                                         bytesInPacket += 8;
                                         for (int x = 0; x < 8; x++) cmd.Data[x] = dt.Data[x];
@@ -531,7 +531,7 @@ namespace USBServerInterface
                                 }
                                 if (dt.Type == CommandType.ChannelService)
                                 {
-                                    if (CountBytesInFullDataLoad(sendList) + 16 <= (48 - 0))
+                                    if (CountBytesInFullDataLoad(sendList) + 16 <= 48)
                                     {
                                         bytesInPacket += 16;
                                         for (int x = 0; x < 16; x++) cmd.ChannelConfig[x] = dt.ChannelConfig[x];
@@ -544,7 +544,7 @@ namespace USBServerInterface
                                 }
                                 if (dt.Type == CommandType.CCOW)
                                 {
-                                    if (CountBytesInFullDataLoad(sendList) + 16 <= (48 - 0))
+                                    if (CountBytesInFullDataLoad(sendList) + 16 <= 48)
                                     {
                                         bytesInPacket += 16;
                                         for (int x = 0; x < 16; x++) cmd.USBData[x] = dt.USBData[x];
@@ -623,9 +623,9 @@ namespace USBServerInterface
             short dataLenLo = Convert.ToInt16((length + 9) & 0xff);
             USB64_SendData[0] = protocolID;
             USB64_SendData[1] = destAddr;
-            USB64_SendData[2] = Convert.ToInt16(2); // Packet type
-            USB64_SendData[3] = Convert.ToInt16(1); // Sequence #
-            USB64_SendData[4] = Convert.ToInt16(1); // Sequence Total
+            USB64_SendData[2] = 2; // Packet type
+            USB64_SendData[3] = 1; // Sequence #
+            USB64_SendData[4] = 1; // Sequence Total
             USB64_SendData[5] = dataLenHi;
             USB64_SendData[6] = dataLenLo;
             int listCount = list.Count;
@@ -660,9 +660,9 @@ namespace USBServerInterface
 
             // Two 0xff bytes end the frame right after the payload, and the remaining slots stay
             // 0.
-            USB64_SendData[ptr] = Convert.ToInt16(0xff);
+            USB64_SendData[ptr] = 0xff;
             ptr++;
-            USB64_SendData[ptr] = Convert.ToInt16(0xff);
+            USB64_SendData[ptr] = 0xff;
 
             usb.SendDataToUSB(USB64_SendData, listCount);
             
@@ -861,10 +861,10 @@ namespace USBServerInterface
                                 _ack_packet = false;
                                 _xmitDataPacketInProcess = false;
                                 if (dtBase.CommandPackets.Count > 1)
-                                    usb.SendPacketDataToUSB(dtBase.CommandPackets, (20));
+                                    usb.SendPacketDataToUSB(dtBase.CommandPackets, 20);
                                 else
                                     foreach (CommandDataPacket dt in dtBase.CommandPackets)
-                                        usb.SendOnePacketDataToUSB(dt, (0));
+                                        usb.SendOnePacketDataToUSB(dt, 0);
                                 _multimsgcounter++;
                             }
                             else
@@ -873,10 +873,10 @@ namespace USBServerInterface
                                 // Cleared before sending: the ACK may come back before the send returns.
                                 _ack_packet = false;
                                 if (dtBase.CommandPackets.Count > 1)
-                                    usb.SendPacketDataToUSB(dtBase.CommandPackets, (20));
+                                    usb.SendPacketDataToUSB(dtBase.CommandPackets, 20);
                                 else
                                     foreach (CommandDataPacket dt in dtBase.CommandPackets)
-                                        usb.SendOnePacketDataToUSB(dt, (0));
+                                        usb.SendOnePacketDataToUSB(dt, 0);
                                 _xmitDataPacketInProcess = true;
                             }
                         }
@@ -999,7 +999,7 @@ namespace USBServerInterface
                             timer_cnt = 0;
                             
                             dt.Status = DataPacketStatus.Sent;
-                            usb.SendPacketDataToUSB(dt.CommandPackets, (0));
+                            usb.SendPacketDataToUSB(dt.CommandPackets, 0);
                             _packetSendStatus = "Sending";
                             break;
                         }
@@ -1024,7 +1024,7 @@ namespace USBServerInterface
                                 timer_cnt = 0;
                                 dt.Status = DataPacketStatus.Sent;
                                 _packetSendStatus = "Sending";
-                                usb.SendPacketDataToUSB(dt.CommandPackets, (0));
+                                usb.SendPacketDataToUSB(dt.CommandPackets, 0);
 
                                 break;
                             }
@@ -1050,7 +1050,7 @@ namespace USBServerInterface
                                 timer_cnt = 0;
                                 dt.Status = DataPacketStatus.Sent;
                                 _packetSendStatus = "Sending";
-                                usb.SendPacketDataToUSB(dt.CommandPackets, (0));
+                                usb.SendPacketDataToUSB(dt.CommandPackets, 0);
 
                                 break;
                             }
