@@ -211,16 +211,16 @@ namespace USBServerInterface
             int i = 0;
             int k = 0;
             int l = 0;
-            int z = 0;
+            int recordLength = 0;
             
 
                 try
                 {
                     for (i = 0; i < message.Length; i += 2)
                     {
-                        string y = message.Substring(i, 2);
+                        string hexPair = message.Substring(i, 2);
                         if (x < response.Length)
-                            response[x] = int.Parse(y, System.Globalization.NumberStyles.AllowHexSpecifier);
+                            response[x] = int.Parse(hexPair, System.Globalization.NumberStyles.AllowHexSpecifier);
                         x++;
                     }
                     List<CommandStructure> list = new List<CommandStructure>();
@@ -235,9 +235,9 @@ namespace USBServerInterface
                         // A frame whose first byte is 212 is cut into 40-byte records, and any
                         // other frame into 8-byte records. The last record is filled only as far
                         // as the frame goes.
-                        if (response[0] == Command.PEAK_ADAPTER_PROTOCOL_ID) z = 40;
-                        else z = 8;
-                        for (l = 0; l < z; l++)
+                        if (response[0] == Command.PEAK_ADAPTER_PROTOCOL_ID) recordLength = 40;
+                        else recordLength = 8;
+                        for (l = 0; l < recordLength; l++)
                         {
                             // If a record would be longer than USBData, the whole message is
                             // dropped, including records already cut.
@@ -332,8 +332,7 @@ namespace USBServerInterface
 
             // A missing key makes AppSettings return null and ToString throw. ProtocolID and
             // DestAddr must parse as Int16.
-            string pipename = System.Configuration.ConfigurationSettings.AppSettings["Pipename"].ToString();
-            pipeserver.PipeName = pipename;
+            pipeserver.PipeName = System.Configuration.ConfigurationSettings.AppSettings["Pipename"].ToString();
             protocolID = Convert.ToInt16(System.Configuration.ConfigurationSettings.AppSettings["ProtocolID"].ToString());
             destAddr = Convert.ToInt16(System.Configuration.ConfigurationSettings.AppSettings["DestAddr"].ToString());
 
@@ -461,8 +460,6 @@ namespace USBServerInterface
 
         private void PumpMultiPacketMsgToUSB(List<CommandStructure> data)
         {
-            int bytesInPacket = 0;
-            int ctr = 0;
 
             try
             {
@@ -506,7 +503,6 @@ namespace USBServerInterface
                 while (CountBytesInFullDataLoad(data) > 48)
                 {
                     sendList = new List<CommandStructure>();
-                    ctr = 0;
                     lock (data)
                     {
                         foreach (CommandStructure dt in data)
@@ -520,11 +516,9 @@ namespace USBServerInterface
                                 {
                                     if (CountBytesInFullDataLoad(sendList) + 8 <= 48)
                                     {
-                                        bytesInPacket += 8;
                                         for (int x = 0; x < 8; x++) cmd.Data[x] = dt.Data[x];
                                         cmd.Type = CommandType.Control;
                                         sendList.Add(cmd);
-                                        ctr++;
                                         dt.FlagForDispose = true;
                                     }
                                     else break;
@@ -533,11 +527,9 @@ namespace USBServerInterface
                                 {
                                     if (CountBytesInFullDataLoad(sendList) + 16 <= 48)
                                     {
-                                        bytesInPacket += 16;
                                         for (int x = 0; x < 16; x++) cmd.ChannelConfig[x] = dt.ChannelConfig[x];
                                         cmd.Type = CommandType.ChannelService;
                                         sendList.Add(cmd);
-                                        ctr++;
                                         dt.FlagForDispose = true;
                                     }
                                     else break;
@@ -546,11 +538,9 @@ namespace USBServerInterface
                                 {
                                     if (CountBytesInFullDataLoad(sendList) + 16 <= 48)
                                     {
-                                        bytesInPacket += 16;
                                         for (int x = 0; x < 16; x++) cmd.USBData[x] = dt.USBData[x];
                                         cmd.Type = CommandType.CCOW;
                                         sendList.Add(cmd);
-                                        ctr++;
                                         dt.FlagForDispose = true;
                                     }
                                     else break;
@@ -579,7 +569,6 @@ namespace USBServerInterface
                         }
                         SendCommandToUSB(sendList);
                         
-                        bytesInPacket = 0;
                     }
                 }
                 // What is left after the loop, at most 48 bytes, goes out as the final frame.
@@ -608,7 +597,6 @@ namespace USBServerInterface
 
         private void SendCommandToUSB(List<CommandStructure> list)
         {
-            string sequence = "";
             short length = Convert.ToInt16(CountBytesInFullDataLoad(list));
             // A list with no countable entries sends nothing.
             if (length == 0) return;
@@ -628,7 +616,6 @@ namespace USBServerInterface
             USB64_SendData[4] = 1; // Sequence Total
             USB64_SendData[5] = dataLenHi;
             USB64_SendData[6] = dataLenLo;
-            int listCount = list.Count;
             int ptr = 7;
             foreach(CommandStructure strc in list)
             {
@@ -664,7 +651,7 @@ namespace USBServerInterface
             ptr++;
             USB64_SendData[ptr] = 0xff;
 
-            usb.SendDataToUSB(USB64_SendData, listCount);
+            usb.SendDataToUSB(USB64_SendData, list.Count);
             
         }
 
