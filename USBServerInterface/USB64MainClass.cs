@@ -17,7 +17,7 @@ namespace USBServerInterface
         private const int VID_MAX_PACKET_SIZE_EPBULK = 64;
 
         private delegate void ReadFromDeviceDelegate(byte pipeId, uint bufferLength, ref byte[] Buffer, ref uint Length, uint readTimeoutDelay, ref bool success);
-        IUSB64Type WUD;
+        IUSB64Type device;
         IntPtr handleValue;
         #region IServer Members
 
@@ -40,9 +40,9 @@ namespace USBServerInterface
         public USB64MainClass(EventLog eventLog, IntPtr handle, int type)
         {
             if(type==1)
-                WUD = new WaveMakerUSB64Interface();
+                device = new WaveMakerUSB64Interface();
             else
-                WUD = new USB64Interface();
+                device = new USB64Interface();
 
             _eventLog = eventLog;
             handleValue = handle;
@@ -52,18 +52,18 @@ namespace USBServerInterface
 
         private bool Init()
         {
-            if (WUD.deviceDetected())
+            if (device.deviceDetected())
             {
-                bool res = WUD.InitializeDLL(handleValue);
+                bool res = device.InitializeDLL(handleValue);
                 if (res)
                 {
-                    res = WUD.GetUSBDeviceSpeed(speeddev_eltevel);
+                    res = device.GetUSBDeviceSpeed(speeddev_eltevel);
                     if (res)
                     {
                         speedDev_Eltevel = (char)speeddev_eltevel[0];
 
                         // The pipe ids are taken from the arrays even when the query fails.
-                        res = WUD.QueryDeviceEndpoints(ref pipeIn, ref pipeOut);
+                        res = device.QueryDeviceEndpoints(ref pipeIn, ref pipeOut);
 
                         pipeInId_Eltevel = (char)pipeIn[0];
                         pipeOutId_Eltevel = (char)pipeOut[0];
@@ -126,17 +126,16 @@ namespace USBServerInterface
 
             byte[] dataIn = new byte[VID_MAX_PACKET_SIZE_EPBULK];
             UInt32 numBytesRead = 0;
-            UInt32 bufferLength = Convert.ToUInt32(VID_MAX_PACKET_SIZE_EPBULK);
+            UInt32 bufferLength = VID_MAX_PACKET_SIZE_EPBULK;
 
             bool success = false;
-            byte[] pipeId = new byte[1], speed = new byte[1];
-            ReadFromDeviceDelegate rfd = new ReadFromDeviceDelegate(WUD.ReadViaBulkTransfer);
+            byte[] pipeInId = new byte[1], pipeOutId = new byte[1];
+            ReadFromDeviceDelegate rfd = new ReadFromDeviceDelegate(device.ReadViaBulkTransfer);
             try
             {
-                // The second array given here is named speed, but it receives the out-pipe id;
-                // only pipeId[0] is used.
-                WUD.QueryDeviceEndpoints(ref pipeId, ref speed);
-                ar = rfd.BeginInvoke(pipeId[0], bufferLength, ref dataIn, ref numBytesRead, timeoutDelay, ref success, new AsyncCallback(GetReceivedData), rfd);
+                // Only pipeInId[0] is used.
+                device.QueryDeviceEndpoints(ref pipeInId, ref pipeOutId);
+                ar = rfd.BeginInvoke(pipeInId[0], bufferLength, ref dataIn, ref numBytesRead, timeoutDelay, ref success, new AsyncCallback(GetReceivedData), rfd);
             }
             catch(Exception ex)
             {
@@ -148,7 +147,6 @@ namespace USBServerInterface
         {
             uint[] bWritten = new uint[1];
             bWritten[0] = VID_MAX_PACKET_SIZE_EPBULK;
-            bool resul = false;
 
             sw.Reset();
             // Every short is cut to its low byte: 0x1234 becomes 0x34.
@@ -156,11 +154,11 @@ namespace USBServerInterface
 
             try
             {
-                if (!WUD.deviceDetected())
+                if (!device.deviceDetected())
                     Init();
 
                 // The window handle from the constructor is what gets passed as the write handle.
-                resul = WUD.WriteToBulkEndpoint(handleValue, (byte)pipeOutId_Eltevel, ref modbuf, ref bWritten);
+                device.WriteToBulkEndpoint(handleValue, (byte)pipeOutId_Eltevel, ref modbuf, ref bWritten);
 
                 bWritten[0] = VID_MAX_PACKET_SIZE_EPBULK;
 
@@ -168,7 +166,7 @@ namespace USBServerInterface
                 System.Threading.Thread.Sleep(new TimeSpan(20000));
 
                 sw.Start();
-                if (WUD.readEspera())
+                if (device.readEspera())
                 {
                     ReadFromBulkEndpoint(20);
                 }
@@ -199,7 +197,6 @@ namespace USBServerInterface
         {
             uint[] bWritten = new uint[1];
             bWritten[0] = VID_MAX_PACKET_SIZE_EPBULK;
-            bool resul = false;
             try
             {
 
@@ -208,17 +205,17 @@ namespace USBServerInterface
                     sw.Reset();
                     // All of Data is sent; pack.Length is not used here.
                     byte[] modbuf = Array.ConvertAll(pack.Data, new Converter<short, byte>(Int16ToByte)); 
-                    if (!WUD.deviceDetected())
+                    if (!device.deviceDetected())
                         Init();
 
-                    resul = WUD.WriteToBulkEndpoint(handleValue, (byte)pipeOutId_Eltevel, ref modbuf, ref bWritten);
+                    device.WriteToBulkEndpoint(handleValue, (byte)pipeOutId_Eltevel, ref modbuf, ref bWritten);
                     bWritten[0] = VID_MAX_PACKET_SIZE_EPBULK;
                     System.Threading.Thread.Sleep(new TimeSpan(20000));
                     sw.Start();
                     while (sw.ElapsedMilliseconds < delay) ;
                     sw.Stop();
                 }
-                if (WUD.readEspera())
+                if (device.readEspera())
                 {
                     ReadFromBulkEndpoint(20);
                 }
@@ -234,23 +231,22 @@ namespace USBServerInterface
         {
             uint[] bWritten = new uint[1];
             bWritten[0] = VID_MAX_PACKET_SIZE_EPBULK;
-            bool resul = false;
             sw.Reset();
 
             try
             {
   
                     byte[] modbuf = Array.ConvertAll(data.Data, new Converter<short, byte>(Int16ToByte)); 
-                    if (!WUD.deviceDetected())
+                    if (!device.deviceDetected())
                         Init();
 
-                    resul = WUD.WriteToBulkEndpoint(handleValue, (byte)pipeOutId_Eltevel, ref modbuf, ref bWritten);
+                    device.WriteToBulkEndpoint(handleValue, (byte)pipeOutId_Eltevel, ref modbuf, ref bWritten);
                     bWritten[0] = VID_MAX_PACKET_SIZE_EPBULK;
                     System.Threading.Thread.Sleep(new TimeSpan(20000));
 
                     sw.Start();
 
-                if (WUD.readEspera())
+                if (device.readEspera())
                 {
                     ReadFromBulkEndpoint(20);
                 }
@@ -268,7 +264,7 @@ namespace USBServerInterface
         {
             try
             {
-                WUD.OnDeviceChange(m.LParam, m.WParam.ToInt32());
+                device.OnDeviceChange(m.LParam, m.WParam.ToInt32());
             }
             catch (Exception ex)
             {
