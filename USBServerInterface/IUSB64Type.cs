@@ -14,8 +14,8 @@ namespace USBServerInterface
         bool GetDeviceHandle(string devicePathName);
         bool GetUSBDeviceSpeed(byte[] devspeed);
         bool InitializeDevice();
-        bool InitializeDLL(IntPtr frmMy_Handle);
-        int OnDeviceChange(IntPtr testLParam, int testWParam);
+        bool InitializeDLL(IntPtr handle);
+        int OnDeviceChange(IntPtr lParam, int wParam);
         bool QueryDeviceEndpoints(ref byte [] inPipe, ref byte [] outPipe);
         uint QueryDeviceSpeed();
         bool readEspera();

@@ -20,9 +20,9 @@ namespace USBServerInterface
         {
             return base.deviceDetected();
         }
-        bool IUSB64Type.GetDeviceHandle(string vid)
+        bool IUSB64Type.GetDeviceHandle(string devicePathName)
         {
-            return base.GetDeviceHandle(vid);
+            return base.GetDeviceHandle(devicePathName);
         }
 
         bool IUSB64Type.GetUSBDeviceSpeed(byte[] m_DeviceSpeed)
@@ -72,9 +72,9 @@ namespace USBServerInterface
             base.ReadViaBulkTransfer(pipeId, bufferLength, ref Buffer, ref Length, readTimeoutDelay, ref success);
         }
 
-        bool IUSB64Type.WriteToBulkEndpoint(IntPtr handle, byte pipeId, ref byte[] homBuffer, ref uint[] bWritten)
+        bool IUSB64Type.WriteToBulkEndpoint(IntPtr handle, byte pipeId, ref byte[] buffer, ref uint[] bWritten)
         {
-            return base.WriteToBulkEndpoint(handle, pipeId, ref homBuffer, ref bWritten);
+            return base.WriteToBulkEndpoint(handle, pipeId, ref buffer, ref bWritten);
         }
     }
 }

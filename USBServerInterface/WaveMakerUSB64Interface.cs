@@ -30,11 +30,11 @@ namespace USBServerInterface
         void IUSB64Type.CloseDeviceHandle() { base.CloseDeviceHandle(); }
         bool IUSB64Type.deviceDetected() { return base.deviceDetected(); }
         bool IUSB64Type.GetDeviceHandle(string deviceName) { return base.GetDeviceHandle(deviceName); }
-        bool IUSB64Type.GetUSBDeviceSpeed(byte[] devNum) { return base.GetUSBDeviceSpeed(devNum); }
+        bool IUSB64Type.GetUSBDeviceSpeed(byte[] devspeed) { return base.GetUSBDeviceSpeed(devspeed); }
         bool IUSB64Type.InitializeDevice() { return base.InitializeDevice(); }
-        bool IUSB64Type.InitializeDLL(IntPtr deviceHandle_t) { return base.InitializeDLL(deviceHandle_t); }
-        int IUSB64Type.OnDeviceChange(IntPtr m_DeviceHandle, int m_state) { return base.OnDeviceChange(m_DeviceHandle, m_state); }
-        bool IUSB64Type.QueryDeviceEndpoints(ref byte[] numOutputEP, ref byte[] numInputEP) { return base.QueryDeviceEndpoints(ref numOutputEP, ref numInputEP); }
+        bool IUSB64Type.InitializeDLL(IntPtr handle) { return base.InitializeDLL(handle); }
+        int IUSB64Type.OnDeviceChange(IntPtr lParam, int wParam) { return base.OnDeviceChange(lParam, wParam); }
+        bool IUSB64Type.QueryDeviceEndpoints(ref byte[] pipeInId, ref byte[] pipeOutId) { return base.QueryDeviceEndpoints(ref pipeInId, ref pipeOutId); }
         uint IUSB64Type.QueryDeviceSpeed() { return base.QueryDeviceSpeed(); }
         bool IUSB64Type.readEspera() { return base.readEspera(); }
         /// <summary>
@@ -43,10 +43,10 @@ namespace USBServerInterface
         /// </summary>
         void IUSB64Type.ReadViaBulkTransfer(byte ep, uint size, ref byte[] buf, ref uint BytesRead, uint timeout, ref bool bResult)  { base.ReadViaBulkTransfer(ep, size, ref buf, ref BytesRead, timeout, ref bResult); }
         /// <summary>
-        /// BufLen and BytesWritten are arrays passed by ref, so the base call can swap in new
+        /// buffer and BytesWritten are arrays passed by ref, so the base call can swap in new
         /// arrays as well as change their contents.
         /// </summary>
-        bool IUSB64Type.WriteToBulkEndpoint(IntPtr buf, byte ep, ref byte[] BufLen, ref uint[] BytesWritten)  { return base.WriteToBulkEndpoint(buf, ep, ref BufLen, ref BytesWritten); }
+        bool IUSB64Type.WriteToBulkEndpoint(IntPtr handle, byte ep, ref byte[] buffer, ref uint[] BytesWritten)  { return base.WriteToBulkEndpoint(handle, ep, ref buffer, ref BytesWritten); }
         #endregion
     }
 }
