@@ -48,7 +48,7 @@ namespace USBServerInterface
         private string clBuffer;
         private int bufSize;
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        public delegate int CallbackDef(int siz, string MarBuf);
+        public delegate int CallbackDef(int size, string buffer);
         /// <summary>
         /// Kept in a field so the delegate given to native code is not collected while the helper
         /// can still call it.
@@ -161,23 +161,23 @@ namespace USBServerInterface
         /// front, e.g. "abcdXY" becomes "XYabcd". A reply shorter than two characters is passed on
         /// as it came.
         /// </summary>
-        public int getReadData(int siz, string marBuf)
+        public int getReadData(int size, string buffer)
         {
-            clBuffer = string.Copy(marBuf);
-            string aux;
+            clBuffer = string.Copy(buffer);
+            string lastTwo;
             if (!clBuffer.StartsWith("d") && clBuffer.Length >= 2)
             {
-                aux = clBuffer.Substring(clBuffer.Length - 2, 2);
-                clBuffer = aux + clBuffer;
+                lastTwo = clBuffer.Substring(clBuffer.Length - 2, 2);
+                clBuffer = lastTwo + clBuffer;
                 clBuffer = clBuffer.Remove(clBuffer.Length - 2, 2);
             }
-            bufSize = siz;
+            bufSize = size;
 
             if (messageReceived != null)
                 messageReceived(clBuffer);
 
             // The received size is returned to the native caller unchanged.
-            return siz;
+            return size;
         }
 
         /// <summary>
@@ -206,7 +206,6 @@ namespace USBServerInterface
                                 status_Eltevel = QueryDeviceEndpoints(hWinUSBHandle_Eltevel, ref pipeInId_Eltevel, ref pipeOutId_Eltevel);
                                 if (status_Eltevel)
                                 {
-                                    string epInfo = string.Format(" pipeInId={0:X}, pipeOutId={1:X} ", (int)pipeInId_Eltevel, (int)pipeOutId_Eltevel);
                                     status_Eltevel = SetWinUSBPolicy_timeout(hWinUSBHandle_Eltevel, pipeOutId_Eltevel, ref timeoutValue);
                                     if (status_Eltevel)
                                     {
@@ -250,8 +249,8 @@ namespace USBServerInterface
             sw.Reset();
             try
             {               
-                int aux;
-                for (aux = 0; aux < 5; aux++)
+                int attempt;
+                for (attempt = 0; attempt < 5; attempt++)
                 {
                     InitUSB();
                     bool status_Eltevel = WriteToBulkEndpoint(hWinUSBHandle_Eltevel, pipeOutId_Eltevel, data, ref bWritten);
@@ -269,7 +268,7 @@ namespace USBServerInterface
                 // The read is only issued when readespera returns 0.
                 if (readespera() == 0) 
                 { 
-                    int total = ReadFromBulkEndpoint(hWinUSBHandle_Eltevel, pipeInId_Eltevel, 64); 
+                    ReadFromBulkEndpoint(hWinUSBHandle_Eltevel, pipeInId_Eltevel, 64); 
                 }
             }
             catch (Exception error)
@@ -342,7 +341,7 @@ namespace USBServerInterface
 
                 if (readespera() == 0)
                 {
-                    int total = ReadFromBulkEndpoint(hWinUSBHandle_Eltevel, pipeInId_Eltevel, 64);
+                    ReadFromBulkEndpoint(hWinUSBHandle_Eltevel, pipeInId_Eltevel, 64);
                 }
             }
             catch (Exception error)
@@ -386,7 +385,7 @@ namespace USBServerInterface
                 
                 if (readespera() == 0)
                 {
-                    int total = ReadFromBulkEndpoint(hWinUSBHandle_Eltevel, pipeInId_Eltevel, 64);
+                    ReadFromBulkEndpoint(hWinUSBHandle_Eltevel, pipeInId_Eltevel, 64);
                 }
                 // The pause is measured from the write, so time spent in the read counts toward
                 // delay.
@@ -407,7 +406,7 @@ namespace USBServerInterface
         {
             if (readespera() == 0)
             {
-                int total = ReadFromBulkEndpoint(hWinUSBHandle_Eltevel, pipeInId_Eltevel, 64);
+                ReadFromBulkEndpoint(hWinUSBHandle_Eltevel, pipeInId_Eltevel, 64);
             }
         }
 

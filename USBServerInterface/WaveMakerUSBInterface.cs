@@ -20,7 +20,7 @@ namespace USBServerInterface
         /// garbage collector does not free it while native code still holds the pointer.
         /// </summary>
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        public delegate int CallbackDef(int siz, string MarBuf);
+        public delegate int CallbackDef(int size, string buffer);
 
         [DllImport("USBWaveMaker.dll", CallingConvention = CallingConvention.Cdecl)]
         [SuppressUnmanagedCodeSecurity]
@@ -137,20 +137,20 @@ namespace USBServerInterface
         /// Callback from native code. If the text does not start with "d", its last two characters
         /// move to the front: "abcd12" becomes "12abcd".
         /// </summary>
-        public int getReadData(int siz, string marBuf)
+        public int getReadData(int size, string buffer)
         {
-            clBuffer = string.Copy(marBuf);
+            clBuffer = string.Copy(buffer);
             // A string shorter than two characters is passed on as it came.
             if(!clBuffer.StartsWith("d") && clBuffer.Length >= 2)
             {
-                string t = clBuffer.Substring(clBuffer.Length - 2, 2);
-                clBuffer =t+ clBuffer;
+                string lastTwo = clBuffer.Substring(clBuffer.Length - 2, 2);
+                clBuffer =lastTwo+ clBuffer;
                 clBuffer = clBuffer.Remove(clBuffer.Length-2,2);
             }
-            bufSize = siz;
+            bufSize = size;
             if (USBMessageReceived != null)
                 USBMessageReceived(clBuffer);
-            return siz;
+            return size;
         }
 
         /// <summary>
@@ -224,12 +224,11 @@ namespace USBServerInterface
         public void SendDataToUSB(short[] data, int NumberOfMessages)
         {
 
-            UInt32 numBytesRead;
             Boolean resul;
             sw.Reset();
             try
             {
-                for (int ti = 0; ti < 5; ti++)
+                for (int attempt = 0; attempt < 5; attempt++)
                 {
                     InitUSB();
 
@@ -244,10 +243,10 @@ namespace USBServerInterface
 
                 sw.Start();
                 // Reads only when readespera returns 0; the data comes back through getReadData,
-                // not numBytesRead.
+                // not through the return value.
                 if (readespera() == 0)
                 {
-                    numBytesRead = (UInt32)ReadFromBulkEndpoint(hWinUSBHandle_Eltevel, pipeInId_Eltevel, 64);
+                    ReadFromBulkEndpoint(hWinUSBHandle_Eltevel, pipeInId_Eltevel, 64);
                 }
             }
             catch (Exception ex)
@@ -269,7 +268,6 @@ namespace USBServerInterface
         public void SendPacketDataToUSB(System.Collections.Generic.List<VallaTor.CommandDataPacket> data, long delay)
         {
 
-            UInt32 numBytesRead;
             bool resul = false;
             try
             {
@@ -315,7 +313,7 @@ namespace USBServerInterface
 
                 if (readespera() == 0)
                 {
-                    numBytesRead = (UInt32)ReadFromBulkEndpoint(hWinUSBHandle_Eltevel, pipeInId_Eltevel, 64);
+                    ReadFromBulkEndpoint(hWinUSBHandle_Eltevel, pipeInId_Eltevel, 64);
                 }
             }
             catch (Exception ex)
@@ -332,7 +330,6 @@ namespace USBServerInterface
         public void SendOnePacketDataToUSB(VallaTor.CommandDataPacket data, long delay)
         {
 
-            UInt32 numBytesRead;
             bool resul = false;
             sw.Reset();
             try
@@ -358,7 +355,7 @@ namespace USBServerInterface
 
                 if (readespera() == 0)
                 {
-                    numBytesRead = (UInt32)ReadFromBulkEndpoint(hWinUSBHandle_Eltevel, pipeInId_Eltevel, 64);
+                    ReadFromBulkEndpoint(hWinUSBHandle_Eltevel, pipeInId_Eltevel, 64);
                 }
 
                 while (sw.ElapsedMilliseconds < delay) ;
@@ -376,7 +373,7 @@ namespace USBServerInterface
         {
             if (readespera() == 0)
             {
-                Int32 numBytesRead = ReadFromBulkEndpoint(hWinUSBHandle_Eltevel, pipeInId_Eltevel, 64);
+                ReadFromBulkEndpoint(hWinUSBHandle_Eltevel, pipeInId_Eltevel, 64);
             }
         }
 
