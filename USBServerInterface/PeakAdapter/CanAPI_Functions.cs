@@ -303,10 +303,10 @@ namespace PeakAdapter
         public static extern uint CAN_Read(byte hClient, ref TCANMsg msgbuff, ref byte hNet, ref TCANTimestamp pRcvTime);
         /// <summary>
         /// nMaxMsgCount limits how many records are written at pMultiMsgBuff, so the array must
-        /// hold at least that many; pMsgCoun returns how many were read.
+        /// hold at least that many; pMsgCount returns how many were read.
         /// </summary>
         [DllImport("CANAPI2.DLL", SetLastError = true)]
-        public static extern uint CAN_Read_Multi(byte hClient, [In, Out] TCANRcvMsg[] pMultiMsgBuff, int nMaxMsgCount, ref int pMsgCoun);
+        public static extern uint CAN_Read_Multi(byte hClient, [In, Out] TCANRcvMsg[] pMultiMsgBuff, int nMaxMsgCount, ref int pMsgCount);
         /// <summary>
         /// On success the new client handle is written into hClient; that handle is what the read,
         /// write and connect calls take.
