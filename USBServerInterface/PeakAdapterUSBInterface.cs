@@ -75,7 +75,7 @@ namespace USBServerInterface
         public void Dispose()
         {
             mPcan.Enable = false;
-            uint sta = mPcan.CanClose();
+            mPcan.CanClose();
             mPcan.RecieveMsg -= new PCAN.CANEventHandler(mPcan_RecieveMsg);
         }
         #region IServer Members
@@ -137,7 +137,7 @@ namespace USBServerInterface
         public void Disconnect()
         {
             mPcan.Enable = false;
-            uint sta = mPcan.CanClose();
+            mPcan.CanClose();
         }
 
         /// <summary>

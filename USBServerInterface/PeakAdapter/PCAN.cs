@@ -17,7 +17,7 @@ namespace PeakAdapter
             FilterFrom = 0;
             // The default range covers every 29-bit extended CAN identifier.
             FilterTo = 0x1fffffff;
-            MsgType = 2;
+            MsgType = CanAPI_Functions.MSGTYPE_EXTENDED;
 
             //timer
             bufferTimer = new System.Timers.Timer(1);
@@ -52,9 +52,9 @@ namespace PeakAdapter
                 while (err == 0)
                 {
                     CanAPI_Functions.TCANMsg msg1 = new CanAPI_Functions.TCANMsg();
-                    CanAPI_Functions.TCANTimestamp buff = new CanAPI_Functions.TCANTimestamp();
+                    CanAPI_Functions.TCANTimestamp rcvTime = new CanAPI_Functions.TCANTimestamp();
                     byte hnet1 = 0xFF;
-                    err = CanAPI_Functions.CAN_Read(m_hClient, ref msg1, ref hnet1, ref buff);
+                    err = CanAPI_Functions.CAN_Read(m_hClient, ref msg1, ref hnet1, ref rcvTime);
                     if (err == 0)
                     {
                         lock (msgFilter)
@@ -85,7 +85,7 @@ namespace PeakAdapter
                                     msgRcv.msgbuff.Data[5] = (byte)((ulong)msg1.Data >> 40);
                                     msgRcv.msgbuff.Data[6] = (byte)((ulong)msg1.Data >> 48);
                                     msgRcv.msgbuff.Data[7] = (byte)((ulong)msg1.Data >> 56);
-                                    msgRcv.rcvtime = buff;
+                                    msgRcv.rcvtime = rcvTime;
                                     msgRcv.handle = v.handle;
                                     lock(msgList)
                                         msgList.Add(msgRcv);
@@ -247,7 +247,7 @@ namespace PeakAdapter
                 }
 
                 //Get hardware for network
-                ret = CanAPI_Functions.CAN_GetNetParam(m_hNet, 19, ref lbuf, 0);
+                ret = CanAPI_Functions.CAN_GetNetParam(m_hNet, CanAPI_Functions.CAN_PARAM_NETHW, ref netHardware, 0);
                 if (ret != CanAPI_Functions.nERRCODE_NOERROR)
                 {
                     CanAPI_Functions.CAN_DisconnectFromNet(m_hClient, m_hNet);
@@ -258,7 +258,7 @@ namespace PeakAdapter
                 }
                 else
                 {
-                    this.m_hHw = (byte)lbuf;
+                    this.m_hHw = (byte)netHardware;
                     isOpen = true;
                     return CanAPI_Functions.nERRCODE_NOERROR;
                 }
@@ -269,7 +269,7 @@ namespace PeakAdapter
                 return 5120;
             }
         }
-        private UInt32 lbuf;
+        private UInt32 netHardware;
 
         /// <summary>
         /// Registers the FilterFrom to FilterTo range with the driver, separate from the per-handle
@@ -368,12 +368,11 @@ namespace PeakAdapter
         {
             try
             {
-                UInt32 ret = 0;
-                CanAPI_Functions.TCANTimestamp buff = new CanAPI_Functions.TCANTimestamp();
-                ret = CanAPI_Functions.CAN_GetSystemTime(ref buff);
+                CanAPI_Functions.TCANTimestamp time = new CanAPI_Functions.TCANTimestamp();
+                CanAPI_Functions.CAN_GetSystemTime(ref time);
 
                 // Returns only the millisecond part, and the driver's return code is not checked.
-                return buff.millis;
+                return time.millis;
             }
             catch
             {
@@ -391,7 +390,7 @@ namespace PeakAdapter
             try
             {
                 if (isOpen == false)
-                    return 6144;
+                    return CanAPI_Functions.CAN_ERR_ILLNET;
 
                 if (msg.Count == 0)
                     return CanAPI_Functions.nERRCODE_NOERROR;
@@ -400,16 +399,16 @@ namespace PeakAdapter
                 {
                     foreach (var v in msg)
                     {
-                        CanAPI_Functions.TCANMsg text = new CanAPI_Functions.TCANMsg();
+                        CanAPI_Functions.TCANMsg frame = new CanAPI_Functions.TCANMsg();
                         CanAPI_Functions.TCANTimestamp stamp = new CanAPI_Functions.TCANTimestamp();
 
-                        text.ID = v.ID;
-                        text.LEN = v.LEN;
-                        text.MSGTYPE = v.MSGTYPE;
+                        frame.ID = v.ID;
+                        frame.LEN = v.LEN;
+                        frame.MSGTYPE = v.MSGTYPE;
                         // Packs the bytes low byte first, so Data[0] lands in the lowest bits.
                         // Eight bytes are read whatever LEN says. A shorter array throws, which
                         // clears the whole list and returns 5120.
-                        text.Data = (UInt64)v.Data[0] + ((UInt64)v.Data[1] << 8) + ((UInt64)v.Data[2] << 16)
+                        frame.Data = (UInt64)v.Data[0] + ((UInt64)v.Data[1] << 8) + ((UInt64)v.Data[2] << 16)
                             + ((UInt64)v.Data[3] << 24) + ((UInt64)v.Data[4] << 32) + ((UInt64)v.Data[5] << 40)
                             + ((UInt64)v.Data[6] << 48) + ((UInt64)v.Data[7] << 56);
 
@@ -417,7 +416,7 @@ namespace PeakAdapter
                         if (m_hClient != 0xFF)
                         {
                             if (m_hNet != 0xFF)
-                                ret = CanAPI_Functions.CAN_Write(m_hClient, m_hNet, ref text, ref stamp);
+                                ret = CanAPI_Functions.CAN_Write(m_hClient, m_hNet, ref frame, ref stamp);
                         }
 
                         if (ret != CanAPI_Functions.nERRCODE_NOERROR)
