@@ -69,21 +69,21 @@ namespace USBServerInterface
 
         public PeakAdapterUSBInterface(EventLog eventLog, IntPtr handle)
         {
-            mPcan.RecieveMsg += new PCAN.CANEventHandler(mPcan_RecieveMsg);
+            mPcan.ReceiveMsg += new PCAN.CANEventHandler(mPcan_ReceiveMsg);
         }
 
         public void Dispose()
         {
             mPcan.Enable = false;
             mPcan.CanClose();
-            mPcan.RecieveMsg -= new PCAN.CANEventHandler(mPcan_RecieveMsg);
+            mPcan.ReceiveMsg -= new PCAN.CANEventHandler(mPcan_ReceiveMsg);
         }
         #region IServer Members
 
         /// <summary>
         /// msg is locked while it is read and then cleared, so each frame is handed on only once.
         /// </summary>
-        void mPcan_RecieveMsg(object sender, List<PeakAdapter.CanAPI_Functions.CANRcvMsg> msg)
+        void mPcan_ReceiveMsg(object sender, List<PeakAdapter.CanAPI_Functions.CANRcvMsg> msg)
         {
             string str = "";
             lock (msg)

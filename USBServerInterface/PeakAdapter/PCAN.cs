@@ -27,7 +27,7 @@ namespace PeakAdapter
 
         #region Event波叫波洨
         
-        public event CANEventHandler RecieveMsg;
+        public event CANEventHandler ReceiveMsg;
 
         private void bufferTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
@@ -105,8 +105,8 @@ namespace PeakAdapter
                     {
                         // Listeners get the internal list itself, not a copy. This method clears
                         // it only while Enable is false.
-                        if (this.RecieveMsg != null)
-                            this.RecieveMsg(this, msgList);
+                        if (this.ReceiveMsg != null)
+                            this.ReceiveMsg(this, msgList);
                     }
                 }
                 isBusy = false;
