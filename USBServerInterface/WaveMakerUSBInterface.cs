@@ -224,7 +224,7 @@ namespace USBServerInterface
         public void SendDataToUSB(short[] data, int NumberOfMessages)
         {
 
-            Boolean resul;
+            Boolean ok;
             sw.Reset();
             try
             {
@@ -233,9 +233,9 @@ namespace USBServerInterface
                     InitUSB();
 
 
-                    resul = WriteToBulkEndpoint(hWinUSBHandle_Eltevel, pipeOutId_Eltevel, data, ref bWritten);
+                    ok = WriteToBulkEndpoint(hWinUSBHandle_Eltevel, pipeOutId_Eltevel, data, ref bWritten);
                     bWritten = 64;
-                    if (!resul)
+                    if (!ok)
                         hDeviceHandle_Eltevel = IntPtr.Zero;
                     else
                         break;
@@ -268,7 +268,7 @@ namespace USBServerInterface
         public void SendPacketDataToUSB(System.Collections.Generic.List<VallaTor.CommandDataPacket> data, long delay)
         {
 
-            bool resul = false;
+            bool ok = false;
             try
             {
                 InitUSB();
@@ -288,14 +288,14 @@ namespace USBServerInterface
 
 
                         bWritten = Convert.ToUInt32(arr_Sh.Length);
-                        resul = WriteToBulkEndpoint(hWinUSBHandle_Eltevel, pipeOutId_Eltevel, arr_Sh, ref bWritten);
+                        ok = WriteToBulkEndpoint(hWinUSBHandle_Eltevel, pipeOutId_Eltevel, arr_Sh, ref bWritten);
                     }
                     else
                     {
-                        resul = WriteToBulkEndpoint(hWinUSBHandle_Eltevel, pipeOutId_Eltevel, pack.Data, ref bWritten);
+                        ok = WriteToBulkEndpoint(hWinUSBHandle_Eltevel, pipeOutId_Eltevel, pack.Data, ref bWritten);
                     }
                     sw.Start();
-                    if (!resul)
+                    if (!ok)
                         hDeviceHandle_Eltevel = IntPtr.Zero;
                     if (bWritten == 0)
                     {
@@ -330,7 +330,7 @@ namespace USBServerInterface
         public void SendOnePacketDataToUSB(VallaTor.CommandDataPacket data, long delay)
         {
 
-            bool resul = false;
+            bool ok = false;
             sw.Reset();
             try
             {
@@ -342,15 +342,15 @@ namespace USBServerInterface
                     for (int i = 0; i < data.Length; i++)
                         arr_Sh[i] = data.Data[i];
                     bWritten = Convert.ToUInt32(arr_Sh.Length);
-                    resul = WriteToBulkEndpoint(hWinUSBHandle_Eltevel, pipeOutId_Eltevel, arr_Sh, ref bWritten);
+                    ok = WriteToBulkEndpoint(hWinUSBHandle_Eltevel, pipeOutId_Eltevel, arr_Sh, ref bWritten);
                 }
                 else
                 {
-                    resul = WriteToBulkEndpoint(hWinUSBHandle_Eltevel, pipeOutId_Eltevel, data.Data, ref bWritten);
+                    ok = WriteToBulkEndpoint(hWinUSBHandle_Eltevel, pipeOutId_Eltevel, data.Data, ref bWritten);
                 }
                 bWritten = 64;
                 sw.Start();
-                if (!resul)
+                if (!ok)
                     hDeviceHandle_Eltevel = IntPtr.Zero;
 
                 if (readespera() == 0)
@@ -382,8 +382,8 @@ namespace USBServerInterface
         /// </summary>
         private long WriteToBulkEndpoint(short[] szBuffer)
         {
-            bool resul = USBServerInterface.WaveMakerUSBInterface.WriteToBulkEndpoint(hWinUSBHandle_Eltevel, pipeOutId_Eltevel, szBuffer, ref bWritten);
-            if (resul)
+            bool ok = USBServerInterface.WaveMakerUSBInterface.WriteToBulkEndpoint(hWinUSBHandle_Eltevel, pipeOutId_Eltevel, szBuffer, ref bWritten);
+            if (ok)
                 return 0;
             else
                 return 0;
