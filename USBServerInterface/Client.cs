@@ -7,7 +7,7 @@ namespace USBServerInterface
     {
         public string Handle = "";
         public string ClientHandle = "";
-        public SafePipeHandle handle;
+        public SafePipeHandle pipeHandle;
         public NamedPipeServerStream stream;
         public ReadClassObject Reader;
     }

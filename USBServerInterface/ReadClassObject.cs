@@ -45,7 +45,7 @@ namespace USBServerInterface
             }
 
             client.stream.Close();
-            client.handle.Close();
+            client.pipeHandle.Close();
             lock (Clients)
             {
                 Clients.Remove(client);

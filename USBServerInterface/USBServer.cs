@@ -390,8 +390,8 @@ namespace USBServerInterface
                 try
                 {
                     Client client = new Client();
-                    client.handle = pipe.SafePipeHandle;
-                    client.Handle = Convert.ToString(client.handle.DangerousGetHandle());
+                    client.pipeHandle = pipe.SafePipeHandle;
+                    client.Handle = Convert.ToString(client.pipeHandle.DangerousGetHandle());
                     client.stream = pipe;
                     ReadClassObject rd = new ReadClassObject();
                     rd.MessageReceived += new ReadClassObject.MessageReceivedHandler(rd_MessageReceived);
