@@ -147,7 +147,7 @@ namespace USBServerInterface
         public void SendDataToUSB(short[] data, int NumberOfMessages)
         {
             int j = 8;
-            List<PeakAdapter.CanAPI_Functions.CANMsg> array=new List<PeakAdapter.CanAPI_Functions.CANMsg>();
+            List<PeakAdapter.CanAPI_Functions.CANMsg> frames=new List<PeakAdapter.CanAPI_Functions.CANMsg>();
             for (int i = 0; i < NumberOfMessages; i++)
             {
                 PeakAdapter.CanAPI_Functions.CANMsg msg = new PeakAdapter.CanAPI_Functions.CANMsg();
@@ -163,10 +163,10 @@ namespace USBServerInterface
                 msg.Data[5] = (byte)data[j + 12];
                 msg.Data[6] = (byte)data[j + 13];
                 msg.Data[7] = (byte)data[j + 14];
-                array.Add(msg);
+                frames.Add(msg);
                 j += 16;
             }
-            mPcan.CanWrite(array);
+            mPcan.CanWrite(frames);
         }
 
         public event USBMessageReceivedHandler USBMessageReceived;
