@@ -51,10 +51,10 @@ namespace PeakAdapter
                 // queued.
                 while (err == 0)
                 {
-                    CanAPI_Functions.TCANMsg msg1 = new CanAPI_Functions.TCANMsg();
+                    CanAPI_Functions.TCANMsg frame = new CanAPI_Functions.TCANMsg();
                     CanAPI_Functions.TCANTimestamp rcvTime = new CanAPI_Functions.TCANTimestamp();
-                    byte hnet1 = 0xFF;
-                    err = CanAPI_Functions.CAN_Read(m_hClient, ref msg1, ref hnet1, ref rcvTime);
+                    byte hNet = 0xFF;
+                    err = CanAPI_Functions.CAN_Read(m_hClient, ref frame, ref hNet, ref rcvTime);
                     if (err == 0)
                     {
                         lock (msgFilter)
@@ -64,27 +64,27 @@ namespace PeakAdapter
                                 // A frame matches when every bit set in the filter is also set in
                                 // its ID. For example, filter 0x100 matches ID 0x1A3 but not ID
                                 // 0x0A3. Filter 0 matches every frame.
-                                if ((v.filter & msg1.ID) == v.filter)
+                                if ((v.filter & frame.ID) == v.filter)
                                 {
                                     // One copy is made for each matching filter, so a frame that
                                     // matches two filters is delivered twice, each copy with its
                                     // own handle.
                                     var msgRcv = new CanAPI_Functions.CANRcvMsg();
-                                    msgRcv.hNet = hnet1;
-                                    msgRcv.msgbuff.ID = msg1.ID;
-                                    msgRcv.msgbuff.LEN = msg1.LEN;
-                                    msgRcv.msgbuff.MSGTYPE = msg1.MSGTYPE;
+                                    msgRcv.hNet = hNet;
+                                    msgRcv.msgbuff.ID = frame.ID;
+                                    msgRcv.msgbuff.LEN = frame.LEN;
+                                    msgRcv.msgbuff.MSGTYPE = frame.MSGTYPE;
                                     // Unpacks the 64-bit payload low byte first, the reverse of
                                     // the packing in CanWrite. For example, 0x0807060504030201
                                     // gives Data[0]=0x01 through Data[7]=0x08.
-                                    msgRcv.msgbuff.Data[0] = (byte)((ulong)msg1.Data);
-                                    msgRcv.msgbuff.Data[1] = (byte)((ulong)msg1.Data >> 8);
-                                    msgRcv.msgbuff.Data[2] = (byte)((ulong)msg1.Data >> 16);
-                                    msgRcv.msgbuff.Data[3] = (byte)((ulong)msg1.Data >> 24);
-                                    msgRcv.msgbuff.Data[4] = (byte)((ulong)msg1.Data >> 32);
-                                    msgRcv.msgbuff.Data[5] = (byte)((ulong)msg1.Data >> 40);
-                                    msgRcv.msgbuff.Data[6] = (byte)((ulong)msg1.Data >> 48);
-                                    msgRcv.msgbuff.Data[7] = (byte)((ulong)msg1.Data >> 56);
+                                    msgRcv.msgbuff.Data[0] = (byte)frame.Data;
+                                    msgRcv.msgbuff.Data[1] = (byte)(frame.Data >> 8);
+                                    msgRcv.msgbuff.Data[2] = (byte)(frame.Data >> 16);
+                                    msgRcv.msgbuff.Data[3] = (byte)(frame.Data >> 24);
+                                    msgRcv.msgbuff.Data[4] = (byte)(frame.Data >> 32);
+                                    msgRcv.msgbuff.Data[5] = (byte)(frame.Data >> 40);
+                                    msgRcv.msgbuff.Data[6] = (byte)(frame.Data >> 48);
+                                    msgRcv.msgbuff.Data[7] = (byte)(frame.Data >> 56);
                                     msgRcv.rcvtime = rcvTime;
                                     msgRcv.handle = v.handle;
                                     lock(msgList)
