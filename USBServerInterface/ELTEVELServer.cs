@@ -26,19 +26,17 @@ namespace USBServerInterface
         System.Timers.Timer timer;
         System.Timers.Timer queTimer;
         System.Timers.Timer multipacket_timer;
-        string temp = "";
+        string decodeProgress = "";
         short protocolID = 0;
         short destAddr = 0;
         /// <summary>
         /// Set by an ACK_PACKET_DATA reply and cleared by whichever sender consumes it.
         /// </summary>
         private bool _ack_packet = false;
-        private List<CommandStructure> tempData = new List<CommandStructure>();
         int timer_cnt = 0;
         int retry_cnt = 0;
         StringBuilder sb = new StringBuilder();
         private object _busyLock = new object();
-        string sb1 = "";
         /// <summary>
         /// Static, so all instances share the loaded plugins.
         /// </summary>
@@ -58,16 +56,16 @@ namespace USBServerInterface
         private List<CommandStructure> _packetListData = new List<CommandStructure>();
         private List<CommandStructure> _packetListToTransmitData = new List<CommandStructure>();
         private bool _xmitDataPacketInProcess = false;
-        private int _testCounter = 0;
-        List<CommandStructure> ret = new List<CommandStructure>();
+        private int _ackCount = 0;
+        List<CommandStructure> decodedCommands = new List<CommandStructure>();
         private EventLog _eventLog = new EventLog();
         List<CommandStructure> multipacketList = new List<CommandStructure>();
         private int _multimsgcounter = 0;
         private int timeout = 0;
-        private bool _busy2 = false;
-        private bool _busy3 = false;
-        private bool _busy4 = false;
-        private bool _busy5 = false;
+        private bool _multipacketTimerBusy = false;
+        private bool _queTimerBusy = false;
+        private bool _usbMessageBusy = false;
+        private bool _pipeMessageBusy = false;
         private string _serverResponseCode = "";
         private bool disposed = false;
 
@@ -155,9 +153,9 @@ namespace USBServerInterface
         {
             // Elapsed is raised on thread-pool threads, so a tick that overlaps a running one just
             // returns.
-            if (_busy3)
+            if (_queTimerBusy)
                 return;
-            _busy3 = true;
+            _queTimerBusy = true;
             if (_checkForQueEmpty)
             {
                 if (_packetSendStatus == "")
@@ -187,7 +185,7 @@ namespace USBServerInterface
                     _serverResponseCode = "";
                 }
             }
-            _busy3 = false;
+            _queTimerBusy = false;
         }
 
         private void usb_USBMessageReceived(string message)
@@ -195,17 +193,17 @@ namespace USBServerInterface
             if (message.Length == 0)
                 return;
             // A message that arrives while one is still being parsed is dropped, not queued. Every
-            // exit must clear _busy4, or all later messages are dropped.
-            if (_busy4)
+            // exit must clear _usbMessageBusy, or all later messages are dropped.
+            if (_usbMessageBusy)
                 return;
-            _busy4 = true;
+            _usbMessageBusy = true;
 
             // The message is hex text, two characters per byte.
             int[] response = new int[message.Length / 2];
 
             if(response.Length == 0)
             {
-                _busy4 = false;
+                _usbMessageBusy = false;
                 return;
             }
 
@@ -213,16 +211,16 @@ namespace USBServerInterface
             int i = 0;
             int k = 0;
             int l = 0;
-            int z = 0;
+            int recordLength = 0;
             
 
                 try
                 {
                     for (i = 0; i < message.Length; i += 2)
                     {
-                        string y = message.Substring(i, 2);
+                        string hexPair = message.Substring(i, 2);
                         if (x < response.Length)
-                            response[x] = int.Parse(y, System.Globalization.NumberStyles.AllowHexSpecifier);
+                            response[x] = int.Parse(hexPair, System.Globalization.NumberStyles.AllowHexSpecifier);
                         x++;
                     }
                     List<CommandStructure> list = new List<CommandStructure>();
@@ -237,15 +235,15 @@ namespace USBServerInterface
                         // A frame whose first byte is 212 is cut into 40-byte records, and any
                         // other frame into 8-byte records. The last record is filled only as far
                         // as the frame goes.
-                        if (response[0] == 212) z = 40;
-                        else z = 8;
-                        for (l = 0; l < z; l++)
+                        if (response[0] == Command.PEAK_ADAPTER_PROTOCOL_ID) recordLength = 40;
+                        else recordLength = 8;
+                        for (l = 0; l < recordLength; l++)
                         {
                             // If a record would be longer than USBData, the whole message is
                             // dropped, including records already cut.
                             if (data.USBData.Length == l)
                             {
-                                _busy4 = false;
+                                _usbMessageBusy = false;
                                 return;
                             }
                             if (k >= response.Length)
@@ -285,7 +283,7 @@ namespace USBServerInterface
                                     if (msg.Contains("ACK_PACKET_DATA"))
                                     {
                                         _ack_packet = true;
-                                        _testCounter++;
+                                        _ackCount++;
                                         // Each break stops at the first plugin that decodes the
                                         // record, so plugin order decides which one handles it.
                                         break;
@@ -309,12 +307,12 @@ namespace USBServerInterface
                         }
                     }
 
-                    _busy4 = false;
+                    _usbMessageBusy = false;
                 }
                 catch (Exception ex)
                 {
                     _eventLog.WriteEntry("Error: usb_USBMessageReceived: " + ex.Message);
-                    _busy4 = false;
+                    _usbMessageBusy = false;
                 }
             
         }
@@ -334,8 +332,7 @@ namespace USBServerInterface
 
             // A missing key makes AppSettings return null and ToString throw. ProtocolID and
             // DestAddr must parse as Int16.
-            string pipename = System.Configuration.ConfigurationSettings.AppSettings["Pipename"].ToString();
-            pipeserver.PipeName = pipename;
+            pipeserver.PipeName = System.Configuration.ConfigurationSettings.AppSettings["Pipename"].ToString();
             protocolID = Convert.ToInt16(System.Configuration.ConfigurationSettings.AppSettings["ProtocolID"].ToString());
             destAddr = Convert.ToInt16(System.Configuration.ConfigurationSettings.AppSettings["DestAddr"].ToString());
 
@@ -383,9 +380,9 @@ namespace USBServerInterface
                     // is being processed stays in sb and is handled with the next message.
                     sb.Append(message);
 
-                    if (_busy5)
+                    if (_pipeMessageBusy)
                         return;
-                    _busy5 = true;
+                    _pipeMessageBusy = true;
 
                     if (sb.ToString().EndsWith("|"))
                         end = true;
@@ -399,7 +396,7 @@ namespace USBServerInterface
 
                     if (!end && que.Length == 1)
                     {
-                        _busy5 = false;
+                        _pipeMessageBusy = false;
                         return;
                     }
 
@@ -418,25 +415,25 @@ namespace USBServerInterface
 
                 
                 
-                lock (ret)
+                lock (decodedCommands)
                 {
-                    ret = DecodeMsg(que);
-                    if (ret != null)
+                    decodedCommands = DecodeMsg(que);
+                    if (decodedCommands != null)
                     {
                         
                         // Waits for timer_Elapsed to clear isBusy, so batching does not start
                         // while it is moving or sending packets.
                         while (isBusy)
                             Application.DoEvents();
-                        PumpMultiPacketMsgToUSB(ret);
+                        PumpMultiPacketMsgToUSB(decodedCommands);
                     }
                 }
-                _busy5 = false;
+                _pipeMessageBusy = false;
             }
             catch (Exception ex)
             {
                 _eventLog.WriteEntry("Error: pipeserver_MessageReceived: " + ex.Message);
-                _busy5 = false;
+                _pipeMessageBusy = false;
             }
         }
 
@@ -463,8 +460,6 @@ namespace USBServerInterface
 
         private void PumpMultiPacketMsgToUSB(List<CommandStructure> data)
         {
-            int bytesInPacket = 0;
-            int ctr = 0;
 
             try
             {
@@ -505,10 +500,9 @@ namespace USBServerInterface
                 // Payload per frame is capped at 48 bytes: 7 header + 48 + 2 trailer = 57 of the
                 // 64 slots. Example: four ChannelService entries (64 bytes) go out as three in one
                 // frame (48) and the last one after the loop (16).
-                while (CountBytesInFullDataLoad(data) > (48 - 0))
+                while (CountBytesInFullDataLoad(data) > 48)
                 {
                     sendList = new List<CommandStructure>();
-                    ctr = 0;
                     lock (data)
                     {
                         foreach (CommandStructure dt in data)
@@ -520,39 +514,33 @@ namespace USBServerInterface
                                 // keep their order across frames.
                                 if (dt.Type == CommandType.Control)
                                 {
-                                    if (CountBytesInFullDataLoad(sendList) + 8 <= (48 - 0))
+                                    if (CountBytesInFullDataLoad(sendList) + 8 <= 48)
                                     {
-                                        bytesInPacket += 8;
                                         for (int x = 0; x < 8; x++) cmd.Data[x] = dt.Data[x];
                                         cmd.Type = CommandType.Control;
                                         sendList.Add(cmd);
-                                        ctr++;
                                         dt.FlagForDispose = true;
                                     }
                                     else break;
                                 }
                                 if (dt.Type == CommandType.ChannelService)
                                 {
-                                    if (CountBytesInFullDataLoad(sendList) + 16 <= (48 - 0))
+                                    if (CountBytesInFullDataLoad(sendList) + 16 <= 48)
                                     {
-                                        bytesInPacket += 16;
                                         for (int x = 0; x < 16; x++) cmd.ChannelConfig[x] = dt.ChannelConfig[x];
                                         cmd.Type = CommandType.ChannelService;
                                         sendList.Add(cmd);
-                                        ctr++;
                                         dt.FlagForDispose = true;
                                     }
                                     else break;
                                 }
                                 if (dt.Type == CommandType.CCOW)
                                 {
-                                    if (CountBytesInFullDataLoad(sendList) + 16 <= (48 - 0))
+                                    if (CountBytesInFullDataLoad(sendList) + 16 <= 48)
                                     {
-                                        bytesInPacket += 16;
                                         for (int x = 0; x < 16; x++) cmd.USBData[x] = dt.USBData[x];
                                         cmd.Type = CommandType.CCOW;
                                         sendList.Add(cmd);
-                                        ctr++;
                                         dt.FlagForDispose = true;
                                     }
                                     else break;
@@ -581,7 +569,6 @@ namespace USBServerInterface
                         }
                         SendCommandToUSB(sendList);
                         
-                        bytesInPacket = 0;
                     }
                 }
                 // What is left after the loop, at most 48 bytes, goes out as the final frame.
@@ -610,7 +597,6 @@ namespace USBServerInterface
 
         private void SendCommandToUSB(List<CommandStructure> list)
         {
-            string sequence = "";
             short length = Convert.ToInt16(CountBytesInFullDataLoad(list));
             // A list with no countable entries sends nothing.
             if (length == 0) return;
@@ -625,12 +611,11 @@ namespace USBServerInterface
             short dataLenLo = Convert.ToInt16((length + 9) & 0xff);
             USB64_SendData[0] = protocolID;
             USB64_SendData[1] = destAddr;
-            USB64_SendData[2] = Convert.ToInt16(2); // Packet type
-            USB64_SendData[3] = Convert.ToInt16(1); // Sequence #
-            USB64_SendData[4] = Convert.ToInt16(1); // Sequence Total
+            USB64_SendData[2] = 2; // Packet type
+            USB64_SendData[3] = 1; // Sequence #
+            USB64_SendData[4] = 1; // Sequence Total
             USB64_SendData[5] = dataLenHi;
             USB64_SendData[6] = dataLenLo;
-            int listCount = list.Count;
             int ptr = 7;
             foreach(CommandStructure strc in list)
             {
@@ -662,11 +647,11 @@ namespace USBServerInterface
 
             // Two 0xff bytes end the frame right after the payload, and the remaining slots stay
             // 0.
-            USB64_SendData[ptr] = Convert.ToInt16(0xff);
+            USB64_SendData[ptr] = 0xff;
             ptr++;
-            USB64_SendData[ptr] = Convert.ToInt16(0xff);
+            USB64_SendData[ptr] = 0xff;
 
-            usb.SendDataToUSB(USB64_SendData, listCount);
+            usb.SendDataToUSB(USB64_SendData, list.Count);
             
         }
 
@@ -674,15 +659,15 @@ namespace USBServerInterface
 
         private List<CommandStructure> DecodeMsg(string[] que)
         {
-            // temp records how far decoding got, and it is written to the event log on an
-            // exception.
-            temp = "Start";
+            // decodeProgress records how far decoding got, and it is written to the event log on
+            // an exception.
+            decodeProgress = "Start";
             List<CommandStructure> ret = new List<CommandStructure>();
             try
             {
                 foreach (string value in que)
                 {
-                    temp = "foreach";
+                    decodeProgress = "foreach";
                     // The command format is "Module:Name,arg,...". Empty entries, such as the one
                     // after a trailing '|', are skipped.
                     if (value != "" && value.Contains(':'))
@@ -692,11 +677,11 @@ namespace USBServerInterface
                         // not only that command.
                         if (split.Length > 2)
                             break;
-                        temp = "foreach1";
+                        decodeProgress = "foreach1";
                         if (!split[1].Contains(','))
                             break;
                         string[] partsplit = split[1].Split(',');
-                        temp = "foreach2";
+                        decodeProgress = "foreach2";
                         if (split[0] == "Server")
                         {
                             if (partsplit[0] == "Disconnect")
@@ -717,7 +702,7 @@ namespace USBServerInterface
 
                             if (partsplit[0] == "ResponseRequest")
                             {
-                                temp = "foreach3";
+                                decodeProgress = "foreach3";
                                 if (partsplit[1] == "QueEmpty")
                                 {
                                     // Marks the queue busy, so QueEmpty is reported only after a
@@ -763,18 +748,18 @@ namespace USBServerInterface
                                 }
                             }
                         }
-                        temp = "foreach4";
+                        decodeProgress = "foreach4";
                         // Server commands also pass through the plugin search. A plugin is picked
                         // when its ModuleName equals partsplit[0].
                         foreach (AvailablePlugin p in Plugins.AvailablePlugins)
                         {
-                            temp = "foreach5";
+                            decodeProgress = "foreach5";
                             if (p.Instance is IStandardHardware)
                             {
                                 IStandardHardware ap = (IStandardHardware)p.Instance;
                                 if (ap.ModuleName == partsplit[0])
                                 {
-                                    temp = "foreach6";
+                                    decodeProgress = "foreach6";
                                     List<CommandStructure> resList = ap.CreateCommands(split);
                                     if (resList == null)
                                         break;
@@ -804,7 +789,7 @@ namespace USBServerInterface
                 // On an exception the commands decoded so far are still returned and the rest of
                 // the batch is dropped, for example after AddFilter arrives without its third
                 // field.
-                _eventLog.WriteEntry("Error: DecodeMsg: " + ex.Message + " : " + temp);
+                _eventLog.WriteEntry("Error: DecodeMsg: " + ex.Message + " : " + decodeProgress);
                 return ret;
             }
 
@@ -831,9 +816,9 @@ namespace USBServerInterface
             
             lock (_busyLock)
             {
-                if (_busy2)
+                if (_multipacketTimerBusy)
                     return;
-                _busy2 = true;
+                _multipacketTimerBusy = true;
             }
 
             try
@@ -854,7 +839,7 @@ namespace USBServerInterface
                                 timeout = 0;
                                 _multimsgcounter = 0;
 
-                                _busy2 = false;
+                                _multipacketTimerBusy = false;
                                 return;
                             }
                             CommandStructure dtBase = multipacketList[_multimsgcounter];
@@ -863,10 +848,10 @@ namespace USBServerInterface
                                 _ack_packet = false;
                                 _xmitDataPacketInProcess = false;
                                 if (dtBase.CommandPackets.Count > 1)
-                                    usb.SendPacketDataToUSB(dtBase.CommandPackets, (20));
+                                    usb.SendPacketDataToUSB(dtBase.CommandPackets, 20);
                                 else
                                     foreach (CommandDataPacket dt in dtBase.CommandPackets)
-                                        usb.SendOnePacketDataToUSB(dt, (0));
+                                        usb.SendOnePacketDataToUSB(dt, 0);
                                 _multimsgcounter++;
                             }
                             else
@@ -875,10 +860,10 @@ namespace USBServerInterface
                                 // Cleared before sending: the ACK may come back before the send returns.
                                 _ack_packet = false;
                                 if (dtBase.CommandPackets.Count > 1)
-                                    usb.SendPacketDataToUSB(dtBase.CommandPackets, (20));
+                                    usb.SendPacketDataToUSB(dtBase.CommandPackets, 20);
                                 else
                                     foreach (CommandDataPacket dt in dtBase.CommandPackets)
-                                        usb.SendOnePacketDataToUSB(dt, (0));
+                                        usb.SendOnePacketDataToUSB(dt, 0);
                                 _xmitDataPacketInProcess = true;
                             }
                         }
@@ -889,7 +874,7 @@ namespace USBServerInterface
                             multipacket_timer.Enabled = false;
                             timeout = 0;
                             _packetSendStatus = "";
-                            _busy2 = false;
+                            _multipacketTimerBusy = false;
                             // After the last entry, the result is reported through queTimer once
                             // _packetSendStatus has stayed empty for four ticks.
                             _serverResponseCode = "FirmwareXferComplete";
@@ -915,7 +900,7 @@ namespace USBServerInterface
                             _xmitDataPacketInProcess = false;
                             timeout = 0;
                             multipacket_timer.Enabled = false;
-                            _busy2 = false;
+                            _multipacketTimerBusy = false;
                             _packetSendStatus = "";
                             return;
                         }
@@ -930,7 +915,7 @@ namespace USBServerInterface
                         }
                     }
                 }
-                _busy2 = false;
+                _multipacketTimerBusy = false;
             }
             catch (Exception ex)
             {
@@ -940,7 +925,7 @@ namespace USBServerInterface
                 _multimsgcounter = 0;
                 timeout = 0;
                 multipacket_timer.Enabled = false;
-                _busy2 = false;
+                _multipacketTimerBusy = false;
                 _packetSendStatus = "";
                 _eventLog.WriteEntry("Error: multipacket_timer_Elapsed: " + ex.Message);
             }
@@ -1001,7 +986,7 @@ namespace USBServerInterface
                             timer_cnt = 0;
                             
                             dt.Status = DataPacketStatus.Sent;
-                            usb.SendPacketDataToUSB(dt.CommandPackets, (0));
+                            usb.SendPacketDataToUSB(dt.CommandPackets, 0);
                             _packetSendStatus = "Sending";
                             break;
                         }
@@ -1026,7 +1011,7 @@ namespace USBServerInterface
                                 timer_cnt = 0;
                                 dt.Status = DataPacketStatus.Sent;
                                 _packetSendStatus = "Sending";
-                                usb.SendPacketDataToUSB(dt.CommandPackets, (0));
+                                usb.SendPacketDataToUSB(dt.CommandPackets, 0);
 
                                 break;
                             }
@@ -1052,7 +1037,7 @@ namespace USBServerInterface
                                 timer_cnt = 0;
                                 dt.Status = DataPacketStatus.Sent;
                                 _packetSendStatus = "Sending";
-                                usb.SendPacketDataToUSB(dt.CommandPackets, (0));
+                                usb.SendPacketDataToUSB(dt.CommandPackets, 0);
 
                                 break;
                             }

@@ -20,7 +20,7 @@ namespace USBServerInterface
         /// garbage collector does not free it while native code still holds the pointer.
         /// </summary>
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        public delegate int CallbackDef(int siz, string MarBuf);
+        public delegate int CallbackDef(int size, string buffer);
 
         [DllImport("USBWaveMaker.dll", CallingConvention = CallingConvention.Cdecl)]
         [SuppressUnmanagedCodeSecurity]
@@ -137,20 +137,20 @@ namespace USBServerInterface
         /// Callback from native code. If the text does not start with "d", its last two characters
         /// move to the front: "abcd12" becomes "12abcd".
         /// </summary>
-        public int getReadData(int siz, string marBuf)
+        public int getReadData(int size, string buffer)
         {
-            clBuffer = string.Copy(marBuf);
+            clBuffer = string.Copy(buffer);
             // A string shorter than two characters is passed on as it came.
             if(!clBuffer.StartsWith("d") && clBuffer.Length >= 2)
             {
-                string t = clBuffer.Substring(clBuffer.Length - 2, 2);
-                clBuffer =t+ clBuffer;
+                string lastTwo = clBuffer.Substring(clBuffer.Length - 2, 2);
+                clBuffer =lastTwo+ clBuffer;
                 clBuffer = clBuffer.Remove(clBuffer.Length-2,2);
             }
-            bufSize = siz;
+            bufSize = size;
             if (USBMessageReceived != null)
                 USBMessageReceived(clBuffer);
-            return siz;
+            return size;
         }
 
         /// <summary>
@@ -224,19 +224,18 @@ namespace USBServerInterface
         public void SendDataToUSB(short[] data, int NumberOfMessages)
         {
 
-            UInt32 numBytesRead;
-            Boolean resul;
+            Boolean ok;
             sw.Reset();
             try
             {
-                for (int ti = 0; ti < 5; ti++)
+                for (int attempt = 0; attempt < 5; attempt++)
                 {
                     InitUSB();
 
 
-                    resul = WriteToBulkEndpoint(hWinUSBHandle_Eltevel, pipeOutId_Eltevel, data, ref bWritten);
+                    ok = WriteToBulkEndpoint(hWinUSBHandle_Eltevel, pipeOutId_Eltevel, data, ref bWritten);
                     bWritten = 64;
-                    if (!resul)
+                    if (!ok)
                         hDeviceHandle_Eltevel = IntPtr.Zero;
                     else
                         break;
@@ -244,10 +243,10 @@ namespace USBServerInterface
 
                 sw.Start();
                 // Reads only when readespera returns 0; the data comes back through getReadData,
-                // not numBytesRead.
+                // not through the return value.
                 if (readespera() == 0)
                 {
-                    numBytesRead = (UInt32)ReadFromBulkEndpoint(hWinUSBHandle_Eltevel, pipeInId_Eltevel, 64);
+                    ReadFromBulkEndpoint(hWinUSBHandle_Eltevel, pipeInId_Eltevel, 64);
                 }
             }
             catch (Exception ex)
@@ -269,8 +268,7 @@ namespace USBServerInterface
         public void SendPacketDataToUSB(System.Collections.Generic.List<VallaTor.CommandDataPacket> data, long delay)
         {
 
-            UInt32 numBytesRead;
-            bool resul = false;
+            bool ok = false;
             try
             {
                 InitUSB();
@@ -290,14 +288,14 @@ namespace USBServerInterface
 
 
                         bWritten = Convert.ToUInt32(arr_Sh.Length);
-                        resul = WriteToBulkEndpoint(hWinUSBHandle_Eltevel, pipeOutId_Eltevel, arr_Sh, ref bWritten);
+                        ok = WriteToBulkEndpoint(hWinUSBHandle_Eltevel, pipeOutId_Eltevel, arr_Sh, ref bWritten);
                     }
                     else
                     {
-                        resul = WriteToBulkEndpoint(hWinUSBHandle_Eltevel, pipeOutId_Eltevel, pack.Data, ref bWritten);
+                        ok = WriteToBulkEndpoint(hWinUSBHandle_Eltevel, pipeOutId_Eltevel, pack.Data, ref bWritten);
                     }
                     sw.Start();
-                    if (!resul)
+                    if (!ok)
                         hDeviceHandle_Eltevel = IntPtr.Zero;
                     if (bWritten == 0)
                     {
@@ -315,7 +313,7 @@ namespace USBServerInterface
 
                 if (readespera() == 0)
                 {
-                    numBytesRead = (UInt32)ReadFromBulkEndpoint(hWinUSBHandle_Eltevel, pipeInId_Eltevel, 64);
+                    ReadFromBulkEndpoint(hWinUSBHandle_Eltevel, pipeInId_Eltevel, 64);
                 }
             }
             catch (Exception ex)
@@ -332,8 +330,7 @@ namespace USBServerInterface
         public void SendOnePacketDataToUSB(VallaTor.CommandDataPacket data, long delay)
         {
 
-            UInt32 numBytesRead;
-            bool resul = false;
+            bool ok = false;
             sw.Reset();
             try
             {
@@ -345,20 +342,20 @@ namespace USBServerInterface
                     for (int i = 0; i < data.Length; i++)
                         arr_Sh[i] = data.Data[i];
                     bWritten = Convert.ToUInt32(arr_Sh.Length);
-                    resul = WriteToBulkEndpoint(hWinUSBHandle_Eltevel, pipeOutId_Eltevel, arr_Sh, ref bWritten);
+                    ok = WriteToBulkEndpoint(hWinUSBHandle_Eltevel, pipeOutId_Eltevel, arr_Sh, ref bWritten);
                 }
                 else
                 {
-                    resul = WriteToBulkEndpoint(hWinUSBHandle_Eltevel, pipeOutId_Eltevel, data.Data, ref bWritten);
+                    ok = WriteToBulkEndpoint(hWinUSBHandle_Eltevel, pipeOutId_Eltevel, data.Data, ref bWritten);
                 }
                 bWritten = 64;
                 sw.Start();
-                if (!resul)
+                if (!ok)
                     hDeviceHandle_Eltevel = IntPtr.Zero;
 
                 if (readespera() == 0)
                 {
-                    numBytesRead = (UInt32)ReadFromBulkEndpoint(hWinUSBHandle_Eltevel, pipeInId_Eltevel, 64);
+                    ReadFromBulkEndpoint(hWinUSBHandle_Eltevel, pipeInId_Eltevel, 64);
                 }
 
                 while (sw.ElapsedMilliseconds < delay) ;
@@ -376,7 +373,7 @@ namespace USBServerInterface
         {
             if (readespera() == 0)
             {
-                Int32 numBytesRead = ReadFromBulkEndpoint(hWinUSBHandle_Eltevel, pipeInId_Eltevel, 64);
+                ReadFromBulkEndpoint(hWinUSBHandle_Eltevel, pipeInId_Eltevel, 64);
             }
         }
 
@@ -385,8 +382,8 @@ namespace USBServerInterface
         /// </summary>
         private long WriteToBulkEndpoint(short[] szBuffer)
         {
-            bool resul = USBServerInterface.WaveMakerUSBInterface.WriteToBulkEndpoint(hWinUSBHandle_Eltevel, pipeOutId_Eltevel, szBuffer, ref bWritten);
-            if (resul)
+            bool ok = USBServerInterface.WaveMakerUSBInterface.WriteToBulkEndpoint(hWinUSBHandle_Eltevel, pipeOutId_Eltevel, szBuffer, ref bWritten);
+            if (ok)
                 return 0;
             else
                 return 0;
