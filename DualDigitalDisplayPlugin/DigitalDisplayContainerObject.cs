@@ -284,14 +284,14 @@ namespace VallaTor
                 {
                     // On the marshalled path UpdateType is set from the calling thread, before the
                     // value is applied.
-                    UpdateType = ControlUpdateType.LocalValue;
+                    UpdateType = ControlUpdateType.ValueUpdated;
                     SetDoubleDelegate d = new SetDoubleDelegate(SetValueHardwareRawValue);
                     this.Invoke(d, new object[] { value });                    
                 }
                 else
                 {
                     this.HardwareOutputValue = value;
-                    UpdateType = ControlUpdateType.LocalValue;              
+                    UpdateType = ControlUpdateType.ValueUpdated;              
                 }
             }
         }
@@ -314,14 +314,14 @@ namespace VallaTor
                 // Same marshalling rule as HardwareRawValue.
                 if (this.InvokeRequired)
                 {
-                    UpdateType = ControlUpdateType.LocalValue;
+                    UpdateType = ControlUpdateType.ValueUpdated;
                     SetDoubleDelegate d = new SetDoubleDelegate(SetTableValue);
                     this.Invoke(d, new object[] { value });
                 }
                 else
                 {
                     this.InputValue = value;
-                    UpdateType = ControlUpdateType.LocalValue;
+                    UpdateType = ControlUpdateType.ValueUpdated;
                 }
             }
 
@@ -337,7 +337,7 @@ namespace VallaTor
         }
 
         /// <summary>
-        /// A name change marks the update as ECMValue rather than LocalValue, unlike the value
+        /// A name change marks the update as ConfigUpdated rather than ValueUpdated, unlike the value
         /// setters.
         /// </summary>
         public override string ControlName
@@ -357,14 +357,14 @@ namespace VallaTor
                 else
                 {
                     base.DDName = value;
-                    this.UpdateType = ControlUpdateType.ECMValue;
+                    this.UpdateType = ControlUpdateType.ConfigUpdated;
                 }
             }
         }
         private void SetControlName(string value)
         {
             base.DDName = value;
-            this.UpdateType = ControlUpdateType.ECMValue;
+            this.UpdateType = ControlUpdateType.ConfigUpdated;
         }
 
         public override double Value
@@ -378,14 +378,14 @@ namespace VallaTor
                 // Same marshalling rule as HardwareRawValue.
                 if (this.InvokeRequired)
                 {
-                    UpdateType = ControlUpdateType.LocalValue;
+                    UpdateType = ControlUpdateType.ValueUpdated;
                     SetDoubleDelegate d = new SetDoubleDelegate(SetValue);
                     this.Invoke(d, new object[] { value });
                 }
                 else
                 {
                     this.EngUnitsValue = value;
-                    UpdateType = ControlUpdateType.LocalValue;
+                    UpdateType = ControlUpdateType.ValueUpdated;
                 }
             }
         }

@@ -210,7 +210,7 @@ namespace VallaTor
                 else
                 {
                     SwitchName = value;
-                    UpdateType = Gfunctions.ValueType.Name;
+                    UpdateType = Gfunctions.ValueType.ConfigUpdated;
                 }
             }
             get
@@ -225,7 +225,7 @@ namespace VallaTor
         private void SetControlName(string value)
         {
             SwitchName = value;
-            UpdateType = Gfunctions.ValueType.Name;
+            UpdateType = Gfunctions.ValueType.ConfigUpdated;
         }
 
         /// <summary>
@@ -332,7 +332,7 @@ namespace VallaTor
                 SwitchValue = SwitchState.On;
             else
                 SwitchValue = SwitchState.Off;
-            UpdateType = Gfunctions.ValueType.Value;
+            UpdateType = Gfunctions.ValueType.ValueUpdated;
         }
 
         /// <summary>

@@ -91,7 +91,7 @@ namespace VallaTor.Tests
             Assert.Equal(new[] { "Pump", "Start" }, All(sw).OfType<Label>().Select(l => l.Text));
             sw.ControlName = "Fan,Low,High";
             Assert.Equal(new[] { "Fan", "Low,High" }, new[] { sw.TextLine1, sw.TextLine2 });
-            Assert.Equal(ValueType.Name, sw.UpdateType);
+            Assert.Equal(ValueType.ConfigUpdated, sw.UpdateType);
         }
 
         [Fact]
