@@ -515,10 +515,6 @@ namespace VallaTor
         RequestUpdate = 6,
         ResetUpdate = 7,
         RequestRec = 8,
-        DefaultUpdate = 9,
-        // The names 002 (ControlUpdateType) gives a value set here and a name set.
-        LocalValue = ValueUpdated, ECMValue = ConfigUpdated,
-        // and 028 (Gfunctions.ValueType).
-        Value = ValueUpdated, Name = ConfigUpdated
+        DefaultUpdate = 9
     }
 }
