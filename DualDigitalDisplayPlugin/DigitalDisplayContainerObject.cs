@@ -285,7 +285,7 @@ namespace VallaTor
                     // On the marshalled path UpdateType is set from the calling thread, before the
                     // value is applied.
                     UpdateType = ControlUpdateType.ValueUpdated;
-                    SetDoubleDelegate d = new SetDoubleDelegate(SetValueHardwareRawValue);
+                    SetDoubleDelegate d = new SetDoubleDelegate(SetHardwareRawValue);
                     this.Invoke(d, new object[] { value });                    
                 }
                 else
@@ -299,7 +299,7 @@ namespace VallaTor
         /// Invoke target for HardwareRawValue. It sets the field only, because the caller has
         /// already set UpdateType.
         /// </summary>
-        private void SetValueHardwareRawValue(double value)
+        private void SetHardwareRawValue(double value)
         {
             this.HardwareOutputValue = value;           
         }
