@@ -263,10 +263,10 @@ namespace VallaTor
         {
             get
             {
-                double temp = System.Math.Round(Value, Resolution);
-                double temp_range = temp - Min;
-                double temp2 = Max - temp_range;
-                return System.Math.Round(temp2, Resolution);
+                double rounded = System.Math.Round(Value, Resolution);
+                double aboveMin = rounded - Min;
+                double mirrored = Max - aboveMin;
+                return System.Math.Round(mirrored, Resolution);
             }
         }
         public override double HardwareRawValue
