@@ -305,11 +305,11 @@ namespace VallaTor
             }
             set
             {
-                // Cross-thread sets go through _SetValue, which also flags a value update; the
+                // Cross-thread sets go through SetValue, which also flags a value update; the
                 // direct path here does not set UpdateType.
                 if (InvokeRequired)
                 {
-                    var d = new SetDoubleDelegate(_SetValue);
+                    var d = new SetDoubleDelegate(SetValue);
                     Invoke(d, new object[] { value });
                 }
                 else
@@ -326,7 +326,7 @@ namespace VallaTor
 
         private delegate void SetTextDelegate(string value);
 
-        private void _SetValue(double value)
+        private void SetValue(double value)
         {
             if (Convert.ToBoolean(value))
                 SwitchValue = SwitchState.On;
