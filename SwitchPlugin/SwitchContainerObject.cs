@@ -217,8 +217,7 @@ namespace VallaTor
             {
                 // Commas separating the two lines become spaces, e.g. "Pump,Start" reads as "Pump
                 // Start".
-                string tempName = SwitchName.Replace(",", " ");
-                return tempName.Trim();
+                return SwitchName.Replace(",", " ").Trim();
             }
         }
 
