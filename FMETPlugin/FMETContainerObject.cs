@@ -34,9 +34,9 @@ namespace VallaTor
             TableName = "NotNeeded";
 
             // New tools start with no hardware channel, typed as a control board channel.
-            HardwareData _HardwareData = new HardwareData();
-            _HardwareData.SetChannelType("None", "Control Board (FMET)");
-            IONumber = _HardwareData;
+            HardwareData hardware = new HardwareData();
+            hardware.SetChannelType("None", "Control Board (FMET)");
+            IONumber = hardware;
         }     
         
 
