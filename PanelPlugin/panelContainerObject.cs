@@ -222,7 +222,7 @@ namespace VallaTor
         public override void ApplyProperties(SetProperties properties, object source, object target)
         {
             base.ApplyProperties(properties, source, target);
-            IControlSettings S = (IControlSettings)source;
+            IControlSettings settings = (IControlSettings)source;
 
             // Text alignment exists only on this panel type, so it is copied only from another
             // PanelContainerObject.
@@ -230,8 +230,8 @@ namespace VallaTor
             {
                 if (source is PanelContainerObject)
                 {
-                    PanelContainerObject PCO = (PanelContainerObject)source;
-                    TextAlign = PCO.TextAlign;
+                    PanelContainerObject panel = (PanelContainerObject)source;
+                    TextAlign = panel.TextAlign;
                 }
             }
 
@@ -239,8 +239,8 @@ namespace VallaTor
             {
                 // The source is cast to Control, so copying text colour from a non-Control source
                 // throws InvalidCastException.
-                Control C = (Control)source;
-                this.ForeColor = C.ForeColor;
+                Control control = (Control)source;
+                this.ForeColor = control.ForeColor;
             }
             if (properties.TextFont == true)
             {
@@ -248,8 +248,8 @@ namespace VallaTor
                 // unchanged.
                 if (source is PanelContainerObject)
                 {
-                    PanelContainerObject PCO = (PanelContainerObject)source;
-                    this.TextFont = PCO.TextFont;
+                    PanelContainerObject panel = (PanelContainerObject)source;
+                    this.TextFont = panel.TextFont;
                 }
             }
         }
