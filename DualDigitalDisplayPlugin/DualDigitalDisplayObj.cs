@@ -50,12 +50,12 @@ namespace VallaTor
         private void ShowValues()
         {
             title.Text = ddName;
-            string[] n = { engUnitsName, hardwareOutputName, inputName };
-            double[] v = { engUnitsValue, hardwareOutputValue, inputValue };
+            string[] valueNames = { engUnitsName, hardwareOutputName, inputName };
+            double[] numbers = { engUnitsValue, hardwareOutputValue, inputValue };
             for (int i = 0; i < 3; i++)
             {
-                names[i].Text = n[i];
-                values[i].Text = Math.Round(v[i], resolution).ToString("F" + resolution);
+                names[i].Text = valueNames[i];
+                values[i].Text = Math.Round(numbers[i], resolution).ToString("F" + resolution);
                 values[i].Font = TextFont;
                 values[i].ForeColor = TextForeColor;
             }
