@@ -67,7 +67,7 @@ namespace SwitchControl
             ShowValue();
         }
 
-        private void SwitchControlObj_PropertyChanged(object s, PropertyValueChangedEventArgs e)
+        private void SwitchControlObj_PropertyChanged(object sender, PropertyValueChangedEventArgs e)
         {
             ShowValue();
         }
