@@ -515,10 +515,6 @@ namespace VallaTor
         RequestUpdate = 6,
         ResetUpdate = 7,
         RequestRec = 8,
-        DefaultUpdate = 9,
-        // The names DualDigitalDisplayPlugin (ControlUpdateType) gives a value set and a name set,
-        LocalValue = ValueUpdated, ECMValue = ConfigUpdated,
-        // and SwitchPlugin (Gfunctions.ValueType).
-        Value = ValueUpdated, Name = ConfigUpdated
+        DefaultUpdate = 9
     }
 }

@@ -263,10 +263,10 @@ namespace VallaTor
         {
             get
             {
-                double temp = System.Math.Round(Value, Resolution);
-                double temp_range = temp - Min;
-                double temp2 = Max - temp_range;
-                return System.Math.Round(temp2, Resolution);
+                double rounded = System.Math.Round(Value, Resolution);
+                double aboveMin = rounded - Min;
+                double mirrored = Max - aboveMin;
+                return System.Math.Round(mirrored, Resolution);
             }
         }
         public override double HardwareRawValue
@@ -284,14 +284,14 @@ namespace VallaTor
                 {
                     // On the marshalled path UpdateType is set from the calling thread, before the
                     // value is applied.
-                    UpdateType = ControlUpdateType.LocalValue;
-                    SetDoubleDelegate d = new SetDoubleDelegate(SetValueHardwareRawValue);
+                    UpdateType = ControlUpdateType.ValueUpdated;
+                    SetDoubleDelegate d = new SetDoubleDelegate(SetHardwareRawValue);
                     this.Invoke(d, new object[] { value });                    
                 }
                 else
                 {
                     this.HardwareOutputValue = value;
-                    UpdateType = ControlUpdateType.LocalValue;              
+                    UpdateType = ControlUpdateType.ValueUpdated;              
                 }
             }
         }
@@ -299,7 +299,7 @@ namespace VallaTor
         /// Invoke target for HardwareRawValue. It sets the field only, because the caller has
         /// already set UpdateType.
         /// </summary>
-        private void SetValueHardwareRawValue(double value)
+        private void SetHardwareRawValue(double value)
         {
             this.HardwareOutputValue = value;           
         }
@@ -314,14 +314,14 @@ namespace VallaTor
                 // Same marshalling rule as HardwareRawValue.
                 if (this.InvokeRequired)
                 {
-                    UpdateType = ControlUpdateType.LocalValue;
+                    UpdateType = ControlUpdateType.ValueUpdated;
                     SetDoubleDelegate d = new SetDoubleDelegate(SetTableValue);
                     this.Invoke(d, new object[] { value });
                 }
                 else
                 {
                     this.InputValue = value;
-                    UpdateType = ControlUpdateType.LocalValue;
+                    UpdateType = ControlUpdateType.ValueUpdated;
                 }
             }
 
@@ -337,7 +337,7 @@ namespace VallaTor
         }
 
         /// <summary>
-        /// A name change marks the update as ECMValue rather than LocalValue, unlike the value
+        /// A name change marks the update as ConfigUpdated rather than ValueUpdated, unlike the value
         /// setters.
         /// </summary>
         public override string ControlName
@@ -357,14 +357,14 @@ namespace VallaTor
                 else
                 {
                     base.DDName = value;
-                    this.UpdateType = ControlUpdateType.ECMValue;
+                    this.UpdateType = ControlUpdateType.ConfigUpdated;
                 }
             }
         }
         private void SetControlName(string value)
         {
             base.DDName = value;
-            this.UpdateType = ControlUpdateType.ECMValue;
+            this.UpdateType = ControlUpdateType.ConfigUpdated;
         }
 
         public override double Value
@@ -378,14 +378,14 @@ namespace VallaTor
                 // Same marshalling rule as HardwareRawValue.
                 if (this.InvokeRequired)
                 {
-                    UpdateType = ControlUpdateType.LocalValue;
+                    UpdateType = ControlUpdateType.ValueUpdated;
                     SetDoubleDelegate d = new SetDoubleDelegate(SetValue);
                     this.Invoke(d, new object[] { value });
                 }
                 else
                 {
                     this.EngUnitsValue = value;
-                    UpdateType = ControlUpdateType.LocalValue;
+                    UpdateType = ControlUpdateType.ValueUpdated;
                 }
             }
         }

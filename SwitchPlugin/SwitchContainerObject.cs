@@ -210,22 +210,21 @@ namespace VallaTor
                 else
                 {
                     SwitchName = value;
-                    UpdateType = Gfunctions.ValueType.Name;
+                    UpdateType = Gfunctions.ValueType.ConfigUpdated;
                 }
             }
             get
             {
                 // Commas separating the two lines become spaces, e.g. "Pump,Start" reads as "Pump
                 // Start".
-                string tempName = SwitchName.Replace(",", " ");
-                return tempName.Trim();
+                return SwitchName.Replace(",", " ").Trim();
             }
         }
 
         private void SetControlName(string value)
         {
             SwitchName = value;
-            UpdateType = Gfunctions.ValueType.Name;
+            UpdateType = Gfunctions.ValueType.ConfigUpdated;
         }
 
         /// <summary>
@@ -305,11 +304,11 @@ namespace VallaTor
             }
             set
             {
-                // Cross-thread sets go through _SetValue, which also flags a value update; the
+                // Cross-thread sets go through SetValue, which also flags a value update; the
                 // direct path here does not set UpdateType.
                 if (InvokeRequired)
                 {
-                    var d = new SetDoubleDelegate(_SetValue);
+                    var d = new SetDoubleDelegate(SetValue);
                     Invoke(d, new object[] { value });
                 }
                 else
@@ -326,13 +325,13 @@ namespace VallaTor
 
         private delegate void SetTextDelegate(string value);
 
-        private void _SetValue(double value)
+        private void SetValue(double value)
         {
             if (Convert.ToBoolean(value))
                 SwitchValue = SwitchState.On;
             else
                 SwitchValue = SwitchState.Off;
-            UpdateType = Gfunctions.ValueType.Value;
+            UpdateType = Gfunctions.ValueType.ValueUpdated;
         }
 
         /// <summary>
