@@ -157,8 +157,8 @@ namespace VallaTor
                         command = new CommandStructure();
                         command.Type = CommandType.USB;
                         command.USBData = new int[24];
-                        command.USBData[0] = Convert.ToInt16(0x12);
-                        command.USBData[1] = Convert.ToInt16(0xf4);
+                        command.USBData[0] = 0x12;
+                        command.USBData[1] = 0xf4;
                         command.USBData[2] = 0x18;
                         command.USBData[3] = 0xef;
                         command.USBData[4] = 0xF9;
@@ -186,8 +186,8 @@ namespace VallaTor
                         command = new CommandStructure();
                         command.Type = CommandType.USB;
                         command.USBData = new int[24];
-                        command.USBData[0] = Convert.ToInt16(0x12);
-                        command.USBData[1] = Convert.ToInt16(0xf4);
+                        command.USBData[0] = 0x12;
+                        command.USBData[1] = 0xf4;
                         command.USBData[2] = 0x18;
                         command.USBData[3] = 0xef;
                         command.USBData[4] = 0xF9;
@@ -222,8 +222,8 @@ namespace VallaTor
                         command = new CommandStructure();
                         command.Type = CommandType.USB;
                         command.USBData = new int[24];
-                        command.USBData[0] = Convert.ToInt16(0x12);
-                        command.USBData[1] = Convert.ToInt16(0xf1);
+                        command.USBData[0] = 0x12;
+                        command.USBData[1] = 0xf1;
                         command.USBData[2] = 0x18;
                         command.USBData[3] = 0xef;
                         command.USBData[4] = 0xF9;
@@ -258,8 +258,8 @@ namespace VallaTor
                         command = new CommandStructure();
                         command.Type = CommandType.USB;
                         command.USBData = new int[24];
-                        command.USBData[0] = Convert.ToInt16(0x12);
-                        command.USBData[1] = Convert.ToInt16(0xf4);
+                        command.USBData[0] = 0x12;
+                        command.USBData[1] = 0xf4;
                         command.USBData[2] = 0x18;
                         command.USBData[3] = 0xef;
                         command.USBData[4] = 0xF9;

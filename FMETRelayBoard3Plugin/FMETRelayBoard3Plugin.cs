@@ -178,8 +178,8 @@ namespace VallaTor
                         CommandStructure com = new CommandStructure();
                         com.Type = CommandType.USBSendOnly;
                         com.USBData = new int[24];
-                        com.USBData[0] = Convert.ToInt16(0x12);
-                        com.USBData[1] = Convert.ToInt16(0xf4);
+                        com.USBData[0] = 0x12;
+                        com.USBData[1] = 0xf4;
                         com.USBData[2] = 0x18;
                         com.USBData[3] = 0xef;
                         com.USBData[4] = 0xfa;
@@ -207,8 +207,8 @@ namespace VallaTor
                         CommandStructure com = new CommandStructure();
                         com.Type = CommandType.USBSendOnly;
                         com.USBData = new int[24];
-                        com.USBData[0] = Convert.ToInt16(0x12);
-                        com.USBData[1] = Convert.ToInt16(0xf4);
+                        com.USBData[0] = 0x12;
+                        com.USBData[1] = 0xf4;
                         com.USBData[2] = 0x18;
                         com.USBData[3] = 0xef;
                         com.USBData[4] = 0xfa;
@@ -242,11 +242,11 @@ namespace VallaTor
                         CommandStructure com = new CommandStructure();
                         com.Type = CommandType.USBSendOnly;
                         com.USBData = new int[24];
-                        com.USBData[0] = Convert.ToInt16(0x12);
+                        com.USBData[0] = 0x12;
                         // Byte 1 is 0xf1 here, while the relay packets use 0xf4. Byte 8 = 6
                         // matches the reply type that DecodeUSBMsg decodes as version and current
                         // data.
-                        com.USBData[1] = Convert.ToInt16(0xf1);
+                        com.USBData[1] = 0xf1;
                         com.USBData[2] = 0x18;
                         com.USBData[3] = 0xef;
                         com.USBData[4] = 0xfa;
@@ -279,8 +279,8 @@ namespace VallaTor
                         CommandStructure com = new CommandStructure();
                         com.Type = CommandType.USBSendOnly;
                         com.USBData = new int[24];
-                        com.USBData[0] = Convert.ToInt16(0x12);
-                        com.USBData[1] = Convert.ToInt16(0xf4);
+                        com.USBData[0] = 0x12;
+                        com.USBData[1] = 0xf4;
                         com.USBData[2] = 0x18;
                         com.USBData[3] = 0xef;
                         com.USBData[4] = 0xfa;

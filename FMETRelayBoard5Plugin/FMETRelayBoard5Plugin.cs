@@ -127,8 +127,8 @@ namespace VallaTor
                         CommandStructure command = new CommandStructure();
                         command.Type = CommandType.ctUSBCmd;
                         command.USBData = new int[24];
-                        command.USBData[0] = Convert.ToInt16(18);
-                        command.USBData[1] = Convert.ToInt16(244);
+                        command.USBData[0] = 18;
+                        command.USBData[1] = 244;
                         command.USBData[2] = 24;
                         command.USBData[3] = 239;
                         command.USBData[4] = 252;
@@ -157,8 +157,8 @@ namespace VallaTor
                         CommandStructure command = new CommandStructure();
                         command.Type = CommandType.ctUSBCmd;
                         command.USBData = new int[24];
-                        command.USBData[0] = Convert.ToInt16(18);
-                        command.USBData[1] = Convert.ToInt16(244);
+                        command.USBData[0] = 18;
+                        command.USBData[1] = 244;
                         command.USBData[2] = 24;
                         command.USBData[3] = 239;
                         command.USBData[4] = 252;
@@ -194,8 +194,8 @@ namespace VallaTor
                         CommandStructure command = new CommandStructure();
                         command.Type = CommandType.ctUSBCmd;
                         command.USBData = new int[24];
-                        command.USBData[0] = Convert.ToInt16(18);
-                        command.USBData[1] = Convert.ToInt16(241);
+                        command.USBData[0] = 18;
+                        command.USBData[1] = 241;
                         command.USBData[2] = 24;
                         command.USBData[3] = 239;
                         command.USBData[4] = 252;
@@ -231,8 +231,8 @@ namespace VallaTor
                         CommandStructure command = new CommandStructure();
                         command.Type = CommandType.ctUSBCmd;
                         command.USBData = new int[24];
-                        command.USBData[0] = Convert.ToInt16(18);
-                        command.USBData[1] = Convert.ToInt16(244);
+                        command.USBData[0] = 18;
+                        command.USBData[1] = 244;
                         command.USBData[2] = 24;
                         command.USBData[3] = 239;
                         command.USBData[4] = 252;

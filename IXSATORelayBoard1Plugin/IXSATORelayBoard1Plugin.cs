@@ -225,8 +225,8 @@ namespace VallaTor
                         // The array has 24 entries, but only the first 16 are filled. The rest
                         // stay zero.
                         RetCmd.USBData = new int[24];
-                        RetCmd.USBData[0] = Convert.ToInt16(0x12);
-                        RetCmd.USBData[1] = Convert.ToInt16(0xF4);
+                        RetCmd.USBData[0] = 0x12;
+                        RetCmd.USBData[1] = 0xF4;
                         RetCmd.USBData[2] = 0x18;
                         RetCmd.USBData[3] = 0xEF;
                         RetCmd.USBData[4] = 0xF8;
@@ -259,8 +259,8 @@ namespace VallaTor
                         RetCmd = new CommandStructure();
                         RetCmd.Type = CommandType.GenForCommandToModule;
                         RetCmd.USBData = new int[24];
-                        RetCmd.USBData[0] = Convert.ToInt16(0x12);
-                        RetCmd.USBData[1] = Convert.ToInt16(0xF4);
+                        RetCmd.USBData[0] = 0x12;
+                        RetCmd.USBData[1] = 0xF4;
                         RetCmd.USBData[2] = 0x18;
                         RetCmd.USBData[3] = 0xEF;
                         RetCmd.USBData[4] = 0xF8;
@@ -306,8 +306,8 @@ namespace VallaTor
                         RetCmd = new CommandStructure();
                         RetCmd.Type = CommandType.GenForCommandToModule;
                         RetCmd.USBData = new int[24];
-                        RetCmd.USBData[0] = Convert.ToInt16(0x12);
-                        RetCmd.USBData[1] = Convert.ToInt16(0xF1);
+                        RetCmd.USBData[0] = 0x12;
+                        RetCmd.USBData[1] = 0xF1;
                         RetCmd.USBData[2] = 0x18;
                         RetCmd.USBData[3] = 0xEF;
                         RetCmd.USBData[4] = 0xF8;
@@ -347,8 +347,8 @@ namespace VallaTor
                         RetCmd = new CommandStructure();
                         RetCmd.Type = CommandType.GenForCommandToModule;
                         RetCmd.USBData = new int[24];
-                        RetCmd.USBData[0] = Convert.ToInt16(0x12);
-                        RetCmd.USBData[1] = Convert.ToInt16(0xF4);
+                        RetCmd.USBData[0] = 0x12;
+                        RetCmd.USBData[1] = 0xF4;
                         RetCmd.USBData[2] = 0x18;
                         RetCmd.USBData[3] = 0xEF;
                         RetCmd.USBData[4] = 0xF8;

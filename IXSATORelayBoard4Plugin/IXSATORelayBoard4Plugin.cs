@@ -190,8 +190,8 @@ namespace VallaTor
                         // The outgoing packets share bytes 0-7 and differ in byte 8, which holds 1
                         // for the relay-pattern packets and 6 for the version request. Byte 8 is
                         // also the value that DecodeUSBMsg branches on in replies.
-                        comStr.USBData[0] = Convert.ToInt16(18);							// FROM - Always 18
-                        comStr.USBData[1] = Convert.ToInt16(244);							// Arbitrary number	
+                        comStr.USBData[0] = 18;							// FROM - Always 18
+                        comStr.USBData[1] = 244;							// Arbitrary number	
                         comStr.USBData[2] = 24;  											// TO - Always 24
                         comStr.USBData[3] = 239;											// Command - Set it
                         comStr.USBData[4] = 251;											// Atlas Data Type #2
@@ -228,8 +228,8 @@ namespace VallaTor
                         comStr.Type = CommandType.HIGH_PRIORITY;
 
                         comStr.USBData = new int[24];
-                        comStr.USBData[0] = Convert.ToInt16(18);							// FROM - Always 18
-                        comStr.USBData[1] = Convert.ToInt16(244);							// Arbitrary number	
+                        comStr.USBData[0] = 18;							// FROM - Always 18
+                        comStr.USBData[1] = 244;							// Arbitrary number	
                         comStr.USBData[2] = 24;  											// TO - Always 24
                         comStr.USBData[3] = 239;											// Command - Set it
                         comStr.USBData[4] = 251;											// Atlas Data Type #2
@@ -274,8 +274,8 @@ namespace VallaTor
                         comStr = new CommandStructure();
                         comStr.Type = CommandType.HIGH_PRIORITY;
                         comStr.USBData = new int[24];
-                        comStr.USBData[0] = Convert.ToInt16(18);					// FROM - Always 18
-                        comStr.USBData[1] = Convert.ToInt16(241);					// Arbitrary number	
+                        comStr.USBData[0] = 18;					// FROM - Always 18
+                        comStr.USBData[1] = 241;					// Arbitrary number	
                         comStr.USBData[2] = 24;  									// TO - Always 24
                         comStr.USBData[3] = 239;									// Command - Set it
                         comStr.USBData[4] = 251;									// Atlas Data Type #2
@@ -321,8 +321,8 @@ namespace VallaTor
                         comStr.Type = CommandType.HIGH_PRIORITY;
 
                         comStr.USBData = new int[24];
-                        comStr.USBData[0] = Convert.ToInt16(18);							// FROM - Always 18
-                        comStr.USBData[1] = Convert.ToInt16(244);							// Arbitrary number	
+                        comStr.USBData[0] = 18;							// FROM - Always 18
+                        comStr.USBData[1] = 244;							// Arbitrary number	
                         comStr.USBData[2] = 24;  											// TO - Always 24
                         comStr.USBData[3] = 239;											// Command - Set it
                         comStr.USBData[4] = 251;											// Atlas Data Type #2
