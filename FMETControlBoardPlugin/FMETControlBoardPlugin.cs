@@ -70,9 +70,7 @@ namespace VallaTor
                 // cmd[1] is a comma-separated list where words[1] names the command and the later
                 // words hold its arguments. A short array or list throws here or further on, and
                 // the catch turns that into null.
-                string commandName = cmd[1];
-
-                string[] words = commandName.Split(',');
+                string[] words = cmd[1].Split(',');
 
                 if (cmd[0] == "Data")
                 {
@@ -88,8 +86,8 @@ namespace VallaTor
                         CommandStructure payload = new CommandStructure();
                         payload.Type = CommandType.ELTEVEL_DATA_FORMAT;
                         payload.USBData = new int[24]; // resize
-                        payload.USBData[0] = Convert.ToInt16(GlobalConst.TARGET_ID);
-                        payload.USBData[1] = Convert.ToInt16(GlobalConst.PORT_ID_LO + 5);
+                        payload.USBData[0] = GlobalConst.TARGET_ID;
+                        payload.USBData[1] = GlobalConst.PORT_ID_LO + 5;
                         payload.USBData[2] = GlobalConst.SOURCE_ID_UIS;
                         payload.USBData[3] = GlobalConst.PORT_MISC_ID_LO;
                         payload.USBData[4] = GlobalConst.PORT_MISC_ID_HIGH;
@@ -101,8 +99,8 @@ namespace VallaTor
                         payload.USBData[8] = 8;
                         // The scaled limit is sent big-endian across bytes 9 and 10, so 200 gives
                         // MSB 0x00 and LSB 0xC8.
-                        payload.USBData[9] = Convert.ToInt16( newLimit >> 8); // MSB max current limit
-                        payload.USBData[10] = Convert.ToInt16(newLimit & 0xFF); // LSB max current limit
+                        payload.USBData[9] = newLimit >> 8; // MSB max current limit
+                        payload.USBData[10] = newLimit & 0xFF; // LSB max current limit
                         // Unused bytes of the current-limit packet are filled with 0xFF.
                         payload.USBData[11] = 0xFF;
                         payload.USBData[12] = 0xFF;
@@ -166,8 +164,8 @@ namespace VallaTor
 
                         payload.Type = CommandType.ELTEVEL_DATA_FORMAT;
                         payload.USBData = new int[24]; // resize
-                        payload.USBData[0] = Convert.ToInt16(GlobalConst.TARGET_ID);
-                        payload.USBData[1] = Convert.ToInt16(GlobalConst.PORT_ID_LO + 5);
+                        payload.USBData[0] = GlobalConst.TARGET_ID;
+                        payload.USBData[1] = GlobalConst.PORT_ID_LO + 5;
                         payload.USBData[2] = GlobalConst.SOURCE_ID_UIS;
                         payload.USBData[3] = GlobalConst.PORT_MISC_ID_LO;
                         payload.USBData[4] = GlobalConst.PORT_MISC_ID_HIGH;
@@ -194,8 +192,8 @@ namespace VallaTor
 
                         payload.Type = CommandType.ELTEVEL_DATA_FORMAT;
                         payload.USBData = new int[24]; // resize
-                        payload.USBData[0] = Convert.ToInt16(GlobalConst.TARGET_ID);
-                        payload.USBData[1] = Convert.ToInt16(GlobalConst.PORT_ID_LO + 5);
+                        payload.USBData[0] = GlobalConst.TARGET_ID;
+                        payload.USBData[1] = GlobalConst.PORT_ID_LO + 5;
                         payload.USBData[2] = GlobalConst.SOURCE_ID_UIS;
                         payload.USBData[3] = GlobalConst.PORT_MISC_ID_LO;
                         payload.USBData[4] = GlobalConst.PORT_MISC_ID_HIGH;
@@ -229,11 +227,11 @@ namespace VallaTor
                         CommandStructure payload = new CommandStructure();
                         payload.Type = CommandType.ELTEVEL_DATA_FORMAT;
                         payload.USBData = new int[24]; // resize
-                        payload.USBData[0] = Convert.ToInt16(GlobalConst.TARGET_ID);
+                        payload.USBData[0] = GlobalConst.TARGET_ID;
                         // This packet targets PORT_ID_LO + 2, not + 5 as the other commands do,
                         // and sub-command 0x06 asks for the version. The reply is handled in
                         // DecodeUSBMsg.
-                        payload.USBData[1] = Convert.ToInt16(GlobalConst.PORT_ID_LO + 2);
+                        payload.USBData[1] = GlobalConst.PORT_ID_LO + 2;
                         payload.USBData[2] = GlobalConst.SOURCE_ID_UIS;
                         payload.USBData[3] = GlobalConst.PORT_MISC_ID_LO;
                         payload.USBData[4] = GlobalConst.PORT_MISC_ID_HIGH;
@@ -268,8 +266,8 @@ namespace VallaTor
 
                         payload.Type = CommandType.ELTEVEL_DATA_FORMAT;
                         payload.USBData = new int[24]; // resize
-                        payload.USBData[0] = Convert.ToInt16(GlobalConst.TARGET_ID);
-                        payload.USBData[1] = Convert.ToInt16(GlobalConst.PORT_ID_LO + 5);
+                        payload.USBData[0] = GlobalConst.TARGET_ID;
+                        payload.USBData[1] = GlobalConst.PORT_ID_LO + 5;
                         payload.USBData[2] = GlobalConst.SOURCE_ID_UIS;
                         payload.USBData[3] = GlobalConst.PORT_MISC_ID_LO;
                         payload.USBData[4] = GlobalConst.PORT_MISC_ID_HIGH;
