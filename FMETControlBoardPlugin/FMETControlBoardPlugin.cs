@@ -81,7 +81,7 @@ namespace VallaTor
                         // 0.0125 = 200. Convert.ToInt16 rounds to the nearest integer, and values
                         // above about 409.59 overflow Int16; the catch below turns that into a
                         // null result.
-                        int newLimit = Convert.ToInt16( Convert.ToDouble(words[2]) / 0.0125);
+                        int newLimit = Convert.ToInt16( Convert.ToDouble(words[2]) / Command.FMET_CURRENT_SCALAR);
 
                         CommandStructure payload = new CommandStructure();
                         payload.Type = CommandType.ELTEVEL_DATA_FORMAT;
@@ -96,7 +96,7 @@ namespace VallaTor
                         // 8 sets the current limit, 1 sets fault data and 6 asks for the version.
                         payload.USBData[6] = 8; // length
                         payload.USBData[7] = 2;
-                        payload.USBData[8] = 8;
+                        payload.USBData[8] = Command.FMET_SET_MAX_CURRENT;
                         // The scaled limit is sent big-endian across bytes 9 and 10, so 200 gives
                         // MSB 0x00 and LSB 0xC8.
                         payload.USBData[9] = newLimit >> 8; // MSB max current limit
@@ -126,13 +126,13 @@ namespace VallaTor
                         switch (words[3])
                         {
                             case "ECM":
-                                sw2 = 0x80;
+                                sw2 = Command.FMET_ECM_ONLY_FAULT_RELAY;
                                 break;
                             case "Both":
-                                sw2 = 0x01;
+                                sw2 = Command.FMET_ECM_HARNESS_FAULT_RELAY;
                                 break;
                             case "Harness":
-                                sw2 = 0x02;
+                                sw2 = Command.FMET_HARNESS_ONLY_FAULT_RELAY;
                                 break;
                         }
 
@@ -142,19 +142,19 @@ namespace VallaTor
                         switch (words[2])
                         {
                             case "Open":
-                                sw2 |= Convert.ToByte(0x40);
+                                sw2 |= Command.FMET_OPEN_FAULT_RELAY;
                                 break;
                             case "VBATT":
-                                sw2 |= Convert.ToByte(0x04);
+                                sw2 |= Command.FMET_VBATT_FAULT_RELAY;
                                 break;
                             case "GND":
-                                sw2 |= Convert.ToByte(0x08);
+                                sw2 |= Command.FMET_GND_FAULT_RELAY;
                                 break;
                             case "Fault 1":
-                                sw2 |= Convert.ToByte(0x10);
+                                sw2 |= Command.FMET_FAULT1_FAULT_RELAY;
                                 break;
                             case "Fault 2":
-                                sw2 |= Convert.ToByte(0x20);
+                                sw2 |= Command.FMET_FAULT2_FAULT_RELAY;
                                 break;
                             default:
                                 return null;
