@@ -88,9 +88,8 @@ namespace VallaTor
             // Convert.ToByte rejects.
             try
             {
-                string data = cmd[1];
                 CommandStructure command;
-                string[] subdata = data.Split(new char[] { ',' });
+                string[] subdata = cmd[1].Split(new char[] { ',' });
                 if (cmd[0] == "Data")
                 {
                     if (subdata.Length != 3)

@@ -114,14 +114,13 @@ namespace VallaTor
            List<CommandStructure> theList = new List<CommandStructure>();
             try
             {
-                string inString = cmd[1];
                 CommandStructure RetCmd;
                 string[] RetData, RetData2;
                 bool bRet;
                 byte relay;
                 byte p;
 
-                RetData = inString.Split(',');
+                RetData = cmd[1].Split(',');
 
                 // Command from Commands Sent on Start.
                 bRet = (cmd[0] == "Data");

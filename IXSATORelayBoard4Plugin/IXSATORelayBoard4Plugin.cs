@@ -112,8 +112,7 @@ namespace VallaTor
             {
                 // A missing cmd[1], or a parameter string with fewer than two comma-separated
                 // fields, throws here or at a later index, and the catch returns null.
-                string sourceString = (string)cmd[1];
-                string[] commandString = sourceString.Split(',');
+                string[] commandString = cmd[1].Split(',');
                 CommandStructure comStr;
 
                 // **************** Data ****************

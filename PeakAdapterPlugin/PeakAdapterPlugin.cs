@@ -42,8 +42,7 @@ namespace VallaTor
         {
             try
             {
-                string changes = cmd[1];
-                string[] temp = changes.Split(',');
+                string[] temp = cmd[1].Split(',');
                 if (cmd[0] == "PGNData")
                 {
                     if (temp[1] == "AddPGN")
