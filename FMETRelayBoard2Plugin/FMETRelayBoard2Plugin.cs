@@ -94,13 +94,13 @@ namespace VallaTor
                 {
                     if (subdata.Length != 3)
                         return null;
-                    string[] number = subdata[1].Split(new char[] { '#' });
-                    if (number[0] != "Relay")
+                    string[] channel = subdata[1].Split(new char[] { '#' });
+                    if (channel[0] != "Relay")
                         return null;
                     byte relay = 0;
                     // Without a '#' suffix, relay stays 0.
-                    if (number.Length > 1)
-                        relay = Convert.ToByte(number[1]);
+                    if (channel.Length > 1)
+                        relay = Convert.ToByte(channel[1]);
 
                     byte mask = 0x1;
                     // Relay numbers above 32 match no branch, so the pattern is left unchanged.

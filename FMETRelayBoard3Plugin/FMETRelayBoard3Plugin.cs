@@ -119,17 +119,17 @@ namespace VallaTor
             {
                 // The command needs three comma-separated fields, such as "x,Relay#5,1". The
                 // second field holds the channel name with its number after '#'.
-                string[] channel = cmd[1].Split(',');      // channel name, with channel # appended
+                string[] args = cmd[1].Split(',');      // args[1] is the channel name, with channel # appended
                 if (cmd[0] == "Data")
                 {
-                    if (channel.Length != 3)
+                    if (args.Length != 3)
                         return null;
-                    string[] types = channel[1].Split('#');
-                    if (types[0] != "Relay")
+                    string[] channel = args[1].Split('#');
+                    if (channel[0] != "Relay")
                         return null;
                     byte ch = 0;
-                    if (types.Length > 1)
-                        ch = Convert.ToByte(types[1]);      // byte channel number
+                    if (channel.Length > 1)
+                        ch = Convert.ToByte(channel[1]);      // byte channel number
                     byte val = 1;
                     // Example: channel 10 falls in sw4 with val = 1 << 1 = 0x02. Channels above 32
                     // match no branch and leave every state unchanged.
@@ -137,7 +137,7 @@ namespace VallaTor
                     {
                         val <<= (ch - 1);
                         // Any value of 1 or more closes the relay. 0 or a negative value opens it.
-                        if (Convert.ToInt16(channel[2]) >= 1)
+                        if (Convert.ToInt16(args[2]) >= 1)
                             this.sw5 |= val;
                         else
                             this.sw5 &= ((byte)~val);
@@ -145,7 +145,7 @@ namespace VallaTor
                     else if (ch <= 16)
                     {
                         val <<= (ch - 9);
-                        if (Convert.ToInt16(channel[2]) >= 1)
+                        if (Convert.ToInt16(args[2]) >= 1)
                             this.sw4 |= val;
                         else
                             this.sw4 &= ((byte)~val);
@@ -153,7 +153,7 @@ namespace VallaTor
                     else if (ch <= 24)
                     {
                         val <<= (ch - 17);
-                        if (Convert.ToInt16(channel[2]) >= 1)
+                        if (Convert.ToInt16(args[2]) >= 1)
                             this.sw3 |= val;
                         else
                             this.sw3 &= ((byte)~val);
@@ -161,7 +161,7 @@ namespace VallaTor
                     else if (ch <= 32)
                     {
                         val <<= (ch - 25);
-                        if (Convert.ToInt16(channel[2]) >= 1)
+                        if (Convert.ToInt16(args[2]) >= 1)
                             this.sw2 |= val;
                         else
                             this.sw2 &= ((byte)~val);
@@ -172,7 +172,7 @@ namespace VallaTor
                 }
                 else if (cmd[0] == "FMETControl")
                 {
-                    if (channel[1] == "SetFault")
+                    if (args[1] == "SetFault")
                     {
                         active = true;
                         CommandStructure com = new CommandStructure();
@@ -199,7 +199,7 @@ namespace VallaTor
                         cmd_list.Add(com);
                         return cmd_list;
                     }
-                    else if (channel[1] == "ClearFault")
+                    else if (args[1] == "ClearFault")
                     {
                         // The stored states are kept so that a later SetFault reapplies the same
                         // pattern. Only the packet carries zeros.
@@ -237,7 +237,7 @@ namespace VallaTor
                 }
                 else if (cmd[0] == "GetInfoNoWait")
                 {
-                    if (channel[1] == "GetAllVersionData")
+                    if (args[1] == "GetAllVersionData")
                     {
                         CommandStructure com = new CommandStructure();
                         com.Type = CommandType.USBSendOnly;
@@ -267,7 +267,7 @@ namespace VallaTor
                 }
                 else if (cmd[0] == "Control")
                 {
-                    if (channel[1] == "Reset")
+                    if (args[1] == "Reset")
                     {
                         // The states are cleared before the packet is built, so the packet carries
                         // zeros and later SetFaults start from an empty pattern.

@@ -115,12 +115,12 @@ namespace VallaTor
             try
             {
                 CommandStructure RetCmd;
-                string[] RetData, RetData2;
+                string[] args, channel;
                 bool bRet;
                 byte relay;
                 byte p;
 
-                RetData = cmd[1].Split(',');
+                args = cmd[1].Split(',');
 
                 // Command from Commands Sent on Start.
                 bRet = (cmd[0] == "Data");
@@ -129,21 +129,21 @@ namespace VallaTor
                 // message carries the bytes.
                 if (bRet)
                 {
-                    if (RetData.Length != 3)
+                    if (args.Length != 3)
                         return null;
 
-                    RetData2 = RetData[1].Split('#');
-                    bRet = (RetData2[0] != "Relay");
+                    channel = args[1].Split('#');
+                    bRet = (channel[0] != "Relay");
 
                     if (bRet)
                         return null;
 
                     relay = 0;
-                    bRet = RetData2.Length > 1;
+                    bRet = channel.Length > 1;
                     // Convert.ToByte throws for values over 255 or for text that is not a number,
                     // and that lands in the catch.
                     if (bRet)
-                        relay = Convert.ToByte(RetData2[1]);
+                        relay = Convert.ToByte(channel[1]);
 
                    // Relays map to bytes in reverse order. Relays 1-8 go to bits 0-7 of sw5, 9-16
                    // to sw4, 17-24 to sw3 and 25-32 to sw2. For example, relay 12 sets bit 3 of
@@ -156,7 +156,7 @@ namespace VallaTor
                         // A value of 1 or more switches the relay on. Zero or a negative value
                         // switches it off. Only the one bit changes, so earlier settings on the
                         // same byte are kept.
-                        bRet = (Convert.ToInt16(RetData[2]) >= 1);
+                        bRet = (Convert.ToInt16(args[2]) >= 1);
                         if (bRet)
                             sw5 = (byte) (sw5 | p);
                         else
@@ -168,7 +168,7 @@ namespace VallaTor
                         if (bRet)
                         {
                             p <<= (byte)(relay - 9);
-                            bRet = (Convert.ToInt16(RetData[2]) >= 1);
+                            bRet = (Convert.ToInt16(args[2]) >= 1);
                             if (bRet)
                                 sw4 = (byte)(sw4 | p);
                             else
@@ -180,7 +180,7 @@ namespace VallaTor
                             if (bRet)
                             {
                                 p <<= (byte)(relay - 17);
-                                bRet = (Convert.ToInt16(RetData[2]) >= 1);
+                                bRet = (Convert.ToInt16(args[2]) >= 1);
                                 if (bRet)
                                     sw3 = (byte)(sw3 | p);
                                 else
@@ -192,7 +192,7 @@ namespace VallaTor
                                 if (bRet)
                                 {
                                     p <<= (byte)(relay - 25);
-                                    bRet = (Convert.ToInt16(RetData[2]) >= 1);
+                                    bRet = (Convert.ToInt16(args[2]) >= 1);
                                     if (bRet)
                                         sw2 = (byte)(sw2 | p);
                                     else
@@ -212,7 +212,7 @@ namespace VallaTor
                 if (bRet)
                 {
 
-                    bRet = (RetData[1] == "SetFault");
+                    bRet = (args[1] == "SetFault");
                     if (bRet)
                     {
                         // This must be set before the message is built. While it is true, replies
@@ -247,7 +247,7 @@ namespace VallaTor
                         return theList;
                     }
 
-                    bRet = (RetData[1] == "ClearFault");
+                    bRet = (args[1] == "ClearFault");
                     if (bRet)
                     {
                         // This clears the switched relays on the board but keeps sw2..sw5. A later
@@ -299,7 +299,7 @@ namespace VallaTor
                 bRet = (cmd[0] == "GetInfoNoWait");
                 if (bRet)
                 {
-                    bRet = (RetData[1] == "GetAllVersionData");
+                    bRet = (args[1] == "GetAllVersionData");
                     if (bRet)
                     {
                         RetCmd = new CommandStructure();
@@ -331,7 +331,7 @@ namespace VallaTor
                 bRet = (cmd[0] == "Control");
                 if (bRet)
                 {
-                    bRet = (RetData[1] == "Reset");
+                    bRet = (args[1] == "Reset");
                     if (bRet)
                     {
                         // The bytes are zeroed before the message is built, so the message carries

@@ -123,12 +123,12 @@ namespace VallaTor
 
                    // In "Data" parameters the channel token is the second field, for example
                    // "x,Relay#5,1" gives relay 5 with value 1.
-                   string[] subCommandString = commandString[1].Split('#');
+                   string[] channel = commandString[1].Split('#');
 
-                    if (subCommandString[0] != "Relay") return null;
+                    if (channel[0] != "Relay") return null;
 
                     byte x =  0;
-                    if (subCommandString.Length > 1) x = Convert.ToByte(subCommandString[1]);
+                    if (channel.Length > 1) x = Convert.ToByte(channel[1]);
 
                     byte z = 1;
 
