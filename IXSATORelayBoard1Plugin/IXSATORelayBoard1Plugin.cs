@@ -118,7 +118,7 @@ namespace VallaTor
                 string[] args, channel;
                 bool bRet;
                 byte relay;
-                byte p;
+                byte mask;
 
                 args = cmd[1].Split(',');
 
@@ -148,55 +148,55 @@ namespace VallaTor
                    // Relays map to bytes in reverse order. Relays 1-8 go to bits 0-7 of sw5, 9-16
                    // to sw4, 17-24 to sw3 and 25-32 to sw2. For example, relay 12 sets bit 3 of
                    // sw4 (mask 0x08). Numbers above 32 change nothing.
-                   p = 0x01;
+                   mask = 0x01;
                    bRet = (relay <= 8);
                    if (bRet)
                    {
-                        p <<= (byte) (relay-1);
+                        mask <<= (relay-1);
                         // A value of 1 or more switches the relay on. Zero or a negative value
                         // switches it off. Only the one bit changes, so earlier settings on the
                         // same byte are kept.
                         bRet = (Convert.ToInt16(args[2]) >= 1);
                         if (bRet)
-                            sw5 = (byte) (sw5 | p);
+                            sw5 |= mask;
                         else
-                            sw5 = (byte) (sw5 & ~p);
+                            sw5 &= (byte)~mask;
 
                    } else
                    {
                         bRet = (relay <= 16);
                         if (bRet)
                         {
-                            p <<= (byte)(relay - 9);
+                            mask <<= (relay - 9);
                             bRet = (Convert.ToInt16(args[2]) >= 1);
                             if (bRet)
-                                sw4 = (byte)(sw4 | p);
+                                sw4 |= mask;
                             else
-                                sw4 = (byte)(sw4 & ~p);
+                                sw4 &= (byte)~mask;
                         }
                         else
                         {
                             bRet = (relay <= 24);
                             if (bRet)
                             {
-                                p <<= (byte)(relay - 17);
+                                mask <<= (relay - 17);
                                 bRet = (Convert.ToInt16(args[2]) >= 1);
                                 if (bRet)
-                                    sw3 = (byte)(sw3 | p);
+                                    sw3 |= mask;
                                 else
-                                    sw3 = (byte)(sw3 & ~p);
+                                    sw3 &= (byte)~mask;
                             }
                             else
                             {
                                 bRet = (relay <= 32);
                                 if (bRet)
                                 {
-                                    p <<= (byte)(relay - 25);
+                                    mask <<= (relay - 25);
                                     bRet = (Convert.ToInt16(args[2]) >= 1);
                                     if (bRet)
-                                        sw2 = (byte)(sw2 | p);
+                                        sw2 |= mask;
                                     else
-                                        sw2 = (byte)(sw2 & ~p);
+                                        sw2 &= (byte)~mask;
                                 }
                             }
                         }

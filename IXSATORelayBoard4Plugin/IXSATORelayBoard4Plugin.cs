@@ -83,7 +83,7 @@ namespace VallaTor
                     // 9-12 differ from the cached sw2..sw5. While inactive, a status reply always
                     // reports 0, even if the board echoes a different pattern.
                     if (((cmd.USBData[9] != sw2) || (cmd.USBData[10] != sw3) || (cmd.USBData[11] != sw4) || (cmd.USBData[12] != sw5)) &&
-                        (active == true))
+                        active)
                     {
                         decodestring = "Data:Relay Board 4 (IXSATO),RelayErrorBoard#4,1|";
                         return decodestring;
@@ -127,45 +127,45 @@ namespace VallaTor
 
                     if (channel[0] != "Relay") return null;
 
-                    byte x =  0;
-                    if (channel.Length > 1) x = Convert.ToByte(channel[1]);
+                    byte relay =  0;
+                    if (channel.Length > 1) relay = Convert.ToByte(channel[1]);
 
-                    byte z = 1;
+                    byte mask = 1;
 
                     // Relay #1...$8
-                    if (x <= 8)
+                    if (relay <= 8)
                     {
                         // Relay n sets bit (n-1) of its byte: relay 1 is 0x01 and relay 8 is 0x80.
-                        // An x of 0 (no '#' or "Relay#0") reaches here too, and (x-1) as an int is
-                        // -1, which C# masks to a shift of 31, so z stays 1 after the byte
-                        // conversion and relay 1 is the bit changed.
-                        z <<= (x-1);
+                        // A relay of 0 (no '#' or "Relay#0") reaches here too, and (relay-1) as an
+                        // int is -1, which C# masks to a shift of 31, so mask is 0 after the byte
+                        // conversion and no bit is changed.
+                        mask <<= (relay-1);
                         // Any value above zero turns the relay on, and zero or a negative value
                         // turns it off. Text that is not a number throws, and the outer catch
                         // turns that into a null result.
-                        if (Convert.ToInt16(commandString[2]) > 0) sw5 |= z;
-                        else sw5 &= (byte)~z;
+                        if (Convert.ToInt16(commandString[2]) > 0) sw5 |= mask;
+                        else sw5 &= (byte)~mask;
                     }
-                    else if (x <= 16)		// Relay #9...#16
+                    else if (relay <= 16)		// Relay #9...#16
                     {
-                        z <<= (x - 9);
-                        if (Convert.ToInt16(commandString[2]) > 0) sw4 |= z;
-                        else sw4 &= (byte)~z;
+                        mask <<= (relay - 9);
+                        if (Convert.ToInt16(commandString[2]) > 0) sw4 |= mask;
+                        else sw4 &= (byte)~mask;
                     }
-                    else if (x <= 24)		// Relay #17...#24
+                    else if (relay <= 24)		// Relay #17...#24
                     {
-                        z <<= (x - 17);
-                        if (Convert.ToInt16(commandString[2]) > 0) sw3 |= z;
-                        else sw3 &= (byte)~z;
+                        mask <<= (relay - 17);
+                        if (Convert.ToInt16(commandString[2]) > 0) sw3 |= mask;
+                        else sw3 &= (byte)~mask;
                     }
-                    else if (x <= 32)		// Relay #25...#32
+                    else if (relay <= 32)		// Relay #25...#32
                     {
                         // Relays 31 and 32 shift into bits 6 and 7 of sw2 even though MaxChannels
                         // is 30. Channel numbers above 32 match no branch and leave every byte
                         // unchanged.
-                        z <<= (x - 25);
-                        if (Convert.ToInt16(commandString[2]) > 0) sw2 |= z;
-                        else sw2 &= (byte)~z;
+                        mask <<= (relay - 25);
+                        if (Convert.ToInt16(commandString[2]) > 0) sw2 |= mask;
+                        else sw2 &= (byte)~mask;
                     }
                     // A Data command only updates the cached relay bytes and sends nothing. The
                     // board sees the new pattern only on the next SetFault or Reset packet.
