@@ -42,33 +42,33 @@ namespace VallaTor
         {
             try
             {
-                string[] temp = cmd[1].Split(',');
+                string[] args = cmd[1].Split(',');
                 if (cmd[0] == "PGNData")
                 {
-                    if (temp[1] == "AddPGN")
+                    if (args[1] == "AddPGN")
                     {
                         // Three leading fields plus one five-field signal give the minimum of 8.
-                        if (temp.Length < 8)
+                        if (args.Length < 8)
                             return null;
                         // A duplicate or unparsable id returns null, so its signals are skipped.
-                        PGN p = AddPGN(temp[2]);
+                        PGN p = AddPGN(args[2]);
                         if (p != null)
                         {
                             // A trailing partial group of fields throws out of range and ends the
                             // loop through the catch.
-                            for (int ixParam = 3; ixParam < temp.Length; ixParam = ixParam + 5)
+                            for (int ixParam = 3; ixParam < args.Length; ixParam = ixParam + 5)
                             {
                                 // Offset is parsed as Int16, so values outside -32768..32767 fail
                                 // the command.
-                                p.AddParameter(temp[ixParam], Convert.ToUInt16(temp[ixParam + 1]), Convert.ToUInt16(temp[ixParam + 2]), Convert.ToDouble(temp[ixParam + 3]), Convert.ToInt16(temp[ixParam + 4]));
+                                p.AddParameter(args[ixParam], Convert.ToUInt16(args[ixParam + 1]), Convert.ToUInt16(args[ixParam + 2]), Convert.ToDouble(args[ixParam + 3]), Convert.ToInt16(args[ixParam + 4]));
                             }
                         }
                     }
-                    if (temp[1] == "RemovePGN")
+                    if (args[1] == "RemovePGN")
                     {
-                        RemovePGN(temp[2]);
+                        RemovePGN(args[2]);
                     }
-                    if (temp[1] == "ClearList")
+                    if (args[1] == "ClearList")
                     {
                         pgnlist.Clear();
                     }
@@ -172,7 +172,7 @@ namespace VallaTor
                             mask = mask >> (64 - param.Length);
                             // Offset is added before scaling, so raw 10, offset -5, multiplier 0.5
                             // gives 2.5.
-                            param.CurrentValue = Convert.ToDouble((Convert.ToDouble(value & mask) + param.Offset) * param.Multiplier);
+                            param.CurrentValue = (Convert.ToDouble(value & mask) + param.Offset) * param.Multiplier;
                             messages += "Data:" + ModuleName + "," + param.Name + "," + Convert.ToString(param.CurrentValue) + "|";
                         }
                     }
