@@ -201,8 +201,8 @@ namespace VallaTor
                         payload.USBData[6] = 0x08;
                         payload.USBData[7] = 0x02;
                         payload.USBData[8] = 0x01;      //Fault enable and fault data all in bytes 9-13
-                        // Clearing sends all-zero fault bytes but leaves sw2 to sw5 unchanged, so
-                        // a later Reset still resends them as they are now.
+                        // Clearing sends all-zero fault bytes but leaves sw2 to sw5 unchanged; only
+                        // Reset zeroes them, before it sends its packet.
                         payload.USBData[9] = 0x00;
                         payload.USBData[10] = 0x00;
                         payload.USBData[11] = 0x00;
