@@ -70,9 +70,7 @@ namespace VallaTor
                 // cmd[1] is a comma-separated list where words[1] names the command and the later
                 // words hold its arguments. A short array or list throws here or further on, and
                 // the catch turns that into null.
-                string commandName = cmd[1];
-
-                string[] words = commandName.Split(',');
+                string[] words = cmd[1].Split(',');
 
                 if (cmd[0] == "Data")
                 {
@@ -83,13 +81,13 @@ namespace VallaTor
                         // 0.0125 = 200. Convert.ToInt16 rounds to the nearest integer, and values
                         // above about 409.59 overflow Int16; the catch below turns that into a
                         // null result.
-                        int newLimit = Convert.ToInt16( Convert.ToDouble(words[2]) / 0.0125);
+                        int newLimit = Convert.ToInt16( Convert.ToDouble(words[2]) / Command.FMET_CURRENT_SCALAR);
 
                         CommandStructure payload = new CommandStructure();
                         payload.Type = CommandType.ELTEVEL_DATA_FORMAT;
                         payload.USBData = new int[24]; // resize
-                        payload.USBData[0] = Convert.ToInt16(GlobalConst.TARGET_ID);
-                        payload.USBData[1] = Convert.ToInt16(GlobalConst.PORT_ID_LO + 5);
+                        payload.USBData[0] = GlobalConst.TARGET_ID;
+                        payload.USBData[1] = GlobalConst.PORT_ID_LO + 5;
                         payload.USBData[2] = GlobalConst.SOURCE_ID_UIS;
                         payload.USBData[3] = GlobalConst.PORT_MISC_ID_LO;
                         payload.USBData[4] = GlobalConst.PORT_MISC_ID_HIGH;
@@ -98,11 +96,11 @@ namespace VallaTor
                         // 8 sets the current limit, 1 sets fault data and 6 asks for the version.
                         payload.USBData[6] = 8; // length
                         payload.USBData[7] = 2;
-                        payload.USBData[8] = 8;
+                        payload.USBData[8] = Command.FMET_SET_MAX_CURRENT;
                         // The scaled limit is sent big-endian across bytes 9 and 10, so 200 gives
                         // MSB 0x00 and LSB 0xC8.
-                        payload.USBData[9] = Convert.ToInt16( newLimit >> 8); // MSB max current limit
-                        payload.USBData[10] = Convert.ToInt16(newLimit & 0xFF); // LSB max current limit
+                        payload.USBData[9] = newLimit >> 8; // MSB max current limit
+                        payload.USBData[10] = newLimit & 0xFF; // LSB max current limit
                         // Unused bytes of the current-limit packet are filled with 0xFF.
                         payload.USBData[11] = 0xFF;
                         payload.USBData[12] = 0xFF;
@@ -128,13 +126,13 @@ namespace VallaTor
                         switch (words[3])
                         {
                             case "ECM":
-                                sw2 = 0x80;
+                                sw2 = Command.FMET_ECM_ONLY_FAULT_RELAY;
                                 break;
                             case "Both":
-                                sw2 = 0x01;
+                                sw2 = Command.FMET_ECM_HARNESS_FAULT_RELAY;
                                 break;
                             case "Harness":
-                                sw2 = 0x02;
+                                sw2 = Command.FMET_HARNESS_ONLY_FAULT_RELAY;
                                 break;
                         }
 
@@ -144,19 +142,19 @@ namespace VallaTor
                         switch (words[2])
                         {
                             case "Open":
-                                sw2 |= Convert.ToByte(0x40);
+                                sw2 |= Command.FMET_OPEN_FAULT_RELAY;
                                 break;
                             case "VBATT":
-                                sw2 |= Convert.ToByte(0x04);
+                                sw2 |= Command.FMET_VBATT_FAULT_RELAY;
                                 break;
                             case "GND":
-                                sw2 |= Convert.ToByte(0x08);
+                                sw2 |= Command.FMET_GND_FAULT_RELAY;
                                 break;
                             case "Fault 1":
-                                sw2 |= Convert.ToByte(0x10);
+                                sw2 |= Command.FMET_FAULT1_FAULT_RELAY;
                                 break;
                             case "Fault 2":
-                                sw2 |= Convert.ToByte(0x20);
+                                sw2 |= Command.FMET_FAULT2_FAULT_RELAY;
                                 break;
                             default:
                                 return null;
@@ -166,8 +164,8 @@ namespace VallaTor
 
                         payload.Type = CommandType.ELTEVEL_DATA_FORMAT;
                         payload.USBData = new int[24]; // resize
-                        payload.USBData[0] = Convert.ToInt16(GlobalConst.TARGET_ID);
-                        payload.USBData[1] = Convert.ToInt16(GlobalConst.PORT_ID_LO + 5);
+                        payload.USBData[0] = GlobalConst.TARGET_ID;
+                        payload.USBData[1] = GlobalConst.PORT_ID_LO + 5;
                         payload.USBData[2] = GlobalConst.SOURCE_ID_UIS;
                         payload.USBData[3] = GlobalConst.PORT_MISC_ID_LO;
                         payload.USBData[4] = GlobalConst.PORT_MISC_ID_HIGH;
@@ -194,8 +192,8 @@ namespace VallaTor
 
                         payload.Type = CommandType.ELTEVEL_DATA_FORMAT;
                         payload.USBData = new int[24]; // resize
-                        payload.USBData[0] = Convert.ToInt16(GlobalConst.TARGET_ID);
-                        payload.USBData[1] = Convert.ToInt16(GlobalConst.PORT_ID_LO + 5);
+                        payload.USBData[0] = GlobalConst.TARGET_ID;
+                        payload.USBData[1] = GlobalConst.PORT_ID_LO + 5;
                         payload.USBData[2] = GlobalConst.SOURCE_ID_UIS;
                         payload.USBData[3] = GlobalConst.PORT_MISC_ID_LO;
                         payload.USBData[4] = GlobalConst.PORT_MISC_ID_HIGH;
@@ -203,8 +201,8 @@ namespace VallaTor
                         payload.USBData[6] = 0x08;
                         payload.USBData[7] = 0x02;
                         payload.USBData[8] = 0x01;      //Fault enable and fault data all in bytes 9-13
-                        // Clearing sends all-zero fault bytes but leaves sw2 to sw5 unchanged, so
-                        // a later Reset still resends them as they are now.
+                        // Clearing sends all-zero fault bytes but leaves sw2 to sw5 unchanged; only
+                        // Reset zeroes them, before it sends its packet.
                         payload.USBData[9] = 0x00;
                         payload.USBData[10] = 0x00;
                         payload.USBData[11] = 0x00;
@@ -229,11 +227,11 @@ namespace VallaTor
                         CommandStructure payload = new CommandStructure();
                         payload.Type = CommandType.ELTEVEL_DATA_FORMAT;
                         payload.USBData = new int[24]; // resize
-                        payload.USBData[0] = Convert.ToInt16(GlobalConst.TARGET_ID);
+                        payload.USBData[0] = GlobalConst.TARGET_ID;
                         // This packet targets PORT_ID_LO + 2, not + 5 as the other commands do,
                         // and sub-command 0x06 asks for the version. The reply is handled in
                         // DecodeUSBMsg.
-                        payload.USBData[1] = Convert.ToInt16(GlobalConst.PORT_ID_LO + 2);
+                        payload.USBData[1] = GlobalConst.PORT_ID_LO + 2;
                         payload.USBData[2] = GlobalConst.SOURCE_ID_UIS;
                         payload.USBData[3] = GlobalConst.PORT_MISC_ID_LO;
                         payload.USBData[4] = GlobalConst.PORT_MISC_ID_HIGH;
@@ -268,8 +266,8 @@ namespace VallaTor
 
                         payload.Type = CommandType.ELTEVEL_DATA_FORMAT;
                         payload.USBData = new int[24]; // resize
-                        payload.USBData[0] = Convert.ToInt16(GlobalConst.TARGET_ID);
-                        payload.USBData[1] = Convert.ToInt16(GlobalConst.PORT_ID_LO + 5);
+                        payload.USBData[0] = GlobalConst.TARGET_ID;
+                        payload.USBData[1] = GlobalConst.PORT_ID_LO + 5;
                         payload.USBData[2] = GlobalConst.SOURCE_ID_UIS;
                         payload.USBData[3] = GlobalConst.PORT_MISC_ID_LO;
                         payload.USBData[4] = GlobalConst.PORT_MISC_ID_HIGH;

@@ -88,20 +88,19 @@ namespace VallaTor
             // Convert.ToByte rejects.
             try
             {
-                string data = cmd[1];
                 CommandStructure command;
-                string[] subdata = data.Split(new char[] { ',' });
+                string[] subdata = cmd[1].Split(new char[] { ',' });
                 if (cmd[0] == "Data")
                 {
                     if (subdata.Length != 3)
                         return null;
-                    string[] number = subdata[1].Split(new char[] { '#' });
-                    if (number[0] != "Relay")
+                    string[] channel = subdata[1].Split(new char[] { '#' });
+                    if (channel[0] != "Relay")
                         return null;
                     byte relay = 0;
                     // Without a '#' suffix, relay stays 0.
-                    if (number.Length > 1)
-                        relay = Convert.ToByte(number[1]);
+                    if (channel.Length > 1)
+                        relay = Convert.ToByte(channel[1]);
 
                     byte mask = 0x1;
                     // Relay numbers above 32 match no branch, so the pattern is left unchanged.
@@ -157,8 +156,8 @@ namespace VallaTor
                         command = new CommandStructure();
                         command.Type = CommandType.USB;
                         command.USBData = new int[24];
-                        command.USBData[0] = Convert.ToInt16(0x12);
-                        command.USBData[1] = Convert.ToInt16(0xf4);
+                        command.USBData[0] = 0x12;
+                        command.USBData[1] = 0xf4;
                         command.USBData[2] = 0x18;
                         command.USBData[3] = 0xef;
                         command.USBData[4] = 0xF9;
@@ -186,8 +185,8 @@ namespace VallaTor
                         command = new CommandStructure();
                         command.Type = CommandType.USB;
                         command.USBData = new int[24];
-                        command.USBData[0] = Convert.ToInt16(0x12);
-                        command.USBData[1] = Convert.ToInt16(0xf4);
+                        command.USBData[0] = 0x12;
+                        command.USBData[1] = 0xf4;
                         command.USBData[2] = 0x18;
                         command.USBData[3] = 0xef;
                         command.USBData[4] = 0xF9;
@@ -222,8 +221,8 @@ namespace VallaTor
                         command = new CommandStructure();
                         command.Type = CommandType.USB;
                         command.USBData = new int[24];
-                        command.USBData[0] = Convert.ToInt16(0x12);
-                        command.USBData[1] = Convert.ToInt16(0xf1);
+                        command.USBData[0] = 0x12;
+                        command.USBData[1] = 0xf1;
                         command.USBData[2] = 0x18;
                         command.USBData[3] = 0xef;
                         command.USBData[4] = 0xF9;
@@ -258,8 +257,8 @@ namespace VallaTor
                         command = new CommandStructure();
                         command.Type = CommandType.USB;
                         command.USBData = new int[24];
-                        command.USBData[0] = Convert.ToInt16(0x12);
-                        command.USBData[1] = Convert.ToInt16(0xf4);
+                        command.USBData[0] = 0x12;
+                        command.USBData[1] = 0xf4;
                         command.USBData[2] = 0x18;
                         command.USBData[3] = 0xef;
                         command.USBData[4] = 0xF9;

@@ -114,14 +114,13 @@ namespace VallaTor
            List<CommandStructure> theList = new List<CommandStructure>();
             try
             {
-                string inString = cmd[1];
                 CommandStructure RetCmd;
-                string[] RetData, RetData2;
+                string[] args, channel;
                 bool bRet;
                 byte relay;
-                byte p;
+                byte mask;
 
-                RetData = inString.Split(',');
+                args = cmd[1].Split(',');
 
                 // Command from Commands Sent on Start.
                 bRet = (cmd[0] == "Data");
@@ -130,74 +129,74 @@ namespace VallaTor
                 // message carries the bytes.
                 if (bRet)
                 {
-                    if (RetData.Length != 3)
+                    if (args.Length != 3)
                         return null;
 
-                    RetData2 = RetData[1].Split('#');
-                    bRet = (RetData2[0] != "Relay");
+                    channel = args[1].Split('#');
+                    bRet = (channel[0] != "Relay");
 
                     if (bRet)
                         return null;
 
                     relay = 0;
-                    bRet = RetData2.Length > 1;
+                    bRet = channel.Length > 1;
                     // Convert.ToByte throws for values over 255 or for text that is not a number,
                     // and that lands in the catch.
                     if (bRet)
-                        relay = Convert.ToByte(RetData2[1]);
+                        relay = Convert.ToByte(channel[1]);
 
                    // Relays map to bytes in reverse order. Relays 1-8 go to bits 0-7 of sw5, 9-16
                    // to sw4, 17-24 to sw3 and 25-32 to sw2. For example, relay 12 sets bit 3 of
                    // sw4 (mask 0x08). Numbers above 32 change nothing.
-                   p = 0x01;
+                   mask = 0x01;
                    bRet = (relay <= 8);
                    if (bRet)
                    {
-                        p <<= (byte) (relay-1);
+                        mask <<= (relay-1);
                         // A value of 1 or more switches the relay on. Zero or a negative value
                         // switches it off. Only the one bit changes, so earlier settings on the
                         // same byte are kept.
-                        bRet = (Convert.ToInt16(RetData[2]) >= 1);
+                        bRet = (Convert.ToInt16(args[2]) >= 1);
                         if (bRet)
-                            sw5 = (byte) (sw5 | p);
+                            sw5 |= mask;
                         else
-                            sw5 = (byte) (sw5 & ~p);
+                            sw5 &= (byte)~mask;
 
                    } else
                    {
                         bRet = (relay <= 16);
                         if (bRet)
                         {
-                            p <<= (byte)(relay - 9);
-                            bRet = (Convert.ToInt16(RetData[2]) >= 1);
+                            mask <<= (relay - 9);
+                            bRet = (Convert.ToInt16(args[2]) >= 1);
                             if (bRet)
-                                sw4 = (byte)(sw4 | p);
+                                sw4 |= mask;
                             else
-                                sw4 = (byte)(sw4 & ~p);
+                                sw4 &= (byte)~mask;
                         }
                         else
                         {
                             bRet = (relay <= 24);
                             if (bRet)
                             {
-                                p <<= (byte)(relay - 17);
-                                bRet = (Convert.ToInt16(RetData[2]) >= 1);
+                                mask <<= (relay - 17);
+                                bRet = (Convert.ToInt16(args[2]) >= 1);
                                 if (bRet)
-                                    sw3 = (byte)(sw3 | p);
+                                    sw3 |= mask;
                                 else
-                                    sw3 = (byte)(sw3 & ~p);
+                                    sw3 &= (byte)~mask;
                             }
                             else
                             {
                                 bRet = (relay <= 32);
                                 if (bRet)
                                 {
-                                    p <<= (byte)(relay - 25);
-                                    bRet = (Convert.ToInt16(RetData[2]) >= 1);
+                                    mask <<= (relay - 25);
+                                    bRet = (Convert.ToInt16(args[2]) >= 1);
                                     if (bRet)
-                                        sw2 = (byte)(sw2 | p);
+                                        sw2 |= mask;
                                     else
-                                        sw2 = (byte)(sw2 & ~p);
+                                        sw2 &= (byte)~mask;
                                 }
                             }
                         }
@@ -213,7 +212,7 @@ namespace VallaTor
                 if (bRet)
                 {
 
-                    bRet = (RetData[1] == "SetFault");
+                    bRet = (args[1] == "SetFault");
                     if (bRet)
                     {
                         // This must be set before the message is built. While it is true, replies
@@ -225,8 +224,8 @@ namespace VallaTor
                         // The array has 24 entries, but only the first 16 are filled. The rest
                         // stay zero.
                         RetCmd.USBData = new int[24];
-                        RetCmd.USBData[0] = Convert.ToInt16(0x12);
-                        RetCmd.USBData[1] = Convert.ToInt16(0xF4);
+                        RetCmd.USBData[0] = 0x12;
+                        RetCmd.USBData[1] = 0xF4;
                         RetCmd.USBData[2] = 0x18;
                         RetCmd.USBData[3] = 0xEF;
                         RetCmd.USBData[4] = 0xF8;
@@ -248,7 +247,7 @@ namespace VallaTor
                         return theList;
                     }
 
-                    bRet = (RetData[1] == "ClearFault");
+                    bRet = (args[1] == "ClearFault");
                     if (bRet)
                     {
                         // This clears the switched relays on the board but keeps sw2..sw5. A later
@@ -259,8 +258,8 @@ namespace VallaTor
                         RetCmd = new CommandStructure();
                         RetCmd.Type = CommandType.GenForCommandToModule;
                         RetCmd.USBData = new int[24];
-                        RetCmd.USBData[0] = Convert.ToInt16(0x12);
-                        RetCmd.USBData[1] = Convert.ToInt16(0xF4);
+                        RetCmd.USBData[0] = 0x12;
+                        RetCmd.USBData[1] = 0xF4;
                         RetCmd.USBData[2] = 0x18;
                         RetCmd.USBData[3] = 0xEF;
                         RetCmd.USBData[4] = 0xF8;
@@ -300,14 +299,14 @@ namespace VallaTor
                 bRet = (cmd[0] == "GetInfoNoWait");
                 if (bRet)
                 {
-                    bRet = (RetData[1] == "GetAllVersionData");
+                    bRet = (args[1] == "GetAllVersionData");
                     if (bRet)
                     {
                         RetCmd = new CommandStructure();
                         RetCmd.Type = CommandType.GenForCommandToModule;
                         RetCmd.USBData = new int[24];
-                        RetCmd.USBData[0] = Convert.ToInt16(0x12);
-                        RetCmd.USBData[1] = Convert.ToInt16(0xF1);
+                        RetCmd.USBData[0] = 0x12;
+                        RetCmd.USBData[1] = 0xF1;
                         RetCmd.USBData[2] = 0x18;
                         RetCmd.USBData[3] = 0xEF;
                         RetCmd.USBData[4] = 0xF8;
@@ -332,7 +331,7 @@ namespace VallaTor
                 bRet = (cmd[0] == "Control");
                 if (bRet)
                 {
-                    bRet = (RetData[1] == "Reset");
+                    bRet = (args[1] == "Reset");
                     if (bRet)
                     {
                         // The bytes are zeroed before the message is built, so the message carries
@@ -347,8 +346,8 @@ namespace VallaTor
                         RetCmd = new CommandStructure();
                         RetCmd.Type = CommandType.GenForCommandToModule;
                         RetCmd.USBData = new int[24];
-                        RetCmd.USBData[0] = Convert.ToInt16(0x12);
-                        RetCmd.USBData[1] = Convert.ToInt16(0xF4);
+                        RetCmd.USBData[0] = 0x12;
+                        RetCmd.USBData[1] = 0xF4;
                         RetCmd.USBData[2] = 0x18;
                         RetCmd.USBData[3] = 0xEF;
                         RetCmd.USBData[4] = 0xF8;

@@ -83,7 +83,7 @@ namespace VallaTor
                     // 9-12 differ from the cached sw2..sw5. While inactive, a status reply always
                     // reports 0, even if the board echoes a different pattern.
                     if (((cmd.USBData[9] != sw2) || (cmd.USBData[10] != sw3) || (cmd.USBData[11] != sw4) || (cmd.USBData[12] != sw5)) &&
-                        (active == true))
+                        active)
                     {
                         decodestring = "Data:Relay Board 4 (IXSATO),RelayErrorBoard#4,1|";
                         return decodestring;
@@ -112,8 +112,7 @@ namespace VallaTor
             {
                 // A missing cmd[1], or a parameter string with fewer than two comma-separated
                 // fields, throws here or at a later index, and the catch returns null.
-                string sourceString = (string)cmd[1];
-                string[] commandString = sourceString.Split(',');
+                string[] commandString = cmd[1].Split(',');
                 CommandStructure comStr;
 
                 // **************** Data ****************
@@ -124,49 +123,49 @@ namespace VallaTor
 
                    // In "Data" parameters the channel token is the second field, for example
                    // "x,Relay#5,1" gives relay 5 with value 1.
-                   string[] subCommandString = commandString[1].Split('#');
+                   string[] channel = commandString[1].Split('#');
 
-                    if (subCommandString[0] != "Relay") return null;
+                    if (channel[0] != "Relay") return null;
 
-                    byte x =  0;
-                    if (subCommandString.Length > 1) x = Convert.ToByte(subCommandString[1]);
+                    byte relay =  0;
+                    if (channel.Length > 1) relay = Convert.ToByte(channel[1]);
 
-                    byte z = 1;
+                    byte mask = 1;
 
                     // Relay #1...$8
-                    if (x <= 8)
+                    if (relay <= 8)
                     {
                         // Relay n sets bit (n-1) of its byte: relay 1 is 0x01 and relay 8 is 0x80.
-                        // An x of 0 (no '#' or "Relay#0") reaches here too, and (x-1) as an int is
-                        // -1, which C# masks to a shift of 31, so z stays 1 after the byte
-                        // conversion and relay 1 is the bit changed.
-                        z <<= (x-1);
+                        // A relay of 0 (no '#' or "Relay#0") reaches here too, and (relay-1) as an
+                        // int is -1, which C# masks to a shift of 31, so mask is 0 after the byte
+                        // conversion and no bit is changed.
+                        mask <<= (relay-1);
                         // Any value above zero turns the relay on, and zero or a negative value
                         // turns it off. Text that is not a number throws, and the outer catch
                         // turns that into a null result.
-                        if (Convert.ToInt16(commandString[2]) > 0) sw5 |= z;
-                        else sw5 &= (byte)~z;
+                        if (Convert.ToInt16(commandString[2]) > 0) sw5 |= mask;
+                        else sw5 &= (byte)~mask;
                     }
-                    else if (x <= 16)		// Relay #9...#16
+                    else if (relay <= 16)		// Relay #9...#16
                     {
-                        z <<= (x - 9);
-                        if (Convert.ToInt16(commandString[2]) > 0) sw4 |= z;
-                        else sw4 &= (byte)~z;
+                        mask <<= (relay - 9);
+                        if (Convert.ToInt16(commandString[2]) > 0) sw4 |= mask;
+                        else sw4 &= (byte)~mask;
                     }
-                    else if (x <= 24)		// Relay #17...#24
+                    else if (relay <= 24)		// Relay #17...#24
                     {
-                        z <<= (x - 17);
-                        if (Convert.ToInt16(commandString[2]) > 0) sw3 |= z;
-                        else sw3 &= (byte)~z;
+                        mask <<= (relay - 17);
+                        if (Convert.ToInt16(commandString[2]) > 0) sw3 |= mask;
+                        else sw3 &= (byte)~mask;
                     }
-                    else if (x <= 32)		// Relay #25...#32
+                    else if (relay <= 32)		// Relay #25...#32
                     {
                         // Relays 31 and 32 shift into bits 6 and 7 of sw2 even though MaxChannels
                         // is 30. Channel numbers above 32 match no branch and leave every byte
                         // unchanged.
-                        z <<= (x - 25);
-                        if (Convert.ToInt16(commandString[2]) > 0) sw2 |= z;
-                        else sw2 &= (byte)~z;
+                        mask <<= (relay - 25);
+                        if (Convert.ToInt16(commandString[2]) > 0) sw2 |= mask;
+                        else sw2 &= (byte)~mask;
                     }
                     // A Data command only updates the cached relay bytes and sends nothing. The
                     // board sees the new pattern only on the next SetFault or Reset packet.
@@ -190,8 +189,8 @@ namespace VallaTor
                         // The outgoing packets share bytes 0-7 and differ in byte 8, which holds 1
                         // for the relay-pattern packets and 6 for the version request. Byte 8 is
                         // also the value that DecodeUSBMsg branches on in replies.
-                        comStr.USBData[0] = Convert.ToInt16(18);							// FROM - Always 18
-                        comStr.USBData[1] = Convert.ToInt16(244);							// Arbitrary number	
+                        comStr.USBData[0] = 18;							// FROM - Always 18
+                        comStr.USBData[1] = 244;							// Arbitrary number	
                         comStr.USBData[2] = 24;  											// TO - Always 24
                         comStr.USBData[3] = 239;											// Command - Set it
                         comStr.USBData[4] = 251;											// Atlas Data Type #2
@@ -228,8 +227,8 @@ namespace VallaTor
                         comStr.Type = CommandType.HIGH_PRIORITY;
 
                         comStr.USBData = new int[24];
-                        comStr.USBData[0] = Convert.ToInt16(18);							// FROM - Always 18
-                        comStr.USBData[1] = Convert.ToInt16(244);							// Arbitrary number	
+                        comStr.USBData[0] = 18;							// FROM - Always 18
+                        comStr.USBData[1] = 244;							// Arbitrary number	
                         comStr.USBData[2] = 24;  											// TO - Always 24
                         comStr.USBData[3] = 239;											// Command - Set it
                         comStr.USBData[4] = 251;											// Atlas Data Type #2
@@ -274,8 +273,8 @@ namespace VallaTor
                         comStr = new CommandStructure();
                         comStr.Type = CommandType.HIGH_PRIORITY;
                         comStr.USBData = new int[24];
-                        comStr.USBData[0] = Convert.ToInt16(18);					// FROM - Always 18
-                        comStr.USBData[1] = Convert.ToInt16(241);					// Arbitrary number	
+                        comStr.USBData[0] = 18;					// FROM - Always 18
+                        comStr.USBData[1] = 241;					// Arbitrary number	
                         comStr.USBData[2] = 24;  									// TO - Always 24
                         comStr.USBData[3] = 239;									// Command - Set it
                         comStr.USBData[4] = 251;									// Atlas Data Type #2
@@ -321,8 +320,8 @@ namespace VallaTor
                         comStr.Type = CommandType.HIGH_PRIORITY;
 
                         comStr.USBData = new int[24];
-                        comStr.USBData[0] = Convert.ToInt16(18);							// FROM - Always 18
-                        comStr.USBData[1] = Convert.ToInt16(244);							// Arbitrary number	
+                        comStr.USBData[0] = 18;							// FROM - Always 18
+                        comStr.USBData[1] = 244;							// Arbitrary number	
                         comStr.USBData[2] = 24;  											// TO - Always 24
                         comStr.USBData[3] = 239;											// Command - Set it
                         comStr.USBData[4] = 251;											// Atlas Data Type #2
