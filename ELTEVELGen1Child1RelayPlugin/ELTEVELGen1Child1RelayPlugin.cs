@@ -92,13 +92,13 @@ namespace VallaTor
                     command.USBData = new int[24];
                     command.USBData[0] = 18; //command length 
                     command.USBData[1] = 244;
-                    command.USBData[2] = 0x18;    //USB_SetSwitch_Begin
-                    command.USBData[3] = 0xEF;    //USB_FROM_PC
-                    command.USBData[4] = 0xF3;    //Multi Switch
-                    command.USBData[5] = 0xF1;    //USB_TO_DEVICE
+                    command.USBData[2] = Command.LUISGEN1_CAN_PRIORITY;
+                    command.USBData[3] = Command.LUISGEN1_PGN;
+                    command.USBData[4] = Command.LUISGEN1_CHILD1_ADDR;    //Multi Switch
+                    command.USBData[5] = Command.LUISGEN1_PC_ADDR;
                     command.USBData[6] = 8;    //Device type 8:Multi Switch
                     command.USBData[7] = 2;    //Test
-                    command.USBData[8] = 1;    //ON
+                    command.USBData[8] = Command.LUISGEN1_SWITCH_COMMAND;
 
                     // The bytes are sent highest bank first, so switches 25-32 come before 1-8.
                     command.USBData[9] = switches25To32;
@@ -144,13 +144,13 @@ namespace VallaTor
                         command.USBData = new int[24];
                         command.USBData[0] = 18; //command length 
                         command.USBData[1] = 244;
-                        command.USBData[2] = 0x18;    //USB_SetSwitch_Begin
-                        command.USBData[3] = 0xEF;    //USB_FROM_PC
-                        command.USBData[4] = 0xF3;    //Multi Switch
-                        command.USBData[5] = 0xF1;    //USB_TO_DEVICE
+                        command.USBData[2] = Command.LUISGEN1_CAN_PRIORITY;
+                        command.USBData[3] = Command.LUISGEN1_PGN;
+                        command.USBData[4] = Command.LUISGEN1_CHILD1_ADDR;    //Multi Switch
+                        command.USBData[5] = Command.LUISGEN1_PC_ADDR;
                         command.USBData[6] = 8;    //Device type 8:Multi Switch
                         command.USBData[7] = 2;    //Test
-                        command.USBData[8] = 1;    //ON
+                        command.USBData[8] = Command.LUISGEN1_SWITCH_COMMAND;
 
                         command.USBData[9] = switches25To32;
                         command.USBData[10] = switches17To24;

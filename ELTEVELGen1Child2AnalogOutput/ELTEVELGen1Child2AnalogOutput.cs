@@ -56,13 +56,13 @@ namespace VallaTor {
                         Buffer.USBData = new int[24];
                         Buffer.USBData[0] = 18; 
                         Buffer.USBData[1] = 0xF8; 
-                        Buffer.USBData[2] = 24; 
-                        Buffer.USBData[3] = 239; 
-                        Buffer.USBData[4] = 244; 
-                        Buffer.USBData[5] = 241; 
+                        Buffer.USBData[2] = Command.LUISGEN1_CAN_PRIORITY;
+                        Buffer.USBData[3] = Command.LUISGEN1_PGN;
+                        Buffer.USBData[4] = Command.LUISGEN1_CHILD2_ADDR;
+                        Buffer.USBData[5] = Command.LUISGEN1_PC_ADDR;
                         Buffer.USBData[6] = 8; 
                         Buffer.USBData[7] = 2; 
-                        Buffer.USBData[8] = 2; 
+                        Buffer.USBData[8] = Command.LUISGEN1_DAC_COMMAND;
                         // The channel number and the two value bytes sit at fixed offsets 9, 10
                         // and 11 after the header bytes.
                         Buffer.USBData[9] = channel;

@@ -31,8 +31,8 @@ namespace VallaTor
         {
             //Handle Messages
             if ((cmd.USBData[0] == 0x12) &&
-            (cmd.USBData[2] == 0x18) && (cmd.USBData[3] == 0xEF) && (cmd.USBData[4] == 0xF1) &&
-            (cmd.USBData[5] == 0xF4))
+            (cmd.USBData[2] == Command.LUISGEN1_CAN_PRIORITY) && (cmd.USBData[3] == Command.LUISGEN1_PGN) && (cmd.USBData[4] == Command.LUISGEN1_PC_ADDR) &&
+            (cmd.USBData[5] == Command.LUISGEN1_CHILD2_ADDR))
             {
                 // Byte 8 is the command code. Matching the reply against the version query's
                 // header means this only handles replies shaped like the packets CreateCommands
@@ -46,7 +46,7 @@ namespace VallaTor
                     return "Version:Child 2 Main (ELTEVELGen1),N/A,Child2," +
                     Convert.ToString(cmd.USBData[10]) + "." + Convert.ToString(cmd.USBData[11]) + "|";
                 }
-                else if ((cmd.USBData[8] == (0x04)))
+                else if (cmd.USBData[8] == Command.LUISGEN1_HWPOWEREDUP_COMMAND)
                 {
                     return "PowerUp:Child 2 Main (ELTEVELGen1)" + "|";
                 }
@@ -97,10 +97,10 @@ namespace VallaTor
                         newcmd.USBData = new int[24];
                         newcmd.USBData[0] = 0x12;//Report ID
                         newcmd.USBData[1] = 241;
-                        newcmd.USBData[2] = 0x18; //# of Bytes
-                        newcmd.USBData[3] = 0xEF;//Key
-                        newcmd.USBData[4] = 244;//Key
-                        newcmd.USBData[5] = 241;//Key
+                        newcmd.USBData[2] = Command.LUISGEN1_CAN_PRIORITY;
+                        newcmd.USBData[3] = Command.LUISGEN1_PGN;
+                        newcmd.USBData[4] = Command.LUISGEN1_CHILD2_ADDR;
+                        newcmd.USBData[5] = Command.LUISGEN1_PC_ADDR;
                         // 8 matches this plugin's Identifier and PartNumber.
                         newcmd.USBData[6] = 8;//ID
                         newcmd.USBData[7] = 2;//DLE
@@ -128,16 +128,16 @@ namespace VallaTor
                         newcmd.USBData = new int[24];
                         newcmd.USBData[0] = 0x12;//Report ID
                         newcmd.USBData[1] = 241;
-                        newcmd.USBData[2] = 0x18; //# of Bytes
-                        newcmd.USBData[3] = 0xEF;//Key
-                        newcmd.USBData[4] = 244;//Key
-                        newcmd.USBData[5] = 241;//Key
+                        newcmd.USBData[2] = Command.LUISGEN1_CAN_PRIORITY;
+                        newcmd.USBData[3] = Command.LUISGEN1_PGN;
+                        newcmd.USBData[4] = Command.LUISGEN1_CHILD2_ADDR;
+                        newcmd.USBData[5] = Command.LUISGEN1_PC_ADDR;
                         newcmd.USBData[6] = 8;//ID
                         newcmd.USBData[7] = 0x02;//DLE
                         // Reset and HardReset share command 5 and differ only in byte 9, which is
                         // 1 for Reset and 3 for HardReset.
-                        newcmd.USBData[8] = 5;//Command
-                        newcmd.USBData[9] = 1;//Channel
+                        newcmd.USBData[8] = Command.LUISGEN1_RESET_COMMAND;//Command
+                        newcmd.USBData[9] = Command.LUISGEN1_SOFTRESET_COMMAND;
                         newcmd.USBData[10] = 0;
                         newcmd.USBData[11] = 0;
                         newcmd.USBData[12] = 0;
@@ -154,14 +154,14 @@ namespace VallaTor
                         newcmd.USBData = new int[24];
                         newcmd.USBData[0] = 0x12;//Report ID
                         newcmd.USBData[1] = 241;
-                        newcmd.USBData[2] = 0x18; //# of Bytes
-                        newcmd.USBData[3] = 0xEF;//Key
-                        newcmd.USBData[4] = 244;//Key
-                        newcmd.USBData[5] = 241;//Key
+                        newcmd.USBData[2] = Command.LUISGEN1_CAN_PRIORITY;
+                        newcmd.USBData[3] = Command.LUISGEN1_PGN;
+                        newcmd.USBData[4] = Command.LUISGEN1_CHILD2_ADDR;
+                        newcmd.USBData[5] = Command.LUISGEN1_PC_ADDR;
                         newcmd.USBData[6] = 8;//ID
                         newcmd.USBData[7] = 0x02;//DLE
-                        newcmd.USBData[8] = 5;//Command
-                        newcmd.USBData[9] = 3;//Channel
+                        newcmd.USBData[8] = Command.LUISGEN1_RESET_COMMAND;//Command
+                        newcmd.USBData[9] = Command.LUISGEN1_HARDRESET_COMMAND;
                         newcmd.USBData[10] = 0;
                         newcmd.USBData[11] = 0;
                         newcmd.USBData[12] = 0;

@@ -31,7 +31,7 @@ namespace VallaTor
             // A reply is decoded only when byte 0 and bytes 2 to 5 match this header; bytes 3 to 5
             // are EF F1 F2 here, the reverse order of the EF F2 F1 sent in outgoing packets. Any
             // other packet yields null, and a buffer shorter than 14 entries throws.
-            if ((cmd.USBData[0] == 0x12) && (cmd.USBData[2] == 0x18) && (cmd.USBData[3] == 0xEF) && (cmd.USBData[4] == 0xF1) && (cmd.USBData[5] == 0xF2))
+            if ((cmd.USBData[0] == 0x12) && (cmd.USBData[2] == Command.LUISGEN1_CAN_PRIORITY) && (cmd.USBData[3] == Command.LUISGEN1_PGN) && (cmd.USBData[4] == Command.LUISGEN1_PC_ADDR) && (cmd.USBData[5] == Command.LUISGEN1_PARENT_ADDR))
             {
                 // Byte 8 picks the reply kind: 0x06 answers the all-data request built in
                 // CreateCommands, 0x04 is a power-up notice. Other values fall through to null.
@@ -51,7 +51,7 @@ namespace VallaTor
 
                     return msg;
                 }
-                else if (cmd.USBData[8] == 0x04)
+                else if (cmd.USBData[8] == Command.LUISGEN1_HWPOWEREDUP_COMMAND)
                 {
                     return "PowerUp:Parent Main (ELTEVELGen1)" + "|";
                 }
@@ -106,10 +106,10 @@ namespace VallaTor
                         c.USBData[0] = 0x12;
                         c.USBData[1] = 0xF1;
                         // The length field states the full 24-entry buffer.
-                        c.USBData[2] = 24; // data bytes
-                        c.USBData[3] = 0xEF;
-                        c.USBData[4] = 0xF2;
-                        c.USBData[5] = 0xF1;
+                        c.USBData[2] = Command.LUISGEN1_CAN_PRIORITY;
+                        c.USBData[3] = Command.LUISGEN1_PGN;
+                        c.USBData[4] = Command.LUISGEN1_PARENT_ADDR;
+                        c.USBData[5] = Command.LUISGEN1_PC_ADDR;
                         c.USBData[6] = 0x08; // Element Type					
                         c.USBData[7] = 2; // Command Type
                         // Bytes 9 to 15 are filled with 0xFF for this request, unlike the zeros
@@ -139,16 +139,16 @@ namespace VallaTor
                         // send reset byte - need to keep the NetPack header
                         c.USBData[0] = 0x12;
                         c.USBData[1] = 0xF1;
-                        c.USBData[2] = 24; // data bytes
-                        c.USBData[3] = 0xEF;
-                        c.USBData[4] = 0xF2;
-                        c.USBData[5] = 0xF1;
+                        c.USBData[2] = Command.LUISGEN1_CAN_PRIORITY;
+                        c.USBData[3] = Command.LUISGEN1_PGN;
+                        c.USBData[4] = Command.LUISGEN1_PARENT_ADDR;
+                        c.USBData[5] = Command.LUISGEN1_PC_ADDR;
                         c.USBData[6] = 0x08; // Element Type					
                         c.USBData[7] = 2; // Command Type
-                        c.USBData[8] = 0x05; // Control Command Byte
+                        c.USBData[8] = Command.LUISGEN1_RESET_COMMAND; // Control Command Byte
                         // Sub-command 0x01 is the soft reset; the HardReset packet differs only in
                         // this byte, 0x03.
-                        c.USBData[9] = 0x01; // board reset
+                        c.USBData[9] = Command.LUISGEN1_SOFTRESET_COMMAND; // board reset
                         c.USBData[10] = 0;
                         c.USBData[11] = 0;
                         c.USBData[12] = 0;
@@ -169,14 +169,14 @@ namespace VallaTor
                         // send reset byte - need to keep the NetPack header
                         c.USBData[0] = 0x12;
                         c.USBData[1] = 0xF1;
-                        c.USBData[2] = 24; // data bytes
-                        c.USBData[3] = 0xEF;
-                        c.USBData[4] = 0xF2;
-                        c.USBData[5] = 0xF1;
+                        c.USBData[2] = Command.LUISGEN1_CAN_PRIORITY;
+                        c.USBData[3] = Command.LUISGEN1_PGN;
+                        c.USBData[4] = Command.LUISGEN1_PARENT_ADDR;
+                        c.USBData[5] = Command.LUISGEN1_PC_ADDR;
                         c.USBData[6] = 0x08; // Element Type					
                         c.USBData[7] = 2; // Command Type
-                        c.USBData[8] = 0x05; // Control Command Byte
-                        c.USBData[9] = 0x03; // board reset
+                        c.USBData[8] = Command.LUISGEN1_RESET_COMMAND; // Control Command Byte
+                        c.USBData[9] = Command.LUISGEN1_HARDRESET_COMMAND; // board reset
                         c.USBData[10] = 0;
                         c.USBData[11] = 0;
                         c.USBData[12] = 0;

@@ -31,7 +31,7 @@ namespace VallaTor
         {
             // Only bytes 0 and 2 to 5 are checked. Byte 1 is ignored, and bytes 4 and 5 must be
             // 241 then 245, the reverse of the f5,f1 order the requests send.
-            if (cmd.USBData[0] == 18 && cmd.USBData[2] == 24 && cmd.USBData[3] == 239 && cmd.USBData[4] == 241 && cmd.USBData[5] == 245)
+            if (cmd.USBData[0] == 18 && cmd.USBData[2] == Command.LUISGEN1_CAN_PRIORITY && cmd.USBData[3] == Command.LUISGEN1_PGN && cmd.USBData[4] == Command.LUISGEN1_PC_ADDR && cmd.USBData[5] == Command.LUISGEN1_SIDECAR_ADDR)
             {
                 // 6 is the same command code the Get FW Version request puts in byte 8.
                 if (cmd.USBData[8] == 6)
@@ -83,10 +83,10 @@ namespace VallaTor
                         Tx_Msg.USBData = new int[24];
                         Tx_Msg.USBData[0] = 0x12;
                         Tx_Msg.USBData[1] = 0xf1;
-                        Tx_Msg.USBData[2] = 0x18;
-                        Tx_Msg.USBData[3] = 0xef;
-                        Tx_Msg.USBData[4] = 0xf5;
-                        Tx_Msg.USBData[5] = 0xf1;
+                        Tx_Msg.USBData[2] = Command.LUISGEN1_CAN_PRIORITY;
+                        Tx_Msg.USBData[3] = Command.LUISGEN1_PGN;
+                        Tx_Msg.USBData[4] = Command.LUISGEN1_SIDECAR_ADDR;
+                        Tx_Msg.USBData[5] = Command.LUISGEN1_PC_ADDR;
                         Tx_Msg.USBData[6] = 0x08;
                         Tx_Msg.USBData[7] = 0x02;
                         // The 0xff bytes after the command code fill the unused payload of the
@@ -115,16 +115,16 @@ namespace VallaTor
                         Tx_Msg.USBData = new int[24];
                         Tx_Msg.USBData[0] = 0x12;
                         Tx_Msg.USBData[1] = 0xf1;
-                        Tx_Msg.USBData[2] = 0x18;
-                        Tx_Msg.USBData[3] = 0xef;
-                        Tx_Msg.USBData[4] = 0xf5;
-                        Tx_Msg.USBData[5] = 0xf1;
+                        Tx_Msg.USBData[2] = Command.LUISGEN1_CAN_PRIORITY;
+                        Tx_Msg.USBData[3] = Command.LUISGEN1_PGN;
+                        Tx_Msg.USBData[4] = Command.LUISGEN1_SIDECAR_ADDR;
+                        Tx_Msg.USBData[5] = Command.LUISGEN1_PC_ADDR;
                         Tx_Msg.USBData[6] = 0x08;
                         Tx_Msg.USBData[7] = 0x02;
                         // Reset and HardReset share command 0x05. Only byte 9 tells them apart:
                         // 0x01 for reset, 0x03 for hard reset.
-                        Tx_Msg.USBData[8] = 0x05; // Set Reset
-                        Tx_Msg.USBData[9] = 0x01;
+                        Tx_Msg.USBData[8] = Command.LUISGEN1_RESET_COMMAND; // Set Reset
+                        Tx_Msg.USBData[9] = Command.LUISGEN1_SOFTRESET_COMMAND;
                         Tx_Msg.USBData[10] = 0x00;
                         Tx_Msg.USBData[11] = 0x00;
                         Tx_Msg.USBData[12] = 0x00;
@@ -144,14 +144,14 @@ namespace VallaTor
                         Tx_Msg.USBData = new int[24];
                         Tx_Msg.USBData[0] = 0x12;
                         Tx_Msg.USBData[1] = 0xf1;
-                        Tx_Msg.USBData[2] = 0x18;
-                        Tx_Msg.USBData[3] = 0xef;
-                        Tx_Msg.USBData[4] = 0xf5;
-                        Tx_Msg.USBData[5] = 0xf1;
+                        Tx_Msg.USBData[2] = Command.LUISGEN1_CAN_PRIORITY;
+                        Tx_Msg.USBData[3] = Command.LUISGEN1_PGN;
+                        Tx_Msg.USBData[4] = Command.LUISGEN1_SIDECAR_ADDR;
+                        Tx_Msg.USBData[5] = Command.LUISGEN1_PC_ADDR;
                         Tx_Msg.USBData[6] = 0x08;
                         Tx_Msg.USBData[7] = 0x02;
-                        Tx_Msg.USBData[8] = 0x05; // Set Hard Reset
-                        Tx_Msg.USBData[9] = 0x03;
+                        Tx_Msg.USBData[8] = Command.LUISGEN1_RESET_COMMAND; // Set Hard Reset
+                        Tx_Msg.USBData[9] = Command.LUISGEN1_HARDRESET_COMMAND;
                         Tx_Msg.USBData[10] = 0x00;
                         Tx_Msg.USBData[11] = 0x00;
                         Tx_Msg.USBData[12] = 0x00;
